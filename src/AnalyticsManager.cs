@@ -35,7 +35,7 @@ public static class AnalyticsManager
     /// </summary>
     public static void RecordResource(FlowType iFlowType, Resource iResource, int iValue, string iTriggerGroup, string iTriggerId)
     {
-        GameAnalyticsSDK.GameAnalytics.NewResourceEvent(iFlowType, iResource.ToString(), iValue, iTriggerGroup, iTriggerId);
+        GameAnalyticsSDK.GameAnalytics.NewResourceEvent((GameAnalyticsSDK.GAResourceFlowType)iFlowType, iResource.ToString(), iValue, iTriggerGroup, iTriggerId);
     }
 
     /// <summary>

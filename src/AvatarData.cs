@@ -23,9 +23,9 @@ public class AvatarData
     {
         CharacterAvatar characterAvatar;
 
-        // Igor gets the base avatar and Catch its subclass; every other character type, including
+        // Player gets the base avatar and Catch its subclass; every other character type, including
         // any type added later, falls through to MonsterAvatar.
-        if (mCharacterData.type == CharacterData.CharacterType.Igor)
+        if (mCharacterData.type == CharacterData.CharacterType.Player)
         {
             characterAvatar = new CharacterAvatar(mCharacterData, mModel, mMaterial, mOverrideController);
         }

@@ -60,18 +60,18 @@ public class AvatarsWindow : MenuWindow
 
 
         mMiddleMenuBackplate = GameObject.Instantiate(middleMenuPrefab);
-        mMiddleMenuBackplate.layer = CommonObjects.guiLayer;
+        mMiddleMenuBackplate.layer = Layer;
         mMiddleMenuBackplate.transform.parent = mGuiCamera.transform;
 
         mUpperMenuTextTM = new TextMeshShadow();
-        mUpperMenuTextTM.layer = CommonObjects.guiLayer;
+        mUpperMenuTextTM.layer = Layer;
         mUpperMenuTextTM.parent = mGuiCamera.transform;
         mUpperMenuTextTM.anchor = TextAnchor.MiddleCenter;
         mUpperMenuTextTM.localScale = new Vector3(0.016f, 0.016f, 0.016f) * mScale;
         mUpperMenuTextTM.text = TextManager.GetText("CHOOSE_ZOMBIE");
 
         mLowerMenuTextTM = new TextMeshShadow();
-        mLowerMenuTextTM.layer = CommonObjects.guiLayer;
+        mLowerMenuTextTM.layer = Layer;
         mLowerMenuTextTM.parent = mGuiCamera.transform;
         mLowerMenuTextTM.anchor = TextAnchor.MiddleCenter;
         mLowerMenuTextTM.localScale = new Vector3(0.016f, 0.016f, 0.016f) * mScale;
@@ -428,11 +428,11 @@ public class AvatarsWindow : MenuWindow
             ProfileManager.SaveActiveProfile();
         }
 
-        if (status == AvatarStatus.Active && aau != null)
-            aau(MainMenuGui.State.Main);
+        if (status == AvatarStatus.Active && mStateSwitch != null)
+            mStateSwitch(MainMenuGui.State.Main);
 
-        if (status == AvatarStatus.RequireEventUnlock && EventWindow.availble && aau != null)
-            aau(MainMenuGui.State.Event);
+        if (status == AvatarStatus.RequireEventUnlock && EventWindow.availble && mStateSwitch != null)
+            mStateSwitch(MainMenuGui.State.Event);
 
         // Refreshes the button to match the new status.
         mAvatarDisplay.Display(selectedCharacterData);
@@ -491,7 +491,7 @@ public class AvatarsWindow : MenuWindow
                 return AvatarStatus.Active;
         }
 
-        if (iCharacterData.priceType == CharacterData.CharacterPriceType.None)
+        if (iCharacterData.priceType == CharacterData.CharacterPriceType.Free)
             return AvatarStatus.Purchased;
 
         if (ShopManager.GetCharacterPurchased(iCharacterData.characterName))
@@ -732,7 +732,7 @@ public class AvatarsWindow : MenuWindow
         private GameObject CreateRoot(GameObject iRoot, out BoxCollider outCollider)
         {
             GameObject root = new GameObject("Slider Root");
-            root.layer = CommonObjects.guiLayer;
+            root.layer = Layer;
 
             root.transform.parent = iRoot.transform;
             outCollider = root.AddComponent<BoxCollider>();
@@ -1029,7 +1029,7 @@ public class AvatarsWindow : MenuWindow
                 ResourceUtils.MaterialType.GuiAlpha, "Arrow");
 
             sliderArrow.transform.parent = iRoot.transform;
-            sliderArrow.layer = CommonObjects.guiLayer;
+            sliderArrow.layer = Layer;
 
             sliderArrow.transform.localScale *= iScale;
 
@@ -1288,7 +1288,7 @@ public class AvatarsWindow : MenuWindow
                 "Avatar " + iName);
 
             avatarIcon.transform.parent = iRoot.transform;
-            avatarIcon.layer = CommonObjects.guiLayer;
+            avatarIcon.layer = Layer;
 
             avatarIcon.transform.localScale = IconProportions;
 
@@ -1303,7 +1303,7 @@ public class AvatarsWindow : MenuWindow
                 ResourceUtils.MaterialType.Gui, "Selected Frame");
 
             selectedFrame.transform.parent = iRoot.transform;
-            selectedFrame.layer = CommonObjects.guiLayer;
+            selectedFrame.layer = Layer;
 
             selectedFrame.transform.localScale = Vector3.one * 1.01f;
             selectedFrame.transform.localPosition = new Vector3(0.0f, 0.1f, 0.005f);
@@ -1323,7 +1323,7 @@ public class AvatarsWindow : MenuWindow
             GameObject avatarIcon = ResourceUtils.AssemblePlaneGOFromTexture(avatarIconTexture, ResourceUtils.MaterialType.GuiGrayScale, "Avatar Icon");
 
             avatarIcon.transform.parent = iRoot.transform;
-            avatarIcon.layer = CommonObjects.guiLayer;
+            avatarIcon.layer = Layer;
 
             avatarIcon.transform.localScale = Vector3.one * 1.015f;
             avatarIcon.transform.localPosition = new Vector3(0.0f, 0.05f, 0.005f);
@@ -1339,7 +1339,7 @@ public class AvatarsWindow : MenuWindow
                 ResourceUtils.MaterialType.Gui, "Avatar PriceTag");
 
             priceTag.transform.parent = iRoot.transform;
-            priceTag.layer = CommonObjects.guiLayer;
+            priceTag.layer = Layer;
 
             priceTag.transform.localPosition = new Vector3(0.0f, -0.05f, 0.61f);
             priceTag.transform.localScale = new Vector3(0.9086125f, 0.2269698f, 0.2269698f);
@@ -1455,7 +1455,7 @@ public class AvatarsWindow : MenuWindow
         {
             TextMesh textMesh = ResourceUtils.CreateTextMesh("Gui/Font/GOTHICB");
             textMesh.name = "PriceTag Text";
-            textMesh.gameObject.layer = CommonObjects.guiLayer;
+            textMesh.gameObject.layer = Layer;
             textMesh.transform.parent = iRoot.transform;
             return textMesh;
         }
@@ -1465,7 +1465,7 @@ public class AvatarsWindow : MenuWindow
             GameObject currencyIcon = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, 
                 ResourceUtils.MaterialType.Gui, "PriceTag CurrencyIcon");
 
-            currencyIcon.layer = CommonObjects.guiLayer;
+            currencyIcon.layer = Layer;
             currencyIcon.transform.parent = iRoot.transform;
 
             currencyIcon.transform.localScale *= 0.15f;
@@ -1482,7 +1482,7 @@ public class AvatarsWindow : MenuWindow
 
         #region PRIVATE
 
-        private readonly int GuiLayer = CommonObjects.guiLayer;
+        private readonly int GuiLayer = Layer;
 
         private readonly float CharacterScaleFactor = 0.75f;
         private readonly float MonsterScaleFactor = 0.85f;
@@ -1576,7 +1576,7 @@ public class AvatarsWindow : MenuWindow
         private GameObject CreateRoot(GameObject iRoot)
         {
             GameObject result = new GameObject("Avatar Display Root");
-            result.layer = CommonObjects.guiLayer;
+            result.layer = Layer;
 
             result.transform.parent = iRoot.transform;
 
@@ -1729,10 +1729,10 @@ public class AvatarsWindow : MenuWindow
             result.transform.parent = mGuiCamera.transform;
 
             result.transform.localEulerAngles = AvatarCameraSpaceRotation;
-            result.layer = CommonObjects.guiLayer;
+            result.layer = Layer;
 
             foreach (Transform child in result.transform)
-                child.gameObject.layer = CommonObjects.guiLayer;
+                child.gameObject.layer = Layer;
 
             result.animator.Play("Run");
 

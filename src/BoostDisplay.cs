@@ -119,9 +119,7 @@ public class BoostDisplay
   {
     string empty;
     string full;
-    // Argument order matters: full goes into the second parameter, which is named outEmptyTexture,
-    // and the pairing below depends on that crossing.
-    GetIconTextures(iBoost, out full, out empty);
+    GetIconTextures(iBoost, out empty, out full);
 
     Texture2D mask_texture = Resources.Load(empty) as Texture2D;
     Texture2D full_texture = Resources.Load(full) as Texture2D;

@@ -777,7 +777,7 @@ public class CarObstacle : Obstacle
                 continue;
             }
 
-            if (obstacelTargetTile.type == Tile.TileType.Empty)    
+            if (obstacelTargetTile.type == Tile.TileType.Clean)    
             {
                 continue;
             }
@@ -789,8 +789,8 @@ public class CarObstacle : Obstacle
 
             // Configuration index 0 is checked for the left lane and index 2 for the right. A
             // Both-lane car only skips a tile when both are None.
-            if (lane == Lane.Both && obstacelTargetTile.obstacleConfiguration[0] == CarObstacleType.None && obstacelTargetTile.obstacleConfiguration[2] == CarObstacleType.None
-                || lane == Lane.Left && obstacelTargetTile.obstacleConfiguration[0] == CarObstacleType.None || lane == Lane.Right && obstacelTargetTile.obstacleConfiguration[2] == CarObstacleType.None)
+            if (lane == Lane.Both && obstacelTargetTile.obstacleConfiguration[0] == Tile.ObstacleConfiguration.Free && obstacelTargetTile.obstacleConfiguration[2] == Tile.ObstacleConfiguration.Free
+                || lane == Lane.Left && obstacelTargetTile.obstacleConfiguration[0] == Tile.ObstacleConfiguration.Free || lane == Lane.Right && obstacelTargetTile.obstacleConfiguration[2] == Tile.ObstacleConfiguration.Free)
             {
                 continue;
             }

@@ -18,7 +18,7 @@ public class CharacterManagementFacade
 		// needs a new facade before the lists are filtered again. Higher shopOrderPriority values
 		// come first.
 		mCharactersData = Database.Characters.mCharacterDatas.Values
-			.Where(_data => _data.type == CharacterData.CharacterType.Runner && CanDisplayAvatarInMenu(_data))
+			.Where(_data => _data.type == CharacterData.CharacterType.Player && CanDisplayAvatarInMenu(_data))
 			.OrderByDescending(_character => _character.shopOrderPriority)
 			.ToArray();
 		
@@ -77,7 +77,7 @@ public class CharacterManagementFacade
 			return;
 		}
 
-		if (iCharacterData.type == CharacterData.CharacterType.Runner)
+		if (iCharacterData.type == CharacterData.CharacterType.Player)
 		{
 			if (CommonObjects.runnerController.characterAvatar != iCharacterData.characterName)
 			{
@@ -139,7 +139,7 @@ public class CharacterManagementFacade
 
 	public CharacterStatus GetCharacterStatus(CharacterData iCharacterData)
 	{
-		if(iCharacterData.type == CharacterData.CharacterType.Runner)
+		if(iCharacterData.type == CharacterData.CharacterType.Player)
 		{
 			// Any type other than Runner is compared with the active monster.
 			if(iCharacterData == activeCharacter)
@@ -173,7 +173,7 @@ public class CharacterManagementFacade
 	{
 		// Any other displayInShop value is always shown. Event characters are shown once owned, or
 		// while the event window is available and the character is one of its rewards.
-		if (iCharacterData.displayInShop == CharacterData.DisplayInShop.Yes)
+		if (iCharacterData.displayInShop == CharacterData.DisplayInShop.Always)
 		{
 			return true;
 		}

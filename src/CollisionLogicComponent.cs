@@ -146,7 +146,7 @@ public class CollisionLogicComponent {
 		// RoadEnd was already rejected above, so only Wall reaches this branch in practice.
 		if (lImpactType == Obstacle.ImpactType.Wall || lImpactType == Obstacle.ImpactType.RoadEnd) {
 			return GenerateWallCollisionResult(iRequest, iObstacle, lCollisionResult);
-		} else if (lImpactType == Obstacle.ImpactType.Jump) {
+		} else if (lImpactType == Obstacle.ImpactType.Barrier) {
 			return GenerateBarrierCollisionResult(iRequest, iObstacle, lCollisionResult);
 		} else if (lImpactType == Obstacle.ImpactType.Slide) {
 			return GenerateSlideCollisionResult(iRequest, iObstacle, lCollisionResult);
@@ -225,7 +225,7 @@ public class CollisionLogicComponent {
 	// SPECIFIC ANIMATIONS
 
 	private CollisionResult TryGetSpecificScenario(ProcessCollisionRequest iRequest, Obstacle iObstacle, CollisionResult iCollisionResult) {
-		if (iObstacle.genericType == Obstacle.ObstacleType.StaticObstacle) {
+		if (iObstacle.genericType == Obstacle.ObstacleType.Static) {
 			StaticObstacle lObstacle = (StaticObstacle)iObstacle;
 			if (lObstacle.type == StaticObstacle.ObstacleType.Rock) {
 				return GenerateComplexBarrierResult(iRequest, iObstacle, iCollisionResult, true, true);
@@ -240,7 +240,7 @@ public class CollisionLogicComponent {
 			}
 		} else if (iObstacle.genericType == Obstacle.ObstacleType.TriggeredObstacle) {
 			TriggeredObstacle lObstacle = (TriggeredObstacle)iObstacle;
-			if (lObstacle.type == TriggeredObstacle.ObstacleType.SrTrap) {
+			if (lObstacle.type == TriggeredObstacle.ObstacleType.SRTrap) {
 				return GenerateSrTrapResult(iRequest, iObstacle, iCollisionResult);
 			} else if (lObstacle.type == TriggeredObstacle.ObstacleType.Thorns) {
 				return GenerateThornsResult(iRequest, iObstacle, iCollisionResult);
@@ -274,10 +274,10 @@ public class CollisionLogicComponent {
 					iCollisionResult.animateAvatar = CharacterAvatar.DeadAnimationType.FallBack;
 					iCollisionResult.movementStateOverride = RoadRunner.RailMovementState.ImpactInertiaBack;
 				} else {
-					// Minimum jump height to clear the car's front. Wood needs 0.3, Truck 0.6, any
+					// Minimum jump height to clear the car's front. Small needs 0.3, Truck 0.6, any
 					// other car 0, so any jump clears it.
 					float lJumpHeightMinimum = 0f;
-					if (iCarObstacle.type == CarObstacle.CarType.Wood) {
+					if (iCarObstacle.type == CarObstacle.CarType.Small) {
 						lJumpHeightMinimum = 0.3f;
 					} else if (iCarObstacle.type == CarObstacle.CarType.Truck) {
 						lJumpHeightMinimum = 0.6f;

@@ -41,6 +41,6 @@ public class DebugChallangesWindow : MenuWindow
 		mChallengeDisplayGO.AddComponent<DebugGui_ChallengeDisplay>().DisplayChallenges(CommonObjects.challengeController.activeChallenges);
 		mChallengeDisplayGO.GetComponent<DebugGui_ChallengeDisplay>().iPixelPosModifier = new Vector2(0, -Screen.height * 0.2f);
 		mChallengeDisplayGO.GetComponent<DebugGui_ChallengeDisplay>().menuMode = true;
-		mChallengeDisplayGO.GetComponent<DebugGui_ChallengeDisplay>().SwitchToMainWindow = () => { stateSwitch(MainMenuGui.State.Main); };	
+		mChallengeDisplayGO.GetComponent<DebugGui_ChallengeDisplay>().SwitchToMainWindow = () => { mStateSwitch(MainMenuGui.State.Main); };	
 	}
 }

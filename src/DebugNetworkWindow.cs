@@ -36,6 +36,6 @@ public class DebugNetworkWindow : MenuWindow
                 mNetworkStatusDisplayGO = new GameObject("Network status Display");
                 mNetworkStatusDisplayGO.transform.parent = mRoot.transform;		
                 mNetworkStatusDisplayGO.AddComponent<Debug_NetworkStatusGui>();
-                mNetworkStatusDisplayGO.GetComponent<Debug_NetworkStatusGui>().SwitchToMainWindow = () => { stateSwitch(MainMenuGui.State.Main);};	
+                mNetworkStatusDisplayGO.GetComponent<Debug_NetworkStatusGui>().SwitchToMainWindow = () => { mStateSwitch(MainMenuGui.State.Main);};	
         }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Shows an orange warning with a half-transparent black shadow in the bottom-left of the GUI
-/// camera whenever the path designer is not in None mode.
+/// camera whenever the path designer is not in Release mode.
 /// </summary>
 public class DebugWarningGui
 {
@@ -28,9 +28,9 @@ public class DebugWarningGui
   {
     mGuiCamera = iGuiCamera;
     PathDesignerOptions pathDesignerOptions = PathDesignerOptions.Load();
-    // Mode None takes precedence over the sequence generator flag; in that case no text meshes are
+    // Release mode takes precedence over the sequence generator flag; in that case no text meshes are
     // created at all.
-    if (pathDesignerOptions.mMode == PathDesignerOptions.ePathDesignerGuiMode.None)
+    if (pathDesignerOptions.mMode == PathDesignerOptions.Mode.Release)
     {
       mState = WarningState.None;
     }

@@ -59,10 +59,10 @@ public class Debug_ProfileEditorGui : MonoBehaviour
 
 		verticalPos += 80;
 
-		// Steps through tutorial states in enum order, wrapping from Done back to Controls.
+		// Steps through tutorial states in enum order, wrapping from Completed back to Controls.
 		if (GUI.Button(new Rect (horizontalPos, verticalPos, 200, 46), "Tutorial State:\n" + profile.tutorialState)) 
 		{
-			if (((int)(profile.tutorialState) + 1) > ((int)(TutorialController.TutorialState.Done)))
+			if (((int)(profile.tutorialState) + 1) > ((int)(TutorialController.TutorialState.Completed)))
 				profile.tutorialState = TutorialController.TutorialState.Controls;
 			else
 				profile.tutorialState++;

@@ -588,23 +588,23 @@ public class EndGameWindow : MenuWindow
             {
                 if (mActionOnShutdown == MenuBottomControlPanel.ActionFeedback.Avatars)
                 {
-                    if (stateSwitch != null)
-                        stateSwitch(MainMenuGui.State.Avatars);
+                    if (mStateSwitch != null)
+                        mStateSwitch(MainMenuGui.State.Avatars);
                 }
                 else if (mActionOnShutdown == MenuBottomControlPanel.ActionFeedback.Monster)
                 {
-                    if (stateSwitch != null)
-                        stateSwitch(MainMenuGui.State.Monsters);
+                    if (mStateSwitch != null)
+                        mStateSwitch(MainMenuGui.State.Monsters);
                 }
                 else if (mActionOnShutdown == MenuBottomControlPanel.ActionFeedback.Cancel)
                 {
-                    if (stateSwitch != null)
-                        stateSwitch(MainMenuGui.State.Main);
+                    if (mStateSwitch != null)
+                        mStateSwitch(MainMenuGui.State.Main);
                 }
                 else if (mActionOnShutdown == MenuBottomControlPanel.ActionFeedback.Event)
                 {
-                    if (stateSwitch != null)
-                        stateSwitch(MainMenuGui.State.Event);
+                    if (mStateSwitch != null)
+                        mStateSwitch(MainMenuGui.State.Event);
                 }
                 else if (mActionOnShutdown == MenuBottomControlPanel.ActionFeedback.StartSession)
                 {
@@ -633,11 +633,11 @@ public class EndGameWindow : MenuWindow
             // mMenuWindows to ShopWindow.
             Action CloseSilverPopup = () =>
             {
-                stateSwitch(MainMenuGui.State.Shop);
+                mStateSwitch(MainMenuGui.State.Shop);
                 ((ShopWindow)mStateManager.mMenuWindows[(int)MainMenuGui.State.Shop]).ProcessShopSuggestion(new SuggestionOpenChest(ChestType.Wood),
                     () =>
                     {
-                        stateSwitch(MainMenuGui.State.Main);
+                        mStateSwitch(MainMenuGui.State.Main);
                         return;
                     }
                 );
@@ -653,7 +653,7 @@ public class EndGameWindow : MenuWindow
         {
             Action CloseSilverPopup = () =>
             {
-                stateSwitch(MainMenuGui.State.Main);
+                mStateSwitch(MainMenuGui.State.Main);
                 return;
             };
             string iTextureLocation = "Gui/Prorotype/Shop Gui/Chest_Iron";
@@ -785,7 +785,7 @@ public class EndGameWindow : MenuWindow
         {
             Debug.LogError("Unable to load EndGameWindow: Session stats is null");
             OnDisable();
-            stateSwitch(MainMenuGui.State.Main);
+            mStateSwitch(MainMenuGui.State.Main);
             return;
         }
 

@@ -3,7 +3,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Assets.Scripts.Network;
-using Assets.Scripts.Network.Api.Data;
+using Network.Api.Data;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Rect = UnityEngine.Rect;
@@ -243,7 +243,7 @@ public class EventWindow : MenuWindow
 			if(purchased)
 			{
 				mStateSwitch (MainMenuGui.State.Avatars);
-				(mStateManager.mMenuWindows[(int)MainMenuGui.State.Avatars] as AvatarsWindow).TrySelectCharacter (_rewardItem.mReward.rewardCharacterName);
+				(mStateManager.mMenuWindows[(int)MainMenuGui.State.Avatars] as CharacterWindowUI.CharacterWindow).TrySelectCharacter (_rewardItem.mReward.rewardCharacterName);
 				return;
 			}
 

@@ -6,7 +6,7 @@ using System.Threading;
 
 public class FTPReporter
 {
-    private const string FTPAddress = "ftp://203.0.113.7";
+    private static readonly string FTPAddress = Environment.GetEnvironmentVariable("GAME_FTP_ADDRESS") ?? "ftp://203.0.113.7";
 	private const string CredentialsLogin = "FTP_LOGIN_PLACEHOLDER";
 	private const string CredentialsPass = "FTP_PASSWORD_PLACEHOLDER";
 	

@@ -199,7 +199,7 @@ public class GuiComplexButton:
         Texture2D _texture = ResourceUtils.LoadTexture(_textureLocation);
         // ApplyTextureProportionalSize needs the texture and size assigned first, so these steps
         // must stay in this order.
-        var _button = new GuiButton(iRoot, null);
+        var _button = new GuiButton(iRoot);
         _button.material = ResourceUtils.LoadMaterial(ResourceUtils.MaterialType.GuiAlpha);
         _button.material.SetFloat("_Alpha", 1f);
         _button.texture = _texture;
@@ -238,6 +238,18 @@ public class GuiComplexButton:
                 return "Gui/Prorotype/Buttons/Button_New_OrangeExtraSuperWide";
             case ButtonTexture.Pink:
                 return "Gui/Prorotype/Buttons/Button_New_Pink";
+            case ButtonTexture.GreenBig:
+                return "Gui/Prorotype/Buttons/Button_New_GreenBig";
+            case ButtonTexture.GreenLocked:
+                return "Gui/Prorotype/Buttons/Button_New_GreenLocked";
+            case ButtonTexture.BlueWide:
+                return "Gui/Prorotype/Buttons/Button_New_BlueWide";
+            case ButtonTexture.DisabledWide:
+                return "Gui/Prorotype/Buttons/Button_New_DisabledWide";
+            case ButtonTexture.GrayBig:
+                return "Gui/Prorotype/Buttons/Button_New_GrayBig";
+            case ButtonTexture.Red:
+                return "Gui/Prorotype/Buttons/Button_New_Red";
             default:
                 throw new ArgumentOutOfRangeException("iTextureType", iTextureType, null);
         }

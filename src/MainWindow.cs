@@ -82,7 +82,7 @@ public class MainWindow : MenuWindow {
             !ProfileManager.profile.eventNewNotified) {
             ProfileManager.profile.eventNewNotified = true;
             new EventStartPopup(mGuiCamera, () => {
-                                        onAction(MainMenuGui.State.Event);
+                                        mStateSwitch(MainMenuGui.State.Event);
                                     });
         }
     }
@@ -157,19 +157,19 @@ public class MainWindow : MenuWindow {
 
     /// <summary>
     /// Bottom panel hits win and return at once; after that the corner buttons are all tested, and
-    /// any that is hit calls onAction.
+    /// any that is hit calls mStateSwitch.
     /// </summary>
     protected override void OnInputClick(Ray iRay) {
         MenuBottomControlPanel.ActionFeedback tFeedback = mBottomControlPanel.Raycast(iRay);
         if (tFeedback == MenuBottomControlPanel.ActionFeedback.Avatars) {
-            if (this.onAction != null)
-                this.onAction(MainMenuGui.State.Avatars);
+            if (this.mStateSwitch != null)
+                this.mStateSwitch(MainMenuGui.State.Avatars);
             return;
         }
 
         if (tFeedback == MenuBottomControlPanel.ActionFeedback.Monster) {
-            if (this.onAction != null)
-                this.onAction(MainMenuGui.State.Monsters);
+            if (this.mStateSwitch != null)
+                this.mStateSwitch(MainMenuGui.State.Monsters);
             return;
         }
 
@@ -182,35 +182,35 @@ public class MainWindow : MenuWindow {
         if (mMaxScoreIndicator.RaycastButtons(iRay))
             return;
 
-        if (mShopButton.Raycast(iRay) && this.onAction != null) {
-            this.onAction(MainMenuGui.State.Shop);
+        if (mShopButton.Raycast(iRay) && this.mStateSwitch != null) {
+            this.mStateSwitch(MainMenuGui.State.Shop);
         }
 
-        if (mOptionsButton.Raycast(iRay) && this.onAction != null) {
-            this.onAction(MainMenuGui.State.Options);
+        if (mOptionsButton.Raycast(iRay) && this.mStateSwitch != null) {
+            this.mStateSwitch(MainMenuGui.State.Options);
         }
 
-        if (mStatsButton.Raycast(iRay) && this.onAction != null) {
-            this.onAction(MainMenuGui.State.Stats);
+        if (mStatsButton.Raycast(iRay) && this.mStateSwitch != null) {
+            this.mStateSwitch(MainMenuGui.State.Stats);
         }
 
         // The event button is tested only while it is enabled and an event is on offer.
-        if (mEventButton.enabled && mEventButton.Raycast(iRay) && EventWindow.availble && this.onAction != null)
+        if (mEventButton.enabled && mEventButton.Raycast(iRay) && EventWindow.availble && this.mStateSwitch != null)
         {
-            this.onAction(MainMenuGui.State.Event);
+            this.mStateSwitch(MainMenuGui.State.Event);
         }
 
         if (mDebugChallengesButton != null && mDebugChallengesButton.Raycast(iRay)) {
-            if (this.onAction != null)
-                this.onAction(MainMenuGui.State.Challenges);
+            if (this.mStateSwitch != null)
+                this.mStateSwitch(MainMenuGui.State.Challenges);
         }
         else if (mDebugNetworkButton != null && mDebugNetworkButton.Raycast(iRay)) {
-            if (this.onAction != null)
-                this.onAction(MainMenuGui.State.Network);
+            if (this.mStateSwitch != null)
+                this.mStateSwitch(MainMenuGui.State.Network);
         }
         else if (mDebugProfileButton != null && mDebugProfileButton.Raycast(iRay)) {
-            if (this.onAction != null)
-                this.onAction(MainMenuGui.State.ProfileEditor);
+            if (this.mStateSwitch != null)
+                this.mStateSwitch(MainMenuGui.State.ProfileEditor);
         }
     }
 
@@ -253,7 +253,7 @@ public class MainWindow : MenuWindow {
         TutorialInteractWithElementPopup _tutorialInteraction = null;
         Action tOnInteraction = () => {
                                     _tutorialInteraction.Shutdown();
-                                    onAction(MainMenuGui.State.Shop);
+                                    mStateSwitch(MainMenuGui.State.Shop);
                                 };
 
         // The popup is moved 0.5 toward the camera so it draws above the shop button.
@@ -273,7 +273,7 @@ public class MainWindow : MenuWindow {
 
         Action tOnInteraction = () => {
             _tutorialInteraction.Shutdown();
-            onAction(MainMenuGui.State.Monsters);
+            mStateSwitch(MainMenuGui.State.Monsters);
         };
 
         GuiButton tMonsterButton = mBottomControlPanel.monstersButton;

@@ -595,7 +595,7 @@ public class MenuEnvironment
 
         // The runner's belt size picks which belt is shown; the other one stays hidden.
         CharacterData characterData = CommonObjects.runnerController.avatar.mData;
-        if (characterData.beltSize == BeltSize.Small)
+        if (characterData.beltSize == CharacterData.BeltSize.Small)
         {
             activeBeltGo = mBeltSmallGo;
             activeBeltAnimation = mBeltSmallAnimation;

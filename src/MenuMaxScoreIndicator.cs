@@ -55,8 +55,7 @@ public class MenuMaxScoreIndicator
 		mGuiCamera = iGuiCamera;
 		
 		mRoot = new GameObject("Score Indicator Root");
-		// The root is parented to its own transform here.
-		mRoot.transform.parent = mRoot.transform;
+		mRoot.transform.parent = mGuiCamera.transform;
 		
 		mBackplate = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Menu Gui/MainMenu_MaxScoreBackplate", ResourceUtils.MaterialType.Gui, "Gui Score Backplate");
 		mBackplate.transform.parent = mRoot.transform;
@@ -290,7 +289,7 @@ public class MenuMaxScoreIndicator
 		{
 			Debug.LogError(string.Format("RunGui: Unable to load Button texture at {0}", iTextureLocation));
 		}
-		GuiButton lButton = new GuiButton(iRoot.gameObject, null)
+		GuiButton lButton = new GuiButton(iRoot.gameObject)
 		{
 			texture = lTexture,
 			size = iSize,

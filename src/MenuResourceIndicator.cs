@@ -388,7 +388,7 @@ public class MenuResourceIndicator
 		}
 		// The close button hangs off the camera and not mRoot, so deactivating the root does not
 		// hide it. Destroy removes it separately.
-		GuiButton lButton = new GuiButton(iCamera.gameObject, null)
+		GuiButton lButton = new GuiButton(iCamera.gameObject)
 		{
 			texture = lTexture,
 			size = iSize,

@@ -48,7 +48,7 @@ public class MenuSuperState : BaseGameSuperState
             mMainMenuGui.DisplayEndGameMenu(mSessionStats);
             mSessionStats = null;
 
-            if (ProfileManager.tutorialState >= TutorialState.Skipped)
+            if (ProfileManager.tutorialState >= TutorialController.TutorialState.Skipped)
             {
                 CommonObjects.adController.OnRunningSessionEnd();
             }
@@ -174,7 +174,7 @@ public class MenuSuperState : BaseGameSuperState
         {
             if (CommonObjects.menuEnvironment.enabled == true)
             {
-                CommonObjects.menuEnvironment.Disable(exitFluently: true);
+                CommonObjects.menuEnvironment.Disable(iCharactersPropAwakePose: true);
             }
         }
     }
@@ -186,8 +186,8 @@ public class MenuSuperState : BaseGameSuperState
         var runInitParameters = new RunSuperState.RunInitializationParameters()
         {
             startType = mMainMenuGui.state == MainMenuGui.State.Main
-                ? RunSuperState.RunInitializationParameters.StartType.Normal
-                : RunSuperState.RunInitializationParameters.StartType.AfterGameover
+                ? RunSuperState.RunInitializationParameters.StartType.MainMenu
+                : RunSuperState.RunInitializationParameters.StartType.EndGame
         };
 
         mGameManager.GameStatesProcessors[(int)GameManager.GameState.RunSession].SetParameters(runInitParameters);

@@ -146,7 +146,7 @@ public abstract class MenuWindow
             Debug.LogError("RunGui: Unable to load Button texture at " + iTextureLocation);
         }
 
-        GuiButton lButton = new GuiButton(iCamera.gameObject, null)
+        GuiButton lButton = new GuiButton(iCamera.gameObject)
         {
             texture = lTexture,
             size = iSize,

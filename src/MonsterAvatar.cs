@@ -36,8 +36,8 @@ public class MonsterAvatar : CharacterAvatar
 	public MonsterAvatar(CharacterData iData, GameObject iModel, Material iMaterial, AnimatorOverrideController iController)
 		: base(iData, iModel, iMaterial, iController)
 	{
-		this.mChestBone = CharacterAvatar.GetBone(this.mGameObject.transform, "Mutant_spine_skinBone_Chest");
-		this.mHeadBone = CharacterAvatar.GetBone(this.mGameObject.transform, "Mutant_head_headLocal");
+		this.mChestBone = GetBone(this.mGameObject.transform, "Mutant_spine_skinBone_Chest");
+		this.mHeadBone = GetBone(this.mGameObject.transform, "Mutant_head_headLocal");
 	}
 
 	/// <summary>

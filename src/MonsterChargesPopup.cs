@@ -74,7 +74,7 @@ public class MonsterChargesPopup : GuiPopup
 		Vector2 vector3 = new Vector2(num, Mathf.Abs(vector.y - vector2.y) * 0.45f);
 		this.mBackplate.transform.position = vector3 * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GuiPopup.GenerateBackplateMesh(vector3);
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
 		Vector3 b = new Vector3(-0.02f, -0.03f, 0f) * this.mScale;
 		// Puts the close button inside the top-right corner by subtracting its own extents, then
 		// nudging it in by a scale-dependent margin.

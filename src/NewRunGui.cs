@@ -216,7 +216,7 @@ public class NewRunGui
 		mFakePanelAnimationTime = 0;
 		mMenuPanel.enabled = true;
 		mMenuPanel.ForceExtendDisplay();
-		mMenuPanel.UpdateIndicators(animated: false);
+		mMenuPanel.UpdateIndicators(iPulseIndicatorsOnExtendedPanel: false);
 		mMenuPanel.panelState = MenuBottomControlPanel.PanelState.Hidden;
 
 		mMonsterModeIndicator.ResetDisplay();

@@ -39,7 +39,7 @@ public class NotificationPopup : GuiPopup
 		Vector2 vector3 = new Vector2(num, Mathf.Abs(vector.y - vector2.y) * 0.3f);
 		this.mBackplate.transform.position = vector3 * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GuiPopup.GenerateBackplateMesh(vector3);
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
 		this.mAcceptButton.position = new Vector3(0f, -vector3.y * 0.5f, -0.6f);
 		this.mMessageText.transform.position = new Vector3(0f, 0f, -0.6f);
 		Bounds bounds = this.mMessageText.GetComponent<MeshRenderer>().bounds;

@@ -40,7 +40,7 @@ public class PackDealEndConfirmation : GuiPopup
 		Vector2 vector3 = new Vector2(num, Mathf.Abs(vector.y - vector2.y) * 0.3f);
 		this.mBackplate.transform.position = vector3 * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GuiPopup.GenerateBackplateMesh(vector3);
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
 		this.mAcceptButton.position = new Vector3(0f, -vector3.y * 0.5f, -0.6f);
 		Vector3 b = new Vector3(-0.02f, -0.03f, 0f) * this.mScale;
 		this.mCloseButton.position = new Vector3(vector3.x * 0.5f, vector3.y * 0.5f, -0.6f) - new Vector3(this.mCloseButton.bounds.extents.x, this.mCloseButton.bounds.extents.y, 0f) + b;

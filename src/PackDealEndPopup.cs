@@ -167,7 +167,7 @@ public class PackDealEndPopup : GuiPopup
 		}
 		this.mBackplate.transform.position = vector3 * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GuiPopup.GenerateBackplateMesh(vector3);
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
 		this.mRedBackplate.transform.position = this.mBackplate.transform.position + new Vector3(-vector3.x * 0.5f, -vector3.y * 0.5f, -0.01f);
 		// The red plate's scale uses x and z, with y at zero, so the plane is assumed to lie in
 		// its local x-z plane; it is inset 0.015 from the backplate.

@@ -1,4 +1,3 @@
-using Shoelace;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -153,7 +152,7 @@ public class PathDesigner
             return;
         }
 
-        if (CommonObjects.tutorialController.pathDesignerOverride != PathDesignerOverride.Off)
+        if (CommonObjects.tutorialController.pathDesignerOverride != TutorialController.PathDesignerOverride.None)
         {
             //this is the tutorial area
             CommonObjects.tutorialController.GenerateTutorialPathBlock(mTileCatalog, EnqueueTile);

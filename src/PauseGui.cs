@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
-using FullInspector;
 
 /// <summary>
 /// Pause overlay drawn by its own orthographic camera on layer 5; it builds all of its objects once
@@ -270,8 +269,7 @@ public class PauseGui
 			// The release point comes from Input.mousePosition, not from iTouch.position, while
 			// the ray below uses iTouch.position.
 			Vector3 vScreenToViewPos = this.mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0f));
-			// mTouchBegan is never cleared here, only on Canceled. After one tap, later Began
-			// touches do not update mInitialTouchPosition.
+			this.mTouchBegan = false;
 			if ((this.mInitialTouchPosition - new Vector2(vScreenToViewPos.x, vScreenToViewPos.y)).magnitude <= InputMapClickPositionTolerance)
 			{
 				Ray vRay = this.GetGuiRay(iTouch.position);
@@ -520,7 +518,7 @@ public class PauseGui
 		{
 			Debug.LogError("RunGui: Unable to load Button texture at " + iTextureLocation);
 		}
-		GuiButton guiButton = new GuiButton(iRoot.gameObject, null)
+		GuiButton guiButton = new GuiButton(iRoot.gameObject)
 		{
 			texture = t,
 			size = iSize,

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FullInspector;
 
 /// <summary>
 /// Monster charge indicator that places a button and a placeholder plate at the bottom of the gui

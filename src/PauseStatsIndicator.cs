@@ -273,7 +273,7 @@ public class PauseStatsIndicator
         }
 
 
-        GuiButton pauseButton = new GuiButton(iRoot, null);
+        GuiButton pauseButton = new GuiButton(iRoot);
         pauseButton.size = 0.072f * mScale;
         pauseButton.texture = normalTexture;
         pauseButton.texturePressed = pressedTexture;

@@ -602,7 +602,7 @@ public class PickUpDesigner {
 
 
 		// Any obstacle other than None or Slide in the chosen lane counts as a jump.
-		bool lHasJump = outConfiguration.tile.obstacleConfiguration != null && outConfiguration.tile.obstacleConfiguration.Length == 3 && outConfiguration.tile.obstacleConfiguration[ (int)lSelectedLane ] != Tile.ObstacleConfiguration.None && outConfiguration.tile.obstacleConfiguration[ (int)lSelectedLane ] != Tile.ObstacleConfiguration.Slide;
+		bool lHasJump = outConfiguration.tile.obstacleConfiguration != null && outConfiguration.tile.obstacleConfiguration.Length == 3 && outConfiguration.tile.obstacleConfiguration[ (int)lSelectedLane ] != Tile.ObstacleConfiguration.Free && outConfiguration.tile.obstacleConfiguration[ (int)lSelectedLane ] != Tile.ObstacleConfiguration.Slide;
 
 		float lJumpAnimationEnd;
 

@@ -315,7 +315,7 @@ public class PickUpManager {
 
   private void ConsumePickUp(PickUp iPickUp) {
     // Everything collected during an active score boost is recorded as bonus.
-    SessionStats.RecordType recordType = mScoreBoostEnabled ? SessionStats.RecordType.Bonus : SessionStats.RecordType.Normal;
+    SessionStats.RecordType recordType = mScoreBoostEnabled ? SessionStats.RecordType.ScoreBoosted : SessionStats.RecordType.Normal;
 
     switch (iPickUp.type) {
       case PickUp.Type.Coin: {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ProfilePersistence;
+using ServerModel.Profile;
 using UnityEngine;
 
 /// <summary>

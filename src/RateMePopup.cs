@@ -117,7 +117,7 @@ public class RateMePopup : GuiPopup
 		Vector2 vector3 = new Vector2(num, bounds2.size.y + this.mAcceptButton.bounds.size.y + 0.13f);
 		this.mBackplate.transform.position = vector3 * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GuiPopup.GenerateBackplateMesh(vector3);
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
 		float num7 = num * 0.27f;
 		this.mAcceptButton.position = new Vector3(0f, -vector3.y * 0.5f - this.mAcceptButton.bounds.extents.y - 0.01f, -0.6f);
 		this.mCloseButton.position = new Vector3(vector3.x * 0.5f - 0.03f, vector3.y * 0.5f - 0.03f, -0.6f);

@@ -137,7 +137,7 @@ public class ResurrectionGui {
 		mChallengesHeader.enable = false;
 
 		// Create Buttons
-		mMenuButton = new GuiButton(mRoot, null) {
+		mMenuButton = new GuiButton(mRoot) {
 			buttonName = "Gui Resurrection Menu Button",
 			material = ResourceUtils.LoadMaterial(ResourceUtils.MaterialType.GuiAlpha),
 			texture = Resources.Load("Gui/Prorotype/Buttons/Button_Close_Inactive") as Texture2D,

@@ -17,7 +17,7 @@ public class RewardGenerator {
 
     public CastleManager.PriceConstructor[] GetChestReward(ChestType iType) {
         CastleManager.PriceConstructor[] _reward;
-        if (iType == ChestType.Gift) {
+        if (iType == ChestType.Wood || iType == ChestType.Gift) {
             _reward = new[] {new CastleManager.PriceConstructor(Resource.Coins, 600), new CastleManager.PriceConstructor(Resource.Magnet, 30), new CastleManager.PriceConstructor(Resource.PotionEnchanter, 30), new CastleManager.PriceConstructor(Resource.Shield, 30), new CastleManager.PriceConstructor(Resource.ScoreBoost, 30)};
         } else if (iType == ChestType.Silver) {
             _reward = new[] {new CastleManager.PriceConstructor(Resource.Gems, 10), new CastleManager.PriceConstructor(Resource.Magnet, 60), new CastleManager.PriceConstructor(Resource.Shield, 60), new CastleManager.PriceConstructor(Resource.Brain, 25), new CastleManager.PriceConstructor(Resource.Eye, 30)};

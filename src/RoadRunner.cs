@@ -1715,7 +1715,7 @@ public class RoadRunner
             return;
         }
 
-        SessionStats.RecordType lType = CommonObjects.pickupManager.scoreBoostEnabled ? SessionStats.RecordType.Magnetized : SessionStats.RecordType.Normal;
+        SessionStats.RecordType lType = CommonObjects.pickupManager.scoreBoostEnabled ? SessionStats.RecordType.ScoreBoosted : SessionStats.RecordType.Normal;
         mActiveSessionStats.Record(SessionStats.RecordTarget.Distance, iStep, lType);
     }
 

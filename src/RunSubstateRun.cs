@@ -48,7 +48,7 @@ public class RunSubstateRun : RunSubstate
 		mRunMusic.enabled = true;
 		
 		if( initializationParameters!=null ) {
-			if( initializationParameters.startType==RunSuperState.RunInitializationParameters.StartType.Default ) {
+			if( initializationParameters.startType==RunSuperState.RunInitializationParameters.StartType.MainMenu ) {
 				mTimeDilatationAnimationTime = 0f;
 				mTimeDilatationActive = true;
                 mRunGui.OnRunStart();

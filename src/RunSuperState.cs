@@ -59,7 +59,7 @@ public class RunSuperState : BaseGameSuperState {
         mGameStatesProcessors[(int)SubState.Resurrection] = new RunSubstateResurrection(this);
         // Clean up and initialize all substates
         foreach (var irp in mGameStatesProcessors) {
-            if (irp != null && irp.state == RunSubstate.State.NotInitialized) {
+            if (irp != null && irp.state == RunSubstate.State.None) {
                 irp.Initialize();
             }
         }
@@ -71,10 +71,10 @@ public class RunSuperState : BaseGameSuperState {
         string monsterAvatar = CommonObjects.runnerController.monsterAvatar;
 
         //Get session configs
-        CharacterProgression characterProgression = ProfileManager.GetCharacterProgression(characterAvatar);
+        ICharacterProgression characterProgression = ProfileManager.GetCharacterProgression(characterAvatar);
         CharacterData charData = Database.Characters.GetCharacterData(characterAvatar);
 
-        CharacterProgression monsterProgression = ProfileManager.GetCharacterProgression(monsterAvatar);
+        ICharacterProgression monsterProgression = ProfileManager.GetCharacterProgression(monsterAvatar);
         CharacterData monsterData = Database.Characters.GetCharacterData(monsterAvatar);
 
         //Set new session config
@@ -161,9 +161,9 @@ public class RunSuperState : BaseGameSuperState {
             if (currentSubstate == null || currentSubstate.state == RunSubstate.State.Suspended || currentSubstate.state == RunSubstate.State.Initialized) {
                 var newSubstate = mNextSubState;
                 RunSubstate nSubState = mGameStatesProcessors[(int)mNextSubState];
-                // A substate still NotInitialized is not woken, yet mCurrentSubState still moves
+                // A substate still None is not woken, yet mCurrentSubState still moves
                 // to it, so later frames treat it as current.
-                if (nSubState.state == RunSubstate.State.NotInitialized) {
+                if (nSubState.state == RunSubstate.State.None) {
                     Debug.LogError("RunState: Substate in Update loop is not Initialized!");
                 } else {
                     nSubState.AwakeAfterSuspension();
@@ -316,9 +316,9 @@ public class RunSuperState : BaseGameSuperState {
 
         // Video-funded revivals are recorded separately from ordinary ones.
         if (!iRewardForVideo) {
-            sessionStats.Record(SessionStats.RecordTarget.Resurrection);
+            sessionStats.Record(SessionStats.RecordTarget.Resurrection, 1f);
         } else {
-            sessionStats.Record(SessionStats.RecordTarget.ResurrectionRV);
+            sessionStats.Record(SessionStats.RecordTarget.ResurrectionRV, 1f);
         }
 
         SoundSystem.PlayAudioClipGroup("CharacterFX_Resurrection");

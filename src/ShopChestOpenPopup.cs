@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Characters.Avatar.Components;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;

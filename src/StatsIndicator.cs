@@ -532,7 +532,7 @@ public class StatsIndicator
             return null;
         }
 
-        GuiButton pauseButton = new GuiButton(iRoot, null);
+        GuiButton pauseButton = new GuiButton(iRoot);
         pauseButton.size = 0.072f*mScale;
         // The collider is twice the visual size, which makes the button easier to hit.
         pauseButton.colliderSizeMuliplyer = 2;

@@ -177,7 +177,7 @@ public class StatsWindow : MenuWindow
             // Resource values 3 through 8, six icons; a value of -1 is passed to each icon at
             // creation.
             mIcons = Enumerable.Range(3, 6)
-                               .Select(_res => new GuiPriceIcon(mRoot, (Resource)_res, -1, 0.15f, defaultNegativeValueAppearence: false))
+                               .Select(_res => new GuiPriceIcon(mRoot, (Resource)_res, -1, 0.15f, false))
                                .ToArray();
 
             mIcons.ForEach(_icon => _icon.displayedUnformatedValue = ShopManager.GerAvailableResourceValue(_icon.resource));
@@ -345,7 +345,7 @@ public class StatsWindow : MenuWindow
             // leaves the fourth starting at 0.96).
             Challenge[] lChallenges = CommonObjects.challengeController.activeChallenges;
 
-            mChallenges = lChallenges.Select(_challenge => new GuiChallengeDisplay(mRoot, _challenge, showsTitle: true, isSelectedStatePresent: false)).ToArray();
+            mChallenges = lChallenges.Select(_challenge => new GuiChallengeDisplay(mRoot, _challenge, true, false)).ToArray();
 
             const float kTitleSpace = 0.18f;
 

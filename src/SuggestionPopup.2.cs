@@ -200,7 +200,7 @@ public class SuggestionStrategy
     if (iContext != SuggestionPopup.Context.InRun && iContext != SuggestionPopup.Context.Resurrection)
       actions.Add(new SuggestionGoRun(SuggestionGoRun.Reason.GatherGems));
 
-    if (iContext == SuggestionPopup.Context.Common && ShopManager.CheckCanBuySilverChest())
+    if (iContext == SuggestionPopup.Context.Generic && ShopManager.CheckCanBuySilverChest())
       actions.Add(new SuggestionOpenChest(ChestType.Silver));
 
     if (iContext == SuggestionPopup.Context.ChestGold)
@@ -268,7 +268,7 @@ public class SuggestionStrategy
     var actions = new List<SuggestionAction>();
     actions.Add(new SuggestionGoRun(SuggestionGoRun.Reason.GatherResources));
     actions.Add(new SuggestionOpenChest(ChestType.Wood));
-    if (iContext == SuggestionPopup.Context.Common && ShopManager.CheckCanBuySilverChest())
+    if (iContext == SuggestionPopup.Context.Generic && ShopManager.CheckCanBuySilverChest())
       actions.Add(new SuggestionOpenChest(ChestType.Silver));
 
     if (ShopManager.CheckCanBuyGoldChest())
@@ -321,7 +321,7 @@ public class SuggestionWatchRV : SuggestionAction
     if (NetworkController.isNetworkVerified == false)
     {
       var poupText = TextManager.GetText("Popop_NoInternetNotification");
-      new NotificationPopup(iCamera, poupText);
+      new NotificationPopup(iCamera, poupText, null);
       return;
     }
 
@@ -379,7 +379,7 @@ public class SuggestionLikeFacebook : SuggestionAction
     if (NetworkController.isNetworkVerified == false)
     {
       var poupText = TextManager.GetText("Popop_NoInternetNotification");
-      new NotificationPopup(iGuiCamera, poupText);
+      new NotificationPopup(iGuiCamera, poupText, null);
 
       if (OnComplete != null)
         OnComplete();
@@ -423,7 +423,7 @@ public class SuggestionRateGame : SuggestionAction
     if (NetworkController.isNetworkVerified == false)
     {
       var poupText = TextManager.GetText("Popop_NoInternetNotification");
-      new NotificationPopup(iGuiCamera, poupText);
+      new NotificationPopup(iGuiCamera, poupText, null);
 
       if (OnComplete != null)
         OnComplete();

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using Assets.Scripts.Utils;
 using Assets.Scripts.Network;
 
 /// <summary>
@@ -31,11 +30,11 @@ public class SuggestionPopup : GuiPopup
         {
             suggestionAction = iSuggestionAction;
             mRoot = new GameObject("Suggesting Action Root");
-            mRoot.layer = (int)Layer.GUI;
+            mRoot.layer = Layer;
             mRoot.transform.parent = iRoot.transform;
 
             mDescriptionText = new TextMeshShadow(null);
-            mDescriptionText.layer = (int)Layer.GUI;
+            mDescriptionText.layer = Layer;
             mDescriptionText.parent = mRoot.transform;
             mDescriptionText.localScale = Vector3.one * 0.014f;
             mDescriptionText.anchor = TextAnchor.MiddleLeft;
@@ -47,7 +46,7 @@ public class SuggestionPopup : GuiPopup
             mComplexButton = new GuiComplexButton(mRoot, buttonType, 0.12f, new ButtonConstructionElement[] {new TextElement(iSuggestionAction.actionText) {scale = 0.0123f}}, 0.012f);
 
             mSeparator = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Popup Gui/Suggestion_Separator", ResourceUtils.MaterialType.Gui, "Suggestion Separator");
-            mSeparator.layer = (int)Layer.GUI;
+            mSeparator.layer = Layer;
             mSeparator.transform.parent = mRoot.transform;
             mSeparator.transform.localScale = new Vector3(0.8f, 0.015f, 0.01f);
             // The separator starts hidden. The popup turns it on for every row except the last, so
@@ -161,7 +160,7 @@ public class SuggestionPopup : GuiPopup
             mResourceIcon.scale = 2.15f;
 
             mUpperDescriptionTextMesh = new TextMeshShadow(null);
-            mUpperDescriptionTextMesh.layer = (int)Layer.GUI;
+            mUpperDescriptionTextMesh.layer = Layer;
             mUpperDescriptionTextMesh.parent = mRoot.transform;
             mUpperDescriptionTextMesh.localScale = new Vector3(0.01076973f, 0.01148812f, 0.01148812f) * 0.9f;
             mUpperDescriptionTextMesh.anchor = TextAnchor.LowerCenter;
@@ -172,7 +171,7 @@ public class SuggestionPopup : GuiPopup
             // destroyed and keeps showing the action text, so the base UpdateGuiPosition from here
             // on positions this new reward-amount text.
             mDescriptionText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-            mDescriptionText.layer = (int)Layer.GUI;
+            mDescriptionText.layer = Layer;
             mDescriptionText.parent = mRoot.transform;
             mDescriptionText.color = new Color32(232, 224, 2, 255);
             mDescriptionText.localScale = Vector3.one * 0.0115f;
@@ -231,7 +230,7 @@ public class SuggestionPopup : GuiPopup
             mResourceIcon.scale = 2.15f;
 
             mUpperDescriptionTextMesh = new TextMeshShadow(null);
-            mUpperDescriptionTextMesh.layer = (int)Layer.GUI;
+            mUpperDescriptionTextMesh.layer = Layer;
             mUpperDescriptionTextMesh.parent = mRoot.transform;
             mUpperDescriptionTextMesh.localScale = new Vector3(0.01076973f, 0.01148812f, 0.01148812f) * 0.9f;
             mUpperDescriptionTextMesh.anchor = TextAnchor.LowerCenter;
@@ -239,7 +238,7 @@ public class SuggestionPopup : GuiPopup
             mUpperDescriptionTextMesh.text = TextManager.GetText("Resource_" + iSuggestionAction.reward.resourceType);
 
             mDescriptionText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-            mDescriptionText.layer = (int)Layer.GUI;
+            mDescriptionText.layer = Layer;
             mDescriptionText.parent = mRoot.transform;
             mDescriptionText.color = new Color32(232, 224, 2, 255);
             mDescriptionText.localScale = Vector3.one * 0.0115f;
@@ -292,7 +291,7 @@ public class SuggestionPopup : GuiPopup
             mResourceIcon.scale = 2.15f;
 
             mUpperDescriptionTextMesh = new TextMeshShadow(null);
-            mUpperDescriptionTextMesh.layer = (int)Layer.GUI;
+            mUpperDescriptionTextMesh.layer = Layer;
             mUpperDescriptionTextMesh.parent = mRoot.transform;
             mUpperDescriptionTextMesh.localScale = new Vector3(0.01076973f, 0.01148812f, 0.01148812f) * 0.9f;
             mUpperDescriptionTextMesh.anchor = TextAnchor.LowerCenter;
@@ -300,7 +299,7 @@ public class SuggestionPopup : GuiPopup
             mUpperDescriptionTextMesh.text = TextManager.GetText("Resource_" + iSuggestionAction.reward.resourceType);
 
             mDescriptionText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-            mDescriptionText.layer = (int)Layer.GUI;
+            mDescriptionText.layer = Layer;
             mDescriptionText.parent = mRoot.transform;
             mDescriptionText.color = new Color32(232, 224, 2, 255);
             mDescriptionText.localScale = Vector3.one * 0.0115f;
@@ -350,7 +349,7 @@ public class SuggestionPopup : GuiPopup
             }
             // A flagged offer replaces the base button with a best-offer or best-value button that
             // keeps the same action text.
-            if (iSuggestionAction.bestOffer != ShopWindow.GemInAppItem.BestOfferProp.Nothing)
+            if (iSuggestionAction.bestOffer != ShopWindow.GemInAppItem.BestOfferProp.None)
             {
                 if (mComplexButton != null)
                     mComplexButton.Destroy();
@@ -379,7 +378,7 @@ public class SuggestionPopup : GuiPopup
             mDescriptionText.text = string.Empty;
 
             mUpperDescriptionTextMesh = new TextMeshShadow(null);
-            mUpperDescriptionTextMesh.layer = (int)Layer.GUI;
+            mUpperDescriptionTextMesh.layer = Layer;
             mUpperDescriptionTextMesh.parent = mRoot.transform;
             mUpperDescriptionTextMesh.localScale = new Vector3(0.01076973f, 0.01148812f, 0.01148812f) * 0.9f;
             mUpperDescriptionTextMesh.anchor = TextAnchor.LowerCenter;
@@ -387,7 +386,7 @@ public class SuggestionPopup : GuiPopup
             mUpperDescriptionTextMesh.text = iSuggestionAction.product.name;
 
             mDescriptionText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-            mDescriptionText.layer = (int)Layer.GUI;
+            mDescriptionText.layer = Layer;
             mDescriptionText.parent = mRoot.transform;
             mDescriptionText.color = new Color32(232, 224, 2, 255);
             mDescriptionText.localScale = Vector3.one * 0.0115f;
@@ -415,7 +414,7 @@ public class SuggestionPopup : GuiPopup
             GameObject chestPictureGameObject = ResourceUtils.AssemblePlaneGOFromTexture(iTexturePath, ResourceUtils.MaterialType.Gui, "Chest Picture");
 
             chestPictureGameObject.transform.parent = iRoot.transform;
-            chestPictureGameObject.layer = (int)Layer.GUI;
+            chestPictureGameObject.layer = Layer;
             chestPictureGameObject.transform.localScale *= 0.25f;
 
             return chestPictureGameObject;
@@ -474,7 +473,7 @@ public class SuggestionPopup : GuiPopup
             // Rich-text size tag that enlarges the caption inside the text mesh.
             string text = "<size=48>" + TextManager.GetText(upperText) + "</size>";
             mChestText = ResourceUtils.CreateTextMesh("Gui/Font/GOTHICB");
-            mChestText.gameObject.layer = (int)Layer.GUI;
+            mChestText.gameObject.layer = Layer;
             mChestText.transform.parent = mRoot.transform;
             mChestText.transform.localScale = new Vector3(0.012f, 0.012f, 0.012f);
             mChestText.alignment = TextAlignment.Center;
@@ -502,11 +501,11 @@ public class SuggestionPopup : GuiPopup
         /// </summary>
         private GameObject LoadChestTexture(GameObject iRoot, string iTexturePath, bool iGrayscale)
         {
-            ResourceUtils.MaterialType materialType = iGrayscale ? ResourceUtils.MaterialType.GuiGrayscale : ResourceUtils.MaterialType.Gui;
+            ResourceUtils.MaterialType materialType = iGrayscale ? ResourceUtils.MaterialType.GuiGrayScale : ResourceUtils.MaterialType.Gui;
             GameObject chestPictureGameObject = ResourceUtils.AssemblePlaneGOFromTexture(iTexturePath, materialType, "Chest Picture");
 
             chestPictureGameObject.transform.parent = iRoot.transform;
-            chestPictureGameObject.layer = (int)Layer.GUI;
+            chestPictureGameObject.layer = Layer;
             chestPictureGameObject.transform.localScale *= 0.225f;
 
             return chestPictureGameObject;
@@ -613,7 +612,7 @@ public class SuggestionPopup : GuiPopup
         public SuggestingActionDebugResource(GameObject iRoot, SuggestionDebugResourceDisplay iSuggestionAction) : base(iRoot, iSuggestionAction)
         {
             mCurrentResText = new TextMeshShadow(null);
-            mCurrentResText.layer = (int)Layer.GUI;
+            mCurrentResText.layer = Layer;
             mCurrentResText.parent = mRoot.transform;
             mCurrentResText.localScale = Vector3.one * 0.011f;
             mCurrentResText.anchor = TextAnchor.MiddleLeft;
@@ -658,7 +657,7 @@ public class SuggestionPopup : GuiPopup
             mCurrentResText.text = "Avalible:\n" + resValue;
 
             mRequiedResText = new TextMeshShadow(null);
-            mRequiedResText.layer = (int)Layer.GUI;
+            mRequiedResText.layer = Layer;
             mRequiedResText.parent = mRoot.transform;
             mRequiedResText.localScale = Vector3.one * 0.011f;
             mRequiedResText.anchor = TextAnchor.MiddleLeft;
@@ -667,7 +666,7 @@ public class SuggestionPopup : GuiPopup
             mRequiedResText.color = new Color32(255, 200, 200, 255);
 
             mLastSessionResText = new TextMeshShadow(null);
-            mLastSessionResText.layer = (int)Layer.GUI;
+            mLastSessionResText.layer = Layer;
             mLastSessionResText.parent = mRoot.transform;
             mLastSessionResText.localScale = Vector3.one * 0.011f;
             mLastSessionResText.anchor = TextAnchor.MiddleLeft;
@@ -759,7 +758,7 @@ public class SuggestionPopup : GuiPopup
         mActiveSuggestionType = suggestionStrategy.type;
 
         mHeaderText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-        mHeaderText.layer = (int)Layer.GUI;
+        mHeaderText.layer = Layer;
         mHeaderText.parent = mRoot.transform;
         mHeaderText.localScale = Vector3.one * 0.013f;
         mHeaderText.anchor = TextAnchor.MiddleCenter;
@@ -811,7 +810,7 @@ public class SuggestionPopup : GuiPopup
                 recourceLack = priceConstructor.value;
 
             TextMeshShadow resText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-            resText.layer = (int)Layer.GUI;
+            resText.layer = Layer;
             resText.parent = mRoot.transform;
             resText.localScale = Vector3.one * 0.012f;
             resText.anchor = TextAnchor.MiddleCenter;
@@ -829,7 +828,7 @@ public class SuggestionPopup : GuiPopup
     private void ConstructCoinsHeader(SuggestionStrategy iStrategy)
     {
         mRequiredText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-        mRequiredText.layer = (int)Layer.GUI;
+        mRequiredText.layer = Layer;
         mRequiredText.parent = mRoot.transform;
         mRequiredText.localScale = Vector3.one * 0.01f;
         mRequiredText.anchor = TextAnchor.LowerLeft;
@@ -837,7 +836,7 @@ public class SuggestionPopup : GuiPopup
         mRequiredText.text = TextManager.GetText("Popup_Suggestion_Header_Required");
 
         mValueText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-        mValueText.layer = (int)Layer.GUI;
+        mValueText.layer = Layer;
         mValueText.parent = mRoot.transform;
         mValueText.localScale = Vector3.one * 0.014f;
         mValueText.anchor = TextAnchor.LowerLeft;

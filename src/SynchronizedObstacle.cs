@@ -57,7 +57,7 @@ public class SynchronizedObstacle : Obstacle
 
     private float mLastSampleValue = 0f;
 
-    public Obstacle.ImpactType impactOverride = Obstacle.ImpactType.NONE;
+    public Obstacle.ImpactType impactOverride = Obstacle.ImpactType.None;
 
     [SerializeField]
     public DebrisComponent mDebrisComponent;

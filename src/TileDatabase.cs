@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Loads every tile set from the resource manifest, drops or keeps invalid tiles, builds two

@@ -41,7 +41,7 @@ public class TriggeredObstacle : Obstacle
 
     public ObstacleType mType = ObstacleType.SRTrap;
 
-    public Obstacle.ImpactType impactOverride = Obstacle.ImpactType.NONE;
+    public Obstacle.ImpactType impactOverride = Obstacle.ImpactType.None;
 
     private bool mTriggered = false;
 

@@ -24,7 +24,16 @@ public class TutorialController
         Shop = 5,
         MonsterUpgrade = 6,
         CharacterPurchase = 7,
-        Completed = 8
+        Completed = 8,
+        // Names the menus compare with: each stands for the step it equals, so that ++ still walks
+        // the steps above in order.
+        IntroductionTutorial = Controls,
+        UpgradedCharacterReady = MonsterRecharge,
+        RarityTutorial = Shop,
+        GoRun = MonsterUpgrade,
+        PlayerCanSwitchCharacter = CharacterPurchase,
+        TutorialInvitationViewed = Completed,
+        Skipped = Completed
     }
 
     public enum PathDesignerOverride
@@ -286,8 +295,8 @@ public class TutorialController
             AnalyticsManager.RecordProgression("MutationTutorialStarted");
 
         PathDesignerOptions lOptions = PathDesignerOptions.Load();
-        // Only Normal path designer mode runs the tutorial; any other mode leaves it disabled.
-        if (lOptions.mMode != PathDesignerMode.Normal)
+        // Only Release path designer mode runs the tutorial; any other mode leaves it disabled.
+        if (lOptions.mMode != PathDesignerOptions.Mode.Release)
             return;
 
         mInstructions = GetTutorialInstructions(ProfileManager.tutorialState);            

@@ -41,11 +41,6 @@ public class TutorialOverlayGui
 				mActiveOverlays.RemoveAt(i);
 			}
 		}
-		
-		foreach (OverlayObject overlay in mActiveOverlays)
-		{
-			overlay.Update(iDeltaTime);	
-		}
 	}
 
 	public void UpdateGuiPositions() {}
@@ -300,7 +295,7 @@ public class TutorialOverlayGui
 			Texture2D tex = Resources.Load(iTextureLocation, typeof(Texture2D)) as Texture2D;
 			if (tex == null) { Debug.LogError("OverlayTutorialSkipObject: Unable to load Button texture at " + iTextureLocation); }
 			
-			GuiButton button = new GuiButton(iRoot, null)
+			GuiButton button = new GuiButton(iRoot)
 			{
 				texture = tex,
 				size = iSize,

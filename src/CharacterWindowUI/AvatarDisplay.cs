@@ -199,7 +199,7 @@ namespace CharacterWindowUI
             iAvatar.transform.position += new Vector3(0f, iLowerYBound + 0.05f, 0f);
 
 			//scale character multiplier a bit to make it fit better
-            float typeScaleMultipler = iAvatar.mData.type == CharacterType.Hero ? CharacterScaleFactor : MonsterScaleFactor;
+            float typeScaleMultipler = iAvatar.mData.type == CharacterData.CharacterType.Player ? CharacterScaleFactor : MonsterScaleFactor;
             // Replaces the override scale set above, so shopSizeOverride affects only the
             // measurement, not the final scale.
             iAvatar.scale = multiplier * typeScaleMultipler;
@@ -218,7 +218,7 @@ namespace CharacterWindowUI
             }
             avatar.transform.parent = mGuiCamera.transform;
 
-			if (data.type == CharacterType.Hero) avatar.transform.localEulerAngles = CharacterCameraSpaceRotation;
+			if (data.type == CharacterData.CharacterType.Player) avatar.transform.localEulerAngles = CharacterCameraSpaceRotation;
 			else avatar.transform.localEulerAngles = MonsterCameraSpaceRotation;
 				
 			avatar.layer = GuiLayer;

@@ -42,7 +42,7 @@ namespace CharacterWindowUI
     		// positioned from it.
     		mGuiCamera = (Camera)CreateCamera(iRoot, "Avatars Window");
     	    mResourceIndicator = new MenuResourceIndicator(mGuiCamera, () => { iStateSwitch(MainMenuGui.State.Main); } );
-    		mMenuHeader = new MenuHeaderBar(mGuiCamera.gameObject, 1f, TextManager.GetText("CHOOSE_ZOMBIE"));
+    		mMenuHeader = new MenuHeaderBar(mGuiCamera.gameObject, 1f, TextManager.GetText("CHOOSE_ZOMBIE"), Layer);
     		mBackpalteGO = CreateBackplate(mGuiCamera.gameObject, out mBackpalteOriginalSize);
     		
             mAvatarDisplay = new AvatarDisplay(mGuiCamera, 1f, false);
@@ -50,7 +50,7 @@ namespace CharacterWindowUI
     		// builds its price from the character shown at rebuild time.
     		mMainButton = new MainInteractionButton(mGuiCamera.gameObject, () => displayedCharacterData);
             mScoreMultiplyButton = new ScoreMultiplyButton(mGuiCamera.gameObject);
-            mCharacterArrowSelector = new CharacterArrowSelector(mGuiCamera.gameObject, mGuiCamera);
+            mCharacterArrowSelector = new CharacterArrowSelector(mGuiCamera.gameObject, mGuiCamera, Layer);
     		mCharacterAbilityDisplay = new CharacterAbilityDisplay(mGuiCamera.gameObject, 5);
     		mBoostElements = InitializeBoostElements(mGuiCamera.gameObject, 5);
     		// The array is taken once here. Next and previous cycling wrap around its length, and
@@ -563,6 +563,16 @@ namespace CharacterWindowUI
     		displayedCharacterData = mCharacterDataArray[currentIndex];
     	}
 
+        /// <summary>
+        /// Shows the named character; ignored unless the window lists it.
+        /// </summary>
+        public void TrySelectCharacter(string iName)
+        {
+            CharacterData lCharacterData = Array.Find(mCharacterDataArray, _data => _data.characterName == iName);
+            if (lCharacterData != null)
+                displayedCharacterData = lCharacterData;
+        }
+
         private void
         OnUpgradeBoostClick(BoostType iBoostType)
         {
@@ -636,7 +646,7 @@ namespace CharacterWindowUI
                 }
                 else
                 {
-                    new NotificationPopup(mGuiCamera, TextManager.GetText("Popop_NoInternetNotification"));
+                    new NotificationPopup(mGuiCamera, TextManager.GetText("Popop_NoInternetNotification"), null);
                 }
 
                 return;
@@ -646,16 +656,16 @@ namespace CharacterWindowUI
                 // Just activate a purchased avatar
                 mCharacterManagement.SelectActiveCharacter(displayedCharacterData);
             }
-            else if (characterStatus == CharacterManagementFacade.CharacterStatus.Active && OnExitToMenu != null)
+            else if (characterStatus == CharacterManagementFacade.CharacterStatus.Active && mStateSwitch != null)
             {
-                OnExitToMenu(MainMenuGui.State.Main);
+                mStateSwitch(MainMenuGui.State.Main);
             }
 
             // This is a separate if, not part of the chain above. Purchase branches return early,
             // so only the remaining statuses reach it.
-            if ((characterStatus == CharacterManagementFacade.CharacterStatus.RequireEventUnlock && EventWindow.availble) && OnExitToMenu != null)
+            if ((characterStatus == CharacterManagementFacade.CharacterStatus.RequireEventUnlock && EventWindow.availble) && mStateSwitch != null)
             {
-                OnExitToMenu(MainMenuGui.State.Event);
+                mStateSwitch(MainMenuGui.State.Event);
             }
         }
 

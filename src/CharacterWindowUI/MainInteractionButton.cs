@@ -203,7 +203,7 @@ namespace CharacterWindowUI
 
                     IconElement.IconType iconType;
 
-                    if (priceType == Resource.Coin)
+                    if (priceType == Resource.Coins)
                     {
                         iconType = IconElement.IconType.Potion;
                     }

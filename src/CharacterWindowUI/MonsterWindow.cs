@@ -446,7 +446,7 @@ namespace CharacterWindowUI
                 else
                 {
                     // Without an in-app connection only a notice is shown.
-                    new NotificationPopup(mGuiCamera, TextManager.GetText("Popop_NoInternetNotification"));
+                    new NotificationPopup(mGuiCamera, TextManager.GetText("Popop_NoInternetNotification"), null);
                 }
             }
             else if (lDisplayCharacterStatus == CharacterManagementFacade.CharacterStatus.Purchased)

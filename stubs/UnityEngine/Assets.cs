@@ -16,6 +16,7 @@ namespace UnityEngine
         public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Vector2[] uv2 { get; set; } = new Vector2[0];
+        public Vector2[] uv3 { get; set; } = new Vector2[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector4[] tangents { get; set; } = new Vector4[0];
         Color[] mColors = new Color[0];
@@ -174,7 +175,16 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public ushort[] triangles { get; set; } = new ushort[0];
         public Bounds bounds { get; set; }
-        public static Sprite Create(Texture2D t, Rect r, Vector2 pivot) => new Sprite { texture = t, rect = r, pivot = pivot };
+        /// <summary>A full-rect quad in units of pixelsPerUnit around the pivot (given as 0..1 of the rect).</summary>
+        public static Sprite Create(Texture2D t, Rect r, Vector2 pivot)
+        {
+            var s = new Sprite { texture = t, rect = r, pivot = new Vector2(pivot.x * r.width, pivot.y * r.height), name = t.name };
+            float x0 = -s.pivot.x / s.pixelsPerUnit, y0 = -s.pivot.y / s.pixelsPerUnit, x1 = x0 + r.width / s.pixelsPerUnit, y1 = y0 + r.height / s.pixelsPerUnit;
+            s.vertices = new[] { new Vector2(x0, y0), new Vector2(x0, y1), new Vector2(x1, y1), new Vector2(x1, y0) };
+            s.uv = new[] { new Vector2(r.xMin / t.width, r.yMin / t.height), new Vector2(r.xMin / t.width, r.yMax / t.height), new Vector2(r.xMax / t.width, r.yMax / t.height), new Vector2(r.xMax / t.width, r.yMin / t.height) };
+            s.triangles = new ushort[] { 0, 1, 2, 2, 3, 0 };
+            return s;
+        }
     }
 
     public class TextAsset : Object

@@ -163,6 +163,8 @@ namespace UnityEngine
         public Component GetComponent(Type t) => mGameObject.GetComponent(t);
         public T[] GetComponents<T>() => mGameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public Component GetComponentInChildren(Type t, bool includeInactive) =>
+            GetComponentsInChildren<Component>(includeInactive).FirstOrDefault(c => t.IsInstanceOfType(c));
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)

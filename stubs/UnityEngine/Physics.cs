@@ -182,6 +182,7 @@ namespace UnityEngine
             return true;
         }
         public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
+        public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
     }
 
     public class PhysicMaterial : Object { }

@@ -21,6 +21,7 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0);
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public bool useOcclusionCulling { get; set; }
+        public int eventMask { get; set; } = -1;
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; }
         public RenderTexture targetTexture { get; set; }
@@ -116,7 +117,8 @@ namespace UnityEngine
             set { sharedMaterials = value; foreach (Material m in mSharedMaterials) if (m != null) mOwned.Add(m); }
         }
 
-        internal virtual Bounds LocalBounds => GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? new Bounds(Vector3.zero, Vector3.zero);
+        internal virtual Bounds LocalBounds =>
+            GetComponent<TextMesh>()?.TextBounds ?? GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? new Bounds(Vector3.zero, Vector3.zero);
 
         /// <summary>World bounds of the local bounds through the object's matrix.</summary>
         public Bounds bounds
@@ -132,7 +134,10 @@ namespace UnityEngine
         }
     }
 
-    public class MeshRenderer : Renderer { }
+    public class MeshRenderer : Renderer
+    {
+        public Mesh additionalVertexStreams { get; set; }
+    }
 
     public class SkinnedMeshRenderer : Renderer
     {

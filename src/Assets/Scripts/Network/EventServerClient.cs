@@ -12,7 +12,7 @@ namespace Assets.Scripts.Network
     /// </summary>
     public class EventServerClient
     {
-        private const string EventServerUrl = "https://event-server.example/";
+        private static readonly string EventServerUrl = Environment.GetEnvironmentVariable( "GAME_EVENT_SERVER_URL" ) ?? "https://event-server.example/";
 
         private readonly EasyAPIsClient mApiClient;
 

@@ -1,4 +1,3 @@
-using Network.Api.Rest;
 using UnityEngine;
 
 namespace Assets.Scripts.Network

@@ -76,7 +76,7 @@ namespace Assets.Scripts.Network
 
         private void StartTimeRequest()
         {
-            mPendingRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create( "http://www.microsoft.com/" );
+            mPendingRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create( Environment.GetEnvironmentVariable( "GAME_NETWORK_TIME_URL" ) ?? "http://www.microsoft.com/" );
             // In milliseconds.
             mPendingRequest.Timeout = 1000;
             mPendingRequest.BeginGetResponse( new AsyncCallback( ReciveTimeRequestResult ), mPendingRequest );
@@ -98,7 +98,7 @@ namespace Assets.Scripts.Network
             {
                 // Matches the RFC 1123 form such as "Sun, 06 Nov 1994 08:49:37 GMT"; any other
                 // format is ignored and the request is retried.
-                DateTime dateTime = DateTime.ParseExact( todaysDates, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AssumeUniversal );
+                DateTime dateTime = DateTime.ParseExact( todaysDates, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal );
                 networkUTC = new DateTimeOffset( dateTime, TimeSpan.Zero );
                 recivedUTC = DateTimeOffset.UtcNow;
                 verifiedUtcNow = DateTimeOffset.UtcNow;
