@@ -32,6 +32,11 @@ public static class Player
                     return 2;
             }
         }
+        // The outside addresses point at this machine unless set: the event server stand-in
+        // (stubs/EventServer) serves the event, the network time and the reachability check.
+        foreach (string lName in new[] { "GAME_EVENT_SERVER_URL", "GAME_NETWORK_TIME_URL", "GAME_REACHABILITY_URL" })
+            Environment.SetEnvironmentVariable(lName, Environment.GetEnvironmentVariable(lName) ?? "http://127.0.0.1:5080/");
+        Environment.SetEnvironmentVariable("GAME_FTP_ADDRESS", Environment.GetEnvironmentVariable("GAME_FTP_ADDRESS") ?? "ftp://127.0.0.1:2121");
         Directory.CreateDirectory(Application.persistentDataPath);
         new GameObject("Root").AddComponent<RootGameScript>();
         Frames(1);
@@ -65,7 +70,7 @@ public static class Player
                 float lReach = Screen.width / 3f;
                 Vector2 lDirection = iWords[1] switch
                 {
-                    "left" => Vector2.left, "right" => Vector2.right, "up" => Vector2.up, "down" => -Vector2.up,
+                    "left" => -Vector2.right, "right" => Vector2.right, "up" => Vector2.up, "down" => -Vector2.up,
                     _ => throw new ArgumentException("swipe left|right|up|down")
                 };
                 Touch(lCentre, lCentre + lDirection * lReach, 0);
