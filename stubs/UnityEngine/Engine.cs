@@ -58,8 +58,9 @@ namespace UnityEngine
             {
                 case GameObject go:
                     foreach (Transform c in go.transform.mChildren.ToArray()) DestroyNow(c.gameObject);
-                    foreach (Component c in go.mComponents.ToArray()) DestroyNow(c);
+                    foreach (Component c in go.mComponents.ToArray()) if (!(c is Transform)) DestroyNow(c);
                     go.transform.mParent?.mChildren.Remove(go.transform);
+                    go.transform.mDestroyed = true;
                     go.mDestroyed = true;
                     sSceneObjects.Remove(go);
                     break;
