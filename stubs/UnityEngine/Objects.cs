@@ -15,7 +15,12 @@ namespace UnityEngine
         internal bool mDestroyed;
         string mName = "";
 
-        public string name { get => mName; set => mName = value ?? ""; }
+        /// <summary>A component's name is its GameObject's, as in the engine.</summary>
+        public string name
+        {
+            get => this is Component c && c.mGameObject != null ? c.mGameObject.name : mName;
+            set { if (this is Component c && c.mGameObject != null) c.mGameObject.name = value; else mName = value ?? ""; }
+        }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => mInstanceId;
         public override string ToString() => $"{name} ({GetType().Name})";
