@@ -2,6 +2,8 @@
 // addresses on this machine) and the frame loop the host would run.
 using System;
 using System.IO;
+using System.Net;
+using System.Threading;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -10,6 +12,7 @@ public static class TestGame
 {
     public const float FrameTime = 1f / 60f;
     static FtpServer sErrorLogHost;
+    const int LocalPagePort = 50871;
 
     public static string NewDevice()
     {
@@ -18,8 +21,13 @@ public static class TestGame
             sErrorLogHost = new FtpServer(0, Path.Combine(Path.GetTempPath(), "game-tests-ftp"));
             sErrorLogHost.Start();
             Environment.SetEnvironmentVariable("GAME_FTP_ADDRESS", "ftp://127.0.0.1:" + sErrorLogHost.port);
+            // A page on this machine that answers every request: the network is reachable.
+            var lPage = new HttpListener();
+            lPage.Prefixes.Add("http://127.0.0.1:" + LocalPagePort + "/");
+            lPage.Start();
+            new Thread(() => { while (true) { HttpListenerContext lContext = lPage.GetContext(); lContext.Response.Close(); } }) { IsBackground = true }.Start();
             foreach (string lName in new[] { "GAME_EVENT_SERVER_URL", "GAME_NETWORK_TIME_URL", "GAME_REACHABILITY_URL" })
-                Environment.SetEnvironmentVariable(lName, Environment.GetEnvironmentVariable(lName) ?? "http://127.0.0.1:9/");
+                Environment.SetEnvironmentVariable(lName, "http://127.0.0.1:" + LocalPagePort + "/");
         }
         Engine.Reset();
         Resources.root = Path.Combine(AppContext.BaseDirectory, "Resources");

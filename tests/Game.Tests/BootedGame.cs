@@ -1,0 +1,25 @@
+// Test helper: the game booted once through RootGameScript, as the host starts it, for the tests
+// of the jobs that run on a started game.
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class BootedGame
+{
+    public readonly RootGameScript root;
+    public readonly string dataFolder;
+
+    public BootedGame()
+    {
+        dataFolder = TestGame.NewDevice();
+        root = new GameObject("Root").AddComponent<RootGameScript>();
+        TestGame.RunUntil(() => state == GameManager.GameState.Menu, 1200);
+    }
+
+    public GameManager gameManager => (GameManager)typeof(RootGameScript).GetField("mGameManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(root);
+
+    public GameManager.GameState state => gameManager.currentGameState;
+}
+
+[CollectionDefinition("booted game")]
+public class BootedGameCollection : ICollectionFixture<BootedGame> { }
