@@ -153,17 +153,7 @@ namespace UnityEngine
         /// <summary>The collider's shape in local space.</summary>
         internal abstract Bounds LocalBounds { get; }
 
-        public Bounds bounds
-        {
-            get
-            {
-                Bounds l = LocalBounds;
-                var b = new Bounds(transform.TransformPoint(l.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    b.Encapsulate(transform.TransformPoint(l.center + Vector3.Scale(l.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
-                return b;
-            }
-        }
+        public Bounds bounds => transform.TransformBounds(LocalBounds);
 
         /// <summary>Casts a world-space ray at the collider's own (oriented) shape.</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)

@@ -121,17 +121,7 @@ namespace UnityEngine
             GetComponent<TextMesh>()?.TextBounds ?? GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? new Bounds(Vector3.zero, Vector3.zero);
 
         /// <summary>World bounds of the local bounds through the object's matrix.</summary>
-        public Bounds bounds
-        {
-            get
-            {
-                Bounds l = LocalBounds;
-                var b = new Bounds(transform.TransformPoint(l.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    b.Encapsulate(transform.TransformPoint(l.center + Vector3.Scale(l.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
-                return b;
-            }
-        }
+        public Bounds bounds => transform.TransformBounds(LocalBounds);
     }
 
     public class MeshRenderer : Renderer

@@ -117,6 +117,14 @@ namespace UnityEngine
             return new Vector3(Div(l.x, mLocalScale.x), Div(l.y, mLocalScale.y), Div(l.z, mLocalScale.z));
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        /// <summary>The world box around local bounds: its eight corners through the world matrix.</summary>
+        internal Bounds TransformBounds(Bounds l)
+        {
+            var b = new Bounds(TransformPoint(l.center), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+                b.Encapsulate(TransformPoint(l.center + Vector3.Scale(l.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+            return b;
+        }
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
         public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);

@@ -95,7 +95,7 @@ public class ShopTests
     [Fact]
     public void AnInAppPurchaseAnsweredUnpaidGrantsNothing()
     {
-        Assert.True(TestGame.RunUntil(() => ShopManager.isInAppSystemConnected, 120));
+        Assert.True(TestGame.WaitFor(() => ShopManager.isInAppSystemConnected, 10));
         InAppProduct lGems = ShopManager.inAppProducts.First(_p => _p.inAppType == InAppProduct.InAppType.Gems);
         profile.gems = 0;
         bool lCredited = false;

@@ -1,6 +1,7 @@
 // Test helper: a new device for each test (no scene, an empty persistent data folder, outside
 // addresses on this machine) and the frame loop the host would run.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -13,6 +14,7 @@ public static class TestGame
     public const float FrameTime = 1f / 60f;
     static FtpServer sErrorLogHost;
     const int LocalPagePort = 50871;
+    const int EventServerPort = 50872;
 
     public static string NewDevice()
     {
@@ -26,8 +28,9 @@ public static class TestGame
             lPage.Prefixes.Add("http://127.0.0.1:" + LocalPagePort + "/");
             lPage.Start();
             new Thread(() => { while (true) { HttpListenerContext lContext = lPage.GetContext(); lContext.Response.Close(); } }) { IsBackground = true }.Start();
-            foreach (string lName in new[] { "GAME_EVENT_SERVER_URL", "GAME_NETWORK_TIME_URL", "GAME_REACHABILITY_URL" })
+            foreach (string lName in new[] { "GAME_NETWORK_TIME_URL", "GAME_REACHABILITY_URL" })
                 Environment.SetEnvironmentVariable(lName, "http://127.0.0.1:" + LocalPagePort + "/");
+            StartEventServer();
         }
         Engine.Reset();
         Resources.root = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -37,9 +40,32 @@ public static class TestGame
         return Application.persistentDataPath;
     }
 
+    /// <summary>The event server stand-in (stubs/EventServer), holding the event "Winter Run".</summary>
+    static void StartEventServer()
+    {
+        string lOutput = AppContext.BaseDirectory.TrimEnd('/');
+        string lServer = Path.GetFullPath(Path.Combine(lOutput, "../../../../../stubs/EventServer/bin", Path.GetFileName(Path.GetDirectoryName(lOutput)), Path.GetFileName(lOutput), "EventServer.dll"));
+        Process lProcess = Process.Start(new ProcessStartInfo("dotnet", $"\"{lServer}\" {EventServerPort} 7 \"Winter Run\" Coins 1000") { RedirectStandardOutput = true });
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => lProcess.Kill();
+        while (!lProcess.StandardOutput.ReadLine().Contains("Application started")) { }
+        Environment.SetEnvironmentVariable("GAME_EVENT_SERVER_URL", "http://127.0.0.1:" + EventServerPort + "/");
+    }
+
     public static void Frames(int iCount)
     {
         for (int i = 0; i < iCount; i++) Engine.Frame(FrameTime);
+    }
+
+    /// <summary>Runs frames, 10 ms of real time apart, until an answer from outside makes the condition hold.</summary>
+    public static bool WaitFor(Func<bool> iCondition, float iSeconds)
+    {
+        Stopwatch lClock = Stopwatch.StartNew();
+        while (!iCondition() && lClock.Elapsed.TotalSeconds < iSeconds)
+        {
+            Engine.Frame(FrameTime);
+            Thread.Sleep(10);
+        }
+        return iCondition();
     }
 
     /// <summary>Runs frames until the condition holds; false when it never did.</summary>
