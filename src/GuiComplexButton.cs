@@ -471,9 +471,9 @@ public class GuiComplexButton:
                     return "Gui/Prorotype/Icons/Icon_Mutant";
                 case IconElement.IconType.MutationMax:
                     return "Gui/Prorotype/Icons/Icon_MutantMax";
+                case IconElement.IconType.Share:
+                    return "Gui/Prorotype/Icons/Icon_Share";
                 default:
-                    // IconType.Share has no texture and ends up here, so creating a Share icon
-                    // throws.
                     throw new ArgumentOutOfRangeException("iIcon", iIcon, null);
             }
         }

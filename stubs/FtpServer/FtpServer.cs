@@ -88,14 +88,15 @@ public class FtpServer
                             break;
                         case "STOR":
                             Directory.CreateDirectory(Path.GetDirectoryName(lLocal));
-                            Transfer(lWriter, ref lData, lStream => { using (FileStream lFile = File.Create(lLocal)) lStream.CopyTo(lFile); });
+                            // Two uploads of one name at once both succeed; the last one written stays.
+                            Transfer(lWriter, ref lData, lStream => { using (var lFile = new FileStream(lLocal, FileMode.Create, FileAccess.Write, FileShare.ReadWrite)) lStream.CopyTo(lFile); });
                             break;
                         case "QUIT": lWriter.WriteLine("221 bye"); return;
                         default: lWriter.WriteLine("502 not implemented"); break;
                     }
                 }
             }
-            catch (IOException) { }
+            catch (Exception e) when (e is IOException || e is SocketException || e is UnauthorizedAccessException) { }
         }
     }
 

@@ -188,7 +188,9 @@ namespace UnityEngine
         {
             get
             {
-                string[] lines = (text ?? "").Split('\n');
+                // Rich-text tags are markup, not drawn characters.
+                string shown = richText ? System.Text.RegularExpressions.Regex.Replace(text ?? "", "<[^>]*>", "") : text ?? "";
+                string[] lines = shown.Split('\n');
                 float unit = characterSize * (fontSize > 0 ? fontSize : 13) / 10f;
                 float w = lines.Max(l => l.Length) * unit * 0.6f, h = lines.Length * unit * lineSpacing;
                 int col = (int)anchor % 3, row = (int)anchor / 3;
