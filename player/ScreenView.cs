@@ -10,16 +10,18 @@ public static class ScreenView
     public static IEnumerable<string> Describe()
     {
         var lLines = new List<string> { $"screen {Screen.width}x{Screen.height}" };
+        var lListed = new HashSet<Renderer>();
         foreach (Camera lCamera in Camera.allCameras.Where(c => c.gameObject.activeInHierarchy))
         {
             foreach (Renderer lRenderer in Object.FindObjectsOfType<Renderer>())
             {
                 GameObject lObject = lRenderer.gameObject;
-                if (!lRenderer.enabled || (lCamera.cullingMask & (1 << lObject.layer)) == 0) continue;
+                if (!lRenderer.enabled || (lCamera.cullingMask & (1 << lObject.layer)) == 0 || lListed.Contains(lRenderer)) continue;
                 TextMesh lText = lObject.GetComponent<TextMesh>();
                 bool lNamed = !lObject.name.StartsWith("New Game Object") && lObject.name != "GameObject";
                 if (lText == null ? !lNamed : string.IsNullOrEmpty(lText.text)) continue;
                 if (!Project(lCamera, lRenderer.bounds, out Rect lRect)) continue;
+                lListed.Add(lRenderer);
                 lLines.Add(lText != null
                     ? $"  text \"{lText.text.Replace("\n", "\\n")}\" {Format(lRect)}"
                     : $"  {lObject.name} {Format(lRect)}");

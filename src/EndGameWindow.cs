@@ -965,7 +965,7 @@ public class EndGameWindow : MenuWindow
             // Once state is clamped it sits at exactly 0.6, so this check fires on every later
             // frame. The repeat is stopped only because OnScoreCountingFinish clears
             // mScoreCountInProgress, which makes the next call return early.
-            if(mResourcesIcons == null && Math.Abs(state - 0.6f) < 0.001f)
+            if(mResourcesIcons == null && state >= 0.6f)
                 OnScoreCountingFinish();
         }
         else if (scoreCountingState == ScoreCountingState.Resources)

@@ -10,7 +10,7 @@ public class BootTests
     public void StartReachesTheMenuWithANewProfileOwningTheFreeCharacters()
     {
         Assert.Equal(GameManager.GameState.Menu, mGame.state);
-        Assert.Equal(TutorialController.TutorialState.Controls, ProfileManager.tutorialState);
+        Assert.Equal(TutorialController.TutorialState.Controls, mGame.startTutorialState);
         Assert.True(ProfileManager.GetCharacterPurchased(ProfileManager.profile.activeCharacterAvatar));
         Assert.True(ProfileManager.GetCharacterPurchased(ProfileManager.profile.activeMonsterAvatar));
     }

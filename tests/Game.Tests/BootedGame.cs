@@ -8,12 +8,15 @@ public class BootedGame
 {
     public readonly RootGameScript root;
     public readonly string dataFolder;
+    /// <summary>The profile's tutorial state when the menu was first reached.</summary>
+    public readonly TutorialController.TutorialState startTutorialState;
 
     public BootedGame()
     {
         dataFolder = TestGame.NewDevice();
         root = new GameObject("Root").AddComponent<RootGameScript>();
         TestGame.RunUntil(() => state == GameManager.GameState.Menu, 1200);
+        startTutorialState = ProfileManager.tutorialState;
     }
 
     public GameManager gameManager => (GameManager)typeof(RootGameScript).GetField("mGameManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(root);
