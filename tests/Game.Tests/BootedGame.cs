@@ -7,13 +7,12 @@ using Xunit;
 public class BootedGame
 {
     public readonly RootGameScript root;
-    public readonly string dataFolder;
     /// <summary>The profile's tutorial state when the menu was first reached.</summary>
     public readonly TutorialController.TutorialState startTutorialState;
 
     public BootedGame()
     {
-        dataFolder = TestGame.NewDevice();
+        TestGame.NewDevice();
         root = new GameObject("Root").AddComponent<RootGameScript>();
         TestGame.RunUntil(() => state == GameManager.GameState.Menu, 1200);
         startTutorialState = ProfileManager.tutorialState;
