@@ -18,14 +18,10 @@ namespace UnityEngine
         public Vector2[] uv2 { get; set; } = new Vector2[0];
         public Vector2[] uv3 { get; set; } = new Vector2[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector4[] tangents { get; set; } = new Vector4[0];
         Color[] mColors = new Color[0];
         public Color[] colors { get => (Color[])mColors.Clone(); set => mColors = (Color[])(value ?? new Color[0]).Clone(); }
-        public Color32[] colors32 { get => mColors.Select(c => (Color32)c).ToArray(); set => mColors = (value ?? new Color32[0]).Select(c => (Color)c).ToArray(); }
         public int vertexCount => mVertices.Length;
-        public int subMeshCount { get; set; } = 1;
         public Bounds bounds { get; set; }
-        public bool isReadable => true;
         public void RecalculateBounds()
         {
             if (mVertices.Length == 0) { bounds = new Bounds(); return; }
@@ -33,25 +29,8 @@ namespace UnityEngine
             foreach (Vector3 v in mVertices) b.Encapsulate(v);
             bounds = b;
         }
-        public void RecalculateNormals() { normals = mVertices.Select(_ => Vector3.up).ToArray(); }
-        public void RecalculateTangents() { }
-        public void Optimize() { }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout) { mVertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; uv2 = new Vector2[0]; normals = new Vector3[0]; mColors = new Color[0]; bounds = new Bounds(); }
-        public int[] GetTriangles(int submesh) => triangles;
-        public void SetTriangles(int[] t, int submesh) => triangles = t;
-        public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
-        public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); else uv2 = u.ToArray(); }
-        public void SetColors(List<Color> c) => colors = c.ToArray();
-
-        internal static Mesh CreateCube()
-        {
-            var m = new Mesh { name = "Cube" };
-            m.vertices = new[] { new Vector3(-.5f, -.5f, -.5f), new Vector3(.5f, .5f, .5f) };
-            return m;
-        }
 
         /// <summary>Reads the plain mesh file: lines "v x y z", "uv u v", "c r g b a", "f i j k".</summary>
         internal static Mesh Parse(string text, string name)
@@ -79,7 +58,6 @@ namespace UnityEngine
     {
         public static Shader Find(string name) => new Shader { name = name };
         public int renderQueue { get; set; } = 2000;
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -87,7 +65,6 @@ namespace UnityEngine
         readonly Dictionary<string, object> mProperties = new Dictionary<string, object>();
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
-        public string[] shaderKeywords { get; set; } = new string[0];
         public Material(Shader iShader) { shader = iShader; name = iShader?.name ?? ""; }
         public Material(Material iSource)
         {
@@ -97,10 +74,7 @@ namespace UnityEngine
         public Material() { }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
         T Get<T>(string n, T d) => mProperties.TryGetValue(n, out object v) && v is T t ? t : d;
-        public bool HasProperty(string n) => true;
         public void SetColor(string n, Color c) => mProperties[n] = c;
         public Color GetColor(string n) => Get(n, Color.white);
         public void SetFloat(string n, float f) => mProperties[n] = f;
@@ -108,20 +82,11 @@ namespace UnityEngine
         public void SetInt(string n, int i) => mProperties[n] = (float)i;
         public int GetInt(string n) => (int)Get(n, 0f);
         public void SetVector(string n, Vector4 v) => mProperties[n] = v;
-        public Vector4 GetVector(string n) => Get(n, Vector4.zero);
         public void SetTexture(string n, Texture t) => mProperties[n] = t;
         public Texture GetTexture(string n) => Get<Texture>(n, null);
-        public void SetTextureOffset(string n, Vector2 o) => mProperties[n + "_ST_offset"] = o;
-        public Vector2 GetTextureOffset(string n) => Get(n + "_ST_offset", Vector2.zero);
-        public void SetTextureScale(string n, Vector2 s) => mProperties[n + "_ST_scale"] = s;
-        public Vector2 GetTextureScale(string n) => Get(n + "_ST_scale", Vector2.one);
-        public void EnableKeyword(string k) { if (!shaderKeywords.Contains(k)) shaderKeywords = shaderKeywords.Append(k).ToArray(); }
-        public void DisableKeyword(string k) => shaderKeywords = shaderKeywords.Where(x => x != k).ToArray();
-        public void CopyPropertiesFromMaterial(Material m) { foreach (KeyValuePair<string, object> kv in m.mProperties) mProperties[kv.Key] = kv.Value; }
     }
 
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture : Object
@@ -129,8 +94,6 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; }
     }
 
     public class Texture2D : Texture
@@ -139,17 +102,9 @@ namespace UnityEngine
         public Texture2D(int w, int h) { width = w; height = h; mPixels = new Color[w * h]; }
         public Texture2D(int w, int h, TextureFormat f, bool mipmap) : this(w, h) { }
         public TextureFormat format => TextureFormat.RGBA32;
-        public Color GetPixel(int x, int y) => mPixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * width), (int)(v * height));
-        public void SetPixel(int x, int y, Color c) => mPixels[y * width + x] = c;
-        public Color[] GetPixels() => (Color[])mPixels.Clone();
-        public void SetPixels(Color[] c) => mPixels = (Color[])c.Clone();
-        public Color32[] GetPixels32() => mPixels.Select(c => (Color32)c).ToArray();
-        public void SetPixels32(Color32[] c) => mPixels = c.Select(x => (Color)x).ToArray();
         public void Apply() { }
         public void Apply(bool mip) { }
         public byte[] EncodeToPNG() => new byte[0];
-        public bool LoadImage(byte[] data) { ReadSize(data); return true; }
 
         /// <summary>Takes the size from a PNG header; a blank placeholder is 256×256.</summary>
         internal void ReadSize(byte[] data)
@@ -168,7 +123,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; set; }
         public Rect rect { get; set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; set; }
         public float pixelsPerUnit { get; set; } = 100;
         public Vector2[] vertices { get; set; } = new Vector2[0];
@@ -203,7 +157,6 @@ namespace UnityEngine
         public int samples { get; set; }
         public int channels { get; set; } = 1;
         public int frequency { get; set; } = 44100;
-        public bool LoadAudioData() => true;
     }
 
     /// <summary>An audio source: it keeps what it would play (nothing is heard).</summary>
@@ -215,9 +168,7 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public float time { get; set; }
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
         public void Stop() { isPlaying = false; }
@@ -226,24 +177,15 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip c, float volumeScale) { }
     }
 
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1;
-        public static bool pause { get; set; }
-    }
 
     public class AnimationClip : Object
     {
         public float length { get; set; } = 1;
-        public float frameRate { get; set; } = 30;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
-        public bool isLooping => wrapMode == WrapMode.Loop;
     }
 
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public enum AnimationBlendMode { Blend, Additive }
-    public enum QueueMode { CompleteOthers, PlayNow = 2 }
 
     /// <summary>State of one clip on a legacy Animation: time, speed, weight; time advances each frame while enabled.</summary>
     public class AnimationState
@@ -256,10 +198,8 @@ namespace UnityEngine
         public float weight { get; set; }
         public WrapMode wrapMode { get; set; }
         public int layer { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
         public float length => clip != null ? clip.length : 0;
         public float normalizedTime { get => length > 0 ? time / length : 0; set => time = value * length; }
-        public float normalizedSpeed { get => length > 0 ? speed / length : 0; set => speed = value * length; }
     }
 
     public class Animation : Behaviour, IEnumerable
@@ -268,8 +208,6 @@ namespace UnityEngine
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
-        public bool animatePhysics { get; set; }
-        public AnimationCullingType cullingType { get; set; }
         /// <summary>The clips this animation holds, set from its prefab.</summary>
         public AnimationClip[] clips
         {
@@ -278,15 +216,11 @@ namespace UnityEngine
         }
         public AnimationState this[string n] => mStates.FirstOrDefault(s => s.name == n);
         public bool isPlaying => mStates.Any(s => s.enabled);
-        public int GetClipCount() => mStates.Count;
-        public AnimationClip GetClip(string n) => this[n]?.clip;
         public void AddClip(AnimationClip c, string n)
         {
             mStates.RemoveAll(s => s.name == n);
             mStates.Add(new AnimationState { clip = c, name = n, wrapMode = c != null ? c.wrapMode : WrapMode.Default });
         }
-        public void RemoveClip(string n) => mStates.RemoveAll(s => s.name == n);
-        public bool IsPlaying(string n) => this[n]?.enabled ?? false;
         public bool Play() => clip != null ? Play(clip.name) : mStates.Count > 0 && Play(mStates[0].name);
         public bool Play(PlayMode m) => Play();
         public bool Play(string n) => Play(n, PlayMode.StopSameLayer);
@@ -301,7 +235,6 @@ namespace UnityEngine
         public void CrossFade(string n) => Play(n);
         public void CrossFade(string n, float fade) => Play(n);
         public void CrossFade(string n, float fade, PlayMode m) => Play(n);
-        public AnimationState PlayQueued(string n) { Play(n); return this[n]; }
         public void Blend(string n, float weight = 1, float fade = 0.3f) { AnimationState s = this[n]; if (s != null) { s.enabled = true; s.weight = weight; } }
         public void Stop() { foreach (AnimationState s in mStates) { s.enabled = false; s.time = 0; } }
         public void Stop(string n) { AnimationState s = this[n]; if (s != null) { s.enabled = false; s.time = 0; } }
@@ -324,7 +257,6 @@ namespace UnityEngine
         }
     }
 
-    public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
 
     public class RuntimeAnimatorController : Object
     {
@@ -342,7 +274,6 @@ namespace UnityEngine
             get => mOverrides.TryGetValue(n, out AnimationClip c) ? c : runtimeAnimatorController?.animationClips.FirstOrDefault(x => x.name == n);
             set => mOverrides[n] = value;
         }
-        public int overridesCount => mOverrides.Count;
     }
 
     public struct AnimatorStateInfo
@@ -353,14 +284,8 @@ namespace UnityEngine
         public float length => mLength;
         public bool loop { get; internal set; }
         public int fullPathHash => mHash;
-        public int shortNameHash => mHash;
-        public int tagHash { get; internal set; }
-        public bool IsName(string n) => Animator.StringToHash(n) == mHash;
-        public bool IsTag(string t) => Animator.StringToHash(t) == tagHash;
     }
 
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
 
     /// <summary>An animator: it keeps its parameters and the state last asked for.</summary>
     public class Animator : Behaviour
@@ -370,23 +295,17 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
         public float speed { get; set; } = 1;
-        public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public bool isInitialized => true;
         public static int StringToHash(string n) { unchecked { int h = 17; foreach (char c in n ?? "") h = h * 31 + c; return h; } }
         public void SetTrigger(string n) => mParameters[StringToHash(n)] = true;
         public void SetTrigger(int id) => mParameters[id] = true;
         public void ResetTrigger(string n) => mParameters[StringToHash(n)] = false;
         public void SetBool(string n, bool v) => mParameters[StringToHash(n)] = v;
         public void SetBool(int id, bool v) => mParameters[id] = v;
-        public bool GetBool(string n) => mParameters.TryGetValue(StringToHash(n), out object v) && v is bool b && b;
         public void SetFloat(string n, float v) => mParameters[StringToHash(n)] = v;
         public void SetFloat(int id, float v) => mParameters[id] = v;
         public float GetFloat(string n) => mParameters.TryGetValue(StringToHash(n), out object v) && v is float f ? f : 0;
         public void SetInteger(string n, int v) => mParameters[StringToHash(n)] = v;
         public void SetInteger(int id, int v) => mParameters[id] = v;
-        public int GetInteger(string n) => mParameters.TryGetValue(StringToHash(n), out object v) && v is int i ? i : 0;
         public void Play(string n) => Play(n, -1, 0);
         public void Play(string n, int layer) => Play(n, layer, 0);
         public void Play(string n, int layer, float normalizedTime) { mState = StringToHash(n); mStateTime = Math.Max(0, normalizedTime); }
@@ -394,27 +313,15 @@ namespace UnityEngine
         public void CrossFade(string n, float t) => Play(n);
         public void CrossFade(string n, float t, int layer) => Play(n);
         public void CrossFade(string n, float t, int layer, float normalizedTime) => Play(n, layer, normalizedTime);
-        public void CrossFadeInFixedTime(string n, float t) => Play(n);
-        public void Rebind() { mState = 0; mStateTime = 0; }
         public void Update(float dt) { mStateTime += dt * speed; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { mHash = mState, mNormalizedTime = mStateTime, mLength = 1 };
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layer) => GetCurrentAnimatorStateInfo(layer);
-        public bool IsInTransition(int layer) => false;
-        public Transform GetBoneTransform(HumanBodyBones b) => null;
     }
 
     public class Avatar : Object { }
-    public enum HumanBodyBones { Hips, Head = 10 }
 }
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixer : Object
-    {
-        readonly Dictionary<string, float> mValues = new Dictionary<string, float>();
-        public bool SetFloat(string n, float v) { mValues[n] = v; return true; }
-        public bool GetFloat(string n, out float v) => mValues.TryGetValue(n, out v);
-        public AudioMixerGroup[] FindMatchingGroups(string path) => new AudioMixerGroup[0];
-    }
-    public class AudioMixerGroup : Object { public AudioMixer audioMixer { get; set; } }
+    /// <summary>The namespace's mixer; the game names the namespace only.</summary>
+    public class AudioMixer : Object { }
 }

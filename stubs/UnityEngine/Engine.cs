@@ -91,8 +91,6 @@ namespace UnityEngine
             Input.Clear();
         }
 
-        /// <summary>Every GameObject of the scene, for the host's view of the screen.</summary>
-        public static IEnumerable<GameObject> sceneObjects => sSceneObjects.Where(g => !g.mDestroyed);
     }
 
     public static class Time
@@ -106,7 +104,6 @@ namespace UnityEngine
         public static float timeSinceLevelLoad => time;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledTime => unscaledTime;
-        public static float smoothDeltaTime => deltaTime;
         public static int frameCount => Engine.frameCount;
         internal static void Advance(float dt)
         {
@@ -141,17 +138,13 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0";
         public static string identifier { get; set; } = "com.game.runner";
         public static string productName { get; set; } = "Game";
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static event Action<string, string, LogType> logMessageReceived;
         /// <summary>The addresses opened, in order (a device would hand them to its browser).</summary>
         public static readonly List<string> openedUrls = new List<string>();
         public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("OpenURL " + url); }
-        public static void Quit() { isQuitting = true; }
-        public static bool isQuitting { get; private set; }
         internal static void Log(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Screen
@@ -159,13 +152,10 @@ namespace UnityEngine
         public static int width { get; set; } = 720;
         public static int height { get; set; } = 1280;
         public static float dpi { get; set; } = 320;
-        public static bool fullScreen { get; set; } = true;
-        public static int sleepTimeout { get; set; }
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
     }
 
     public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
@@ -196,19 +186,14 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; } = new Vector3(0, -1, 0);
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool touchSupported => true;
         public static int touchCount => sTouches.Count;
         public static Touch[] touches => sTouches.ToArray();
         public static Touch GetTouch(int i) => sTouches[i];
         public static bool GetKey(KeyCode k) => sHeld.Contains(k);
         public static bool GetKeyDown(KeyCode k) => sDown.Contains(k);
         public static bool GetKeyUp(KeyCode k) => sUp.Contains(k);
-        public static bool GetMouseButton(int b) => b == 0 && sMouseHeld;
         public static bool GetMouseButtonDown(int b) => b == 0 && sMouseDown;
         public static bool GetMouseButtonUp(int b) => b == 0 && sMouseUp;
-        public static bool anyKeyDown => sDown.Count > 0 || sMouseDown;
-        public static bool anyKey => sHeld.Count > 0 || sMouseHeld;
 
         /// <summary>Host: one touch for the coming frame; the mouse follows the first finger.</summary>
         public static void AddTouch(Touch t)
@@ -258,10 +243,6 @@ namespace UnityEngine
         public static string GetString(string k, string d = "") => Values.TryGetValue(k, out string v) ? v : d;
         public static void SetInt(string k, int v) { Values[k] = v.ToString(CultureInfo.InvariantCulture); Save(); }
         public static void SetFloat(string k, float v) { Values[k] = v.ToString(CultureInfo.InvariantCulture); Save(); }
-        public static void SetString(string k, string v) { Values[k] = v; Save(); }
-        public static bool HasKey(string k) => Values.ContainsKey(k);
-        public static void DeleteKey(string k) { Values.Remove(k); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);
@@ -285,12 +266,10 @@ namespace UnityEngine
         }
         public static void Log(object m) => Write("", m, LogType.Log);
         public static void Log(object m, Object context) => Log(m);
-        public static void LogFormat(string f, params object[] a) => Log(string.Format(f, a));
         public static void LogWarning(object m) => Write("Warning: ", m, LogType.Warning);
         public static void LogWarning(object m, Object context) => LogWarning(m);
         public static void LogError(object m) => Write("Error: ", m, LogType.Error);
         public static void LogError(object m, Object context) => LogError(m);
-        public static void LogErrorFormat(string f, params object[] a) => LogError(string.Format(f, a));
         public static void LogException(Exception e)
         {
             output.WriteLine("Exception: " + e);
@@ -312,8 +291,6 @@ namespace UnityEngine.Assertions
     public static class Assert
     {
         public static void IsTrue(bool c, string m = null) { if (!c) throw new AssertionException(m ?? "Assertion failed"); }
-        public static void IsFalse(bool c, string m = null) => IsTrue(!c, m);
-        public static void IsNotNull(object o, string m = null) => IsTrue(o != null && !o.Equals(null), m ?? "Value was null");
         public static void IsNull(object o, string m = null) => IsTrue(o == null || o.Equals(null), m ?? "Value was not null");
         public static void AreEqual<T>(T a, T b, string m = null) => IsTrue(Equals(a, b), m ?? $"Values are not equal: {a} {b}");
         public static void AreNotEqual<T>(T a, T b, string m = null) => IsTrue(!Equals(a, b), m ?? $"Values are equal: {a}");

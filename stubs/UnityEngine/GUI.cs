@@ -9,7 +9,6 @@ namespace UnityEngine
         public int fontSize { get; set; }
         public TextAnchor alignment { get; set; }
         public FontStyle fontStyle { get; set; }
-        public bool wordWrap { get; set; }
         public bool richText { get; set; }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
     }
@@ -21,7 +20,6 @@ namespace UnityEngine
         public GUIStyle box { get; set; } = new GUIStyle();
         public GUIStyle button { get; set; } = new GUIStyle();
         public GUIStyle label { get; set; } = new GUIStyle();
-        public GUIStyle textField { get; set; } = new GUIStyle();
     }
 
     public class GUIContent
@@ -45,7 +43,6 @@ namespace UnityEngine
         public static GUISkin skin { get; set; } = new GUISkin();
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
@@ -70,9 +67,5 @@ namespace UnityEngine
         public static void Box(Rect r, string text, GUIStyle s) => Add("box", r, text);
         public static void Label(Rect r, string text) => Add("label", r, text);
         public static void Label(Rect r, string text, GUIStyle s) => Add("label", r, text);
-        public static void DrawTexture(Rect r, Texture t) { }
-        public static bool Toggle(Rect r, bool v, string text) => Button(r, text) ? !v : v;
-        public static string TextField(Rect r, string text) { Add("textfield", r, text); return text; }
-        public static float HorizontalSlider(Rect r, float v, float min, float max) => v;
     }
 }

@@ -58,14 +58,11 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public bool chunkedTransfer { get; set; }
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone => mOperation != null && mOperation.isDone;
         public bool isNetworkError { get; private set; }
         public bool isHttpError => responseCode >= 400;
-        public float downloadProgress => isDone ? 1 : 0;
-        public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
 
         public static UnityWebRequest Get(string url) => new UnityWebRequest(url, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         public static UnityWebRequest Head(string url) => new UnityWebRequest(url, kHttpVerbHEAD, new DownloadHandlerBuffer(), null);
@@ -75,14 +72,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Post(string url, string body) => new UnityWebRequest(url, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(body)));
 
         public void SetRequestHeader(string n, string v) => mRequestHeaders[n] = v;
-        public string GetRequestHeader(string n) => mRequestHeaders.TryGetValue(n, out string v) ? v : null;
-        public string GetResponseHeader(string n)
-        {
-            foreach (KeyValuePair<string, string> kv in mResponseHeaders)
-                if (string.Equals(kv.Key, n, StringComparison.OrdinalIgnoreCase)) return kv.Value;
-            return null;
-        }
-        public Dictionary<string, string> GetResponseHeaders() => new Dictionary<string, string>(mResponseHeaders);
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

@@ -21,7 +21,6 @@ namespace UnityEngine
             get => this is Component c && c.mGameObject != null ? c.mGameObject.name : mName;
             set { if (this is Component c && c.mGameObject != null) c.mGameObject.name = value; else mName = value ?? ""; }
         }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => mInstanceId;
         public override string ToString() => $"{name} ({GetType().Name})";
         public override bool Equals(object o) => o is Object other ? other.mInstanceId == mInstanceId : o == null && mDestroyed;
@@ -54,13 +53,11 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t) { Destroy(obj); }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
         public static void DestroyImmediate(Object obj, bool allowAssets) { DestroyImmediate(obj); }
-        public static void DontDestroyOnLoad(Object obj) { }
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object =>
             Engine.sSceneObjects.Where(g => g.activeInHierarchy).SelectMany(g => g.mComponents).OfType<T>().ToArray();
     }
 
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
 
     public sealed class GameObject : Object
     {
@@ -87,8 +84,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
-        public bool activeSelf => mActiveSelf;
         public bool activeInHierarchy => !mDestroyed && mActiveSelf && (mTransform.parent == null || mTransform.parent.gameObject.activeInHierarchy);
         public bool active { get => activeInHierarchy; set => SetActive(value); }
         public bool CompareTag(string t) => tag == t;
@@ -141,20 +136,9 @@ namespace UnityEngine
             }
             return Engine.sSceneObjects.FirstOrDefault(g => !g.mDestroyed && g.name == name && g.activeInHierarchy);
         }
-        public static GameObject[] FindGameObjectsWithTag(string t) => Engine.sSceneObjects.Where(g => g.activeInHierarchy && g.tag == t).ToArray();
-        public static GameObject FindWithTag(string t) => FindGameObjectsWithTag(t).FirstOrDefault();
 
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>().sharedMesh = Mesh.CreateCube();
-            go.AddComponent<MeshRenderer>();
-            go.AddComponent<BoxCollider>();
-            return go;
-        }
     }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public class Component : Object
     {
@@ -221,10 +205,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool mAwoken, mStarted, mEnabledCalled;
-        public bool useGUILayout { get; set; } = true;
         public void Invoke(string method, float time) => Lifecycle.CallByName(this, method, null);
-        public void CancelInvoke() { }
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -480,10 +461,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string h) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float h) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -494,6 +471,4 @@ namespace UnityEngine
         public RequireComponent(Type t, Type t1) { m_Type0 = t; m_Type1 = t1; }
         public RequireComponent(Type t, Type t1, Type t2) { m_Type0 = t; m_Type1 = t1; m_Type2 = t2; }
     }
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
 }

@@ -95,13 +95,9 @@ namespace UnityEngine
         public bool freezeRotation { get; set; }
         public RigidbodyConstraints constraints { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
         public void Sleep() { velocity = Vector3.zero; }
-        public void WakeUp() { }
         public void AddForce(Vector3 f) => AddForce(f, ForceMode.Force);
         public void AddForce(Vector3 f, ForceMode mode)
         {
@@ -139,7 +135,6 @@ namespace UnityEngine
         }
     }
 
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 
     public abstract class Collider : Component
     {
@@ -189,12 +184,6 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override Bounds LocalBounds => new Bounds(center, Vector3.one * radius * 2);
-    }
 
     public class CapsuleCollider : Collider
     {
@@ -214,18 +203,11 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
-        internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
-    }
 
     public struct ContactPoint
     {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
         public Collider otherCollider { get; internal set; }
         public float separation { get; internal set; }
     }
@@ -244,7 +226,5 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider.attachedRigidbody;
         public Vector3 relativeVelocity { get; }
         public ContactPoint[] contacts { get; }
-        public int contactCount => contacts.Length;
-        public ContactPoint GetContact(int i) => contacts[i];
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
         }
         public static ILocalUser localUser { get; } = new LocalUser();
         public static void ShowLeaderboardUI() { }
-        public static void ReportScore(long score, string board, Action<bool> callback) => callback?.Invoke(true);
     }
 
     /// <summary>A Java object: it records the calls made on it.</summary>

@@ -20,21 +20,13 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0);
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public bool useOcclusionCulling { get; set; }
         public int eventMask { get; set; } = -1;
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
-        public RenderTexture targetTexture { get; set; }
         public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height);
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
         float mAspect = -1;
         public float aspect { get => mAspect > 0 ? mAspect : pixelRect.height > 0 ? pixelRect.width / pixelRect.height : 1; set => mAspect = value; }
-        public void ResetAspect() => mAspect = -1;
 
         public static Camera main => allCameras.FirstOrDefault(c => c.tag == "MainCamera") ?? allCameras.FirstOrDefault();
         public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.enabled).OrderBy(c => c.depth).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         float HalfHeightAt(float z) => orthographic ? orthographicSize : z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
@@ -54,35 +46,23 @@ namespace UnityEngine
         public Vector3 ViewportToScreenPoint(Vector3 v) { Rect r = pixelRect; return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z); }
         public Vector3 ScreenToViewportPoint(Vector3 s) { Rect r = pixelRect; return new Vector3((s.x - r.x) / r.width, (s.y - r.y) / r.height, s.z); }
         public Vector3 WorldToScreenPoint(Vector3 w) => ViewportToScreenPoint(WorldToViewportPoint(w));
-        public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(ScreenToViewportPoint(s));
         public Ray ViewportPointToRay(Vector3 v)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane));
             return orthographic ? new Ray(near, transform.forward) : new Ray(near, near - transform.position);
         }
         public Ray ScreenPointToRay(Vector3 s) => ViewportPointToRay(ScreenToViewportPoint(s));
-        public void Render() { }
     }
 
-    public class RenderTexture : Texture { }
 
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 
     public class Renderer : Component
     {
         bool mEnabled = true;
         internal Material[] mSharedMaterials = new Material[0];
         public bool enabled { get => mEnabled; set => mEnabled = value; }
-        public bool isVisible => mEnabled && gameObject.activeInHierarchy;
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool receiveShadows { get; set; } = true;
-        public ShadowCastingMode shadowCastingMode { get; set; }
-        public bool castShadows { get; set; }
         public int lightmapIndex { get; set; } = -1;
         public Vector4 lightmapScaleOffset { get; set; }
-        public bool useLightProbes { get; set; }
 
         public Material sharedMaterial
         {
@@ -133,19 +113,10 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
         public Bounds localBounds { get; set; }
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : localBounds;
     }
 
-    public class LineRenderer : Renderer
-    {
-        public int positionCount { get; set; }
-        public float startWidth { get; set; }
-        public float endWidth { get; set; }
-        public void SetPosition(int i, Vector3 p) { }
-    }
 
     public class MeshFilter : Component
     {
@@ -176,8 +147,6 @@ namespace UnityEngine
         public int fontSize { get; set; }
         public float characterSize { get; set; } = 1;
         public float lineSpacing { get; set; } = 1;
-        public float tabSize { get; set; } = 4;
-        public float offsetZ { get; set; }
         public bool richText { get; set; } = true;
         public FontStyle fontStyle { get; set; }
         public TextAnchor anchor { get; set; }
@@ -209,13 +178,10 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1;
         public float range { get; set; } = 10;
-        public float spotAngle { get; set; } = 30;
         public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1;
         public int cullingMask { get; set; } = -1;
     }
 
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
 
     public static class RenderSettings
     {
@@ -223,12 +189,6 @@ namespace UnityEngine
         public static Color fogColor { get; set; }
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300;
-        public static float fogDensity { get; set; }
-        public static FogMode fogMode { get; set; } = FogMode.Linear;
-        public static Color ambientLight { get; set; }
-        public static Color ambientSkyColor { get; set; }
-        public static float ambientIntensity { get; set; } = 1;
-        public static Material skybox { get; set; }
     }
 
     public static class Gizmos
@@ -238,8 +198,6 @@ namespace UnityEngine
         public static void DrawLine(Vector3 a, Vector3 b) { }
         public static void DrawSphere(Vector3 c, float r) { }
         public static void DrawWireSphere(Vector3 c, float r) { }
-        public static void DrawCube(Vector3 c, Vector3 s) { }
-        public static void DrawWireCube(Vector3 c, Vector3 s) { }
         public static void DrawRay(Vector3 f, Vector3 d) { }
     }
 
@@ -249,7 +207,6 @@ namespace UnityEngine
         bool mPlaying, mEmitting;
         public bool isPlaying => mPlaying;
         public bool isEmitting => mEmitting;
-        public bool isStopped => !mPlaying;
         public bool isPaused { get; private set; }
         public int particleCount { get; private set; }
         public float time { get; set; }
@@ -268,10 +225,8 @@ namespace UnityEngine
         public void Pause(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.isPaused = true; }
         public void Clear() => Clear(true);
         public void Clear(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.particleCount = 0; }
-        public void Emit(int count) { particleCount += count; }
         public bool IsAlive() => mPlaying;
         public bool IsAlive(bool withChildren) => Systems(withChildren).Any(p => p.mPlaying);
-        public void Simulate(float t) { }
         IEnumerable<ParticleSystem> Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
         public struct MainModule
@@ -281,18 +236,12 @@ namespace UnityEngine
             public float duration { get => mSystem.mDuration; set => mSystem.mDuration = value; }
             public bool loop { get => mSystem.mLoop; set => mSystem.mLoop = value; }
             public bool playOnAwake { get => mSystem.mPlayOnAwake; set => mSystem.mPlayOnAwake = value; }
-            public float simulationSpeed { get => mSystem.mSimulationSpeed; set => mSystem.mSimulationSpeed = value; }
-            public MinMaxCurve startLifetime { get => mSystem.mStartLifetime; set => mSystem.mStartLifetime = value.constant; }
-            public MinMaxCurve startSpeed { get => mSystem.mStartSpeed; set => mSystem.mStartSpeed = value.constant; }
-            public MinMaxCurve startSize { get => mSystem.mStartSize; set => mSystem.mStartSize = value.constant; }
-            public MinMaxGradient startColor { get => mSystem.mStartColor; set => mSystem.mStartColor = value.color; }
         }
         public struct EmissionModule
         {
             readonly ParticleSystem mSystem;
             internal EmissionModule(ParticleSystem s) { mSystem = s; }
             public bool enabled { get => mSystem.mEmissionEnabled; set => mSystem.mEmissionEnabled = value; }
-            public MinMaxCurve rateOverTime { get; set; }
         }
         public struct ShapeModule { public bool enabled { get; set; } public float radius { get; set; } }
         public struct MinMaxCurve
@@ -310,5 +259,4 @@ namespace UnityEngine
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public class ParticleSystemRenderer : Renderer { }
 }

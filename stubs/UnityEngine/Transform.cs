@@ -24,11 +24,6 @@ namespace UnityEngine
         public int childCount => mChildren.Count;
         public Transform GetChild(int i) => mChildren[i];
         public IEnumerator GetEnumerator() => mChildren.ToArray().GetEnumerator();
-        public int GetSiblingIndex() => mParent == null ? 0 : mParent.mChildren.IndexOf(this);
-        public void SetSiblingIndex(int i) { if (mParent == null) return; mParent.mChildren.Remove(this); mParent.mChildren.Insert(Mathf.Clamp(i, 0, mParent.mChildren.Count), this); }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.mParent) if (t == p) return true; return false; }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -51,7 +46,6 @@ namespace UnityEngine
         }
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
 
-        public void DetachChildren() { foreach (Transform c in mChildren.ToArray()) c.parent = null; }
 
         public Transform Find(string n)
         {
@@ -65,7 +59,6 @@ namespace UnityEngine
             }
             return cur;
         }
-        public Transform FindChild(string n) => Find(n);
 
         public Vector3 position
         {
@@ -126,8 +119,6 @@ namespace UnityEngine
             return b;
         }
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
         public void Translate(Vector3 t) => Translate(t, Space.Self);
         public void Translate(Vector3 t, Space s) { if (s == Space.World) position += t; else position += TransformDirection(t); }
@@ -146,12 +137,6 @@ namespace UnityEngine
         {
             if (s == Space.Self) localRotation = mLocalRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
         public void LookAt(Transform t) => LookAt(t.position, Vector3.up);
         public void LookAt(Vector3 p) => LookAt(p, Vector3.up);
