@@ -1,6 +1,4 @@
-using System;
 using System.IO;
-using System.Xml;
 using System.Xml.Serialization;
 
 using UnityEngine;
@@ -15,7 +13,7 @@ public class AudioClipsManifestReader
     private const string ManifestLocation = "Sound/AudioClipsManifest";
 
     /// <summary>
-    /// Null when the manifest is missing or cannot be read; the error is logged.
+    /// Null when the manifest is missing; the error is logged.
     /// </summary>
     public AudioGroup[] ReadAudioGroupFile()
     {
@@ -27,21 +25,10 @@ public class AudioClipsManifestReader
             return null;
         }
 
-        try
+        XmlSerializer lSerializer = new XmlSerializer(typeof(AudioGroup[]), new XmlRootAttribute("AudioGroups"));
+        using (TextReader tTextReader = new StringReader(lManifest.text))
         {
-            XmlSerializer lSerializer = new XmlSerializer(typeof(AudioGroup[]), new XmlRootAttribute("AudioGroups"));
-            XmlReaderSettings lSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-
-            using (TextReader tTextReader = new StringReader(lManifest.text))
-            using (XmlReader tXmlReader = XmlReader.Create(tTextReader, lSettings))
-            {
-                return lSerializer.Deserialize(tXmlReader) as AudioGroup[];
-            }
-        }
-        catch (Exception e)
-        {
-            Debug.LogError("Audio Clips Manifest Reader: Unable to read the manifest: " + e.Message);
-            return null;
+            return lSerializer.Deserialize(tTextReader) as AudioGroup[];
         }
     }
 }

@@ -788,7 +788,7 @@ public class CarObstacle : Obstacle
             }
 
             // Configuration index 0 is checked for the left lane and index 2 for the right. A
-            // Both-lane car only skips a tile when both are None.
+            // Both-lane car only skips a tile when both are Free.
             if (lane == Lane.Both && obstacelTargetTile.obstacleConfiguration[0] == Tile.ObstacleConfiguration.Free && obstacelTargetTile.obstacleConfiguration[2] == Tile.ObstacleConfiguration.Free
                 || lane == Lane.Left && obstacelTargetTile.obstacleConfiguration[0] == Tile.ObstacleConfiguration.Free || lane == Lane.Right && obstacelTargetTile.obstacleConfiguration[2] == Tile.ObstacleConfiguration.Free)
             {

@@ -141,7 +141,7 @@ public class CharacterManagementFacade
 	{
 		if(iCharacterData.type == CharacterData.CharacterType.Player)
 		{
-			// Any type other than Runner is compared with the active monster.
+			// Any type other than Player is compared with the active monster.
 			if(iCharacterData == activeCharacter)
 				return CharacterStatus.Active;
 		}

@@ -1,15 +1,10 @@
-using System.Collections.Generic;
-
 using UnityEngine;
 
 /// <summary>
-/// Uploads each exception that reaches the log, with its stack trace, through FTPReporter. An
-/// exception repeated with the same message and stack trace is uploaded only once.
+/// Uploads each exception that reaches the log, with its stack trace, through FTPReporter.
 /// </summary>
 public class ExceptionTracker : MonoBehaviour
 {
-    private readonly HashSet<string> mReportedExceptions = new HashSet<string>();
-
     private void OnEnable()
     {
         Application.logMessageReceived += OnLogMessageReceived;
@@ -27,10 +22,6 @@ public class ExceptionTracker : MonoBehaviour
             return;
         }
 
-        string lReport = iCondition + "\n" + iStackTrace;
-        if (mReportedExceptions.Add(lReport))
-        {
-            FTPReporter.UploadErrorLogAsync(lReport);
-        }
+        FTPReporter.UploadErrorLogAsync(iCondition + "\n" + iStackTrace);
     }
 }

@@ -601,7 +601,7 @@ public class PickUpDesigner {
 		}
 
 
-		// Any obstacle other than None or Slide in the chosen lane counts as a jump.
+		// Any obstacle other than Free or Slide in the chosen lane counts as a jump.
 		bool lHasJump = outConfiguration.tile.obstacleConfiguration != null && outConfiguration.tile.obstacleConfiguration.Length == 3 && outConfiguration.tile.obstacleConfiguration[ (int)lSelectedLane ] != Tile.ObstacleConfiguration.Free && outConfiguration.tile.obstacleConfiguration[ (int)lSelectedLane ] != Tile.ObstacleConfiguration.Slide;
 
 		float lJumpAnimationEnd;

@@ -177,7 +177,7 @@ public class StatsWindow : MenuWindow
             // Resource values 3 through 8, six icons; a value of -1 is passed to each icon at
             // creation.
             mIcons = Enumerable.Range(3, 6)
-                               .Select(_res => new GuiPriceIcon(mRoot, (Resource)_res, -1, 0.15f, false))
+                               .Select(_res => new GuiPriceIcon(mRoot, (Resource)_res, -1, 0.15f))
                                .ToArray();
 
             mIcons.ForEach(_icon => _icon.displayedUnformatedValue = ShopManager.GerAvailableResourceValue(_icon.resource));

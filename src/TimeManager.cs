@@ -15,11 +15,6 @@ public static class TimeManager
     private static readonly TimeSpan StarterPackDuration = TimeSpan.FromHours(72);
     private static readonly TimeSpan FreeChestRechargePeriod = TimeSpan.FromHours(24);
 
-    /// <summary>
-    /// The most charges the monster holds (MonsterComponent clamps to it).
-    /// </summary>
-    private const int MaxMonsterCharges = 5;
-
     private static PlayerProfile mCheckedProfile;
     private static DateTimeOffset mLastCheckTime;
 
@@ -53,7 +48,7 @@ public static class TimeManager
     /// </summary>
     public static bool monsterRechargeInProcess
     {
-        get { return ProfileManager.profile.monsterCharges < MaxMonsterCharges; }
+        get { return ProfileManager.profile.monsterCharges < MonsterComponent.MaxCharges; }
     }
 
     private static DateTimeOffset utcNow

@@ -139,9 +139,7 @@ namespace UnityEngine
         public static string identifier { get; set; } = "com.game.runner";
         public static string productName { get; set; } = "Game";
         public static event Action<string, string, LogType> logMessageReceived;
-        /// <summary>The addresses opened, in order (a device would hand them to its browser).</summary>
-        public static readonly List<string> openedUrls = new List<string>();
-        public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("OpenURL " + url); }
+        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
         internal static void Log(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
     }
 

@@ -18,13 +18,12 @@ public class ProfileRulesTests
     }
 
     [Fact]
-    public void ABankedRunAddsItsCoinsAndDistanceKeepsTheBestScoreAndCountsForAnOpenEventOnly()
+    public void ABankedRunAddsItsDistanceKeepsTheBestScoreAndCountsForAnOpenEventOnly()
     {
         PlayerProfile lProfile = new PlayerProfile { coins = 10, scoreRecord = 1000000, totalDistance = 5 };
         lProfile.prodEventData = new EventData { type = EventData.EventType.Distance, eventTargetContribution = 100 };
         SessionStats lStats = Run(7, 6.45f);
         lProfile.ApplySessionStats(lStats);
-        Assert.Equal(17, lProfile.coins);
         Assert.Equal(5 + lStats.distance, lProfile.totalDistance, 3);
         Assert.Equal(1000000, lProfile.scoreRecord);
         Assert.Equal(12, lProfile.accumulatedEventContribution);

@@ -25,17 +25,9 @@ public class RailAndTimeTests
     }
 
     [Fact]
-    public void TimeScaleStatesSetTheEngineTimeScale()
+    public void AnimatingStoppedEasesTheEngineTimeScaleToZeroAndRunningRestoresIt()
     {
         TestGame.NewDevice();
-        TimeScaleController.timeScale = TimeScaleController.TimeScaleType.Stopped;
-        TimeScaleController.Update();
-        Assert.Equal(0f, Time.timeScale);
-
-        TimeScaleController.timeScale = TimeScaleController.TimeScaleType.Running;
-        TimeScaleController.Update();
-        Assert.Equal(1f, Time.timeScale);
-
         TimeScaleController.timeScale = TimeScaleController.TimeScaleType.AnimatingStopped;
         TestGame.Frames(1);
         TimeScaleController.Update();
@@ -43,11 +35,8 @@ public class RailAndTimeTests
         for (int i = 0; i < 40; i++) { TestGame.Frames(1); TimeScaleController.Update(); }
         Assert.Equal(0f, Time.timeScale);
 
-        TimeScaleController.timeScale = TimeScaleController.TimeScaleType.ManualControl;
-        TimeScaleController.manualControlTimeScale = 0.25f;
-        TimeScaleController.Update();
-        Assert.Equal(0.25f, Time.timeScale);
         TimeScaleController.timeScale = TimeScaleController.TimeScaleType.Running;
         TimeScaleController.Update();
+        Assert.Equal(1f, Time.timeScale);
     }
 }

@@ -93,15 +93,28 @@ public class ShopTests
     }
 
     [Fact]
-    public void AnInAppPurchaseAnsweredUnpaidGrantsNothing()
+    public void AnInAppPurchaseCreditsItsGemsOnlyWhenTheStoreAnswersPaid()
     {
         Assert.True(TestGame.WaitFor(() => ShopManager.isInAppSystemConnected, 10));
         InAppProduct lGems = ShopManager.inAppProducts.First(_p => _p.inAppType == InAppProduct.InAppType.Gems);
         profile.gems = 0;
-        bool lCredited = false;
-        ShopManager.TryPurchaseInApp(lGems, UnityEngine.Camera.main, () => lCredited = true);
+        int lCredited = 0;
+        ShopManager.TryPurchaseInApp(lGems, UnityEngine.Camera.main, () => lCredited++);
         TestGame.Frames(120);
-        Assert.False(lCredited);
+        Assert.Equal(0, lCredited);
         Assert.Equal(0, profile.gems);
+
+        Prime31.GoogleIAB.purchasesPaid = true;
+        try
+        {
+            ShopManager.TryPurchaseInApp(lGems, UnityEngine.Camera.main, () => lCredited++);
+            TestGame.Frames(120);
+        }
+        finally
+        {
+            Prime31.GoogleIAB.purchasesPaid = false;
+        }
+        Assert.Equal(1, lCredited);
+        Assert.Equal(lGems.inAppValue, profile.gems);
     }
 }

@@ -6,10 +6,6 @@ namespace Mono.Csv
     public enum EmptyLineBehavior
     {
         /// <summary>
-        /// The line becomes a row with no columns.
-        /// </summary>
-        NoColumns,
-        /// <summary>
         /// The line is skipped.
         /// </summary>
         Ignore,
