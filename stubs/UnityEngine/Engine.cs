@@ -24,22 +24,20 @@ namespace UnityEngine
             MonoBehaviour[] list = sBehaviours.ToArray();
             foreach (MonoBehaviour b in list)
             {
-                if (!Live(b) || b.mStarted) continue;
+                if (!Lifecycle.Live(b) || b.mStarted) continue;
                 b.mStarted = true;
                 Lifecycle.CallByName(b, "Start", null);
             }
-            foreach (MonoBehaviour b in list) if (Live(b) && b.mStarted) Lifecycle.CallByName(b, "Update", null);
-            foreach (MonoBehaviour b in list) if (Live(b) && b.mStarted) Lifecycle.CallByName(b, "LateUpdate", null);
+            foreach (MonoBehaviour b in list) if (Lifecycle.Live(b) && b.mStarted) Lifecycle.CallByName(b, "Update", null);
+            foreach (MonoBehaviour b in list) if (Lifecycle.Live(b) && b.mStarted) Lifecycle.CallByName(b, "LateUpdate", null);
             foreach (Animation a in Object.FindObjectsOfType<Animation>()) if (a.enabled) a.Advance(Time.deltaTime);
             GUI.BeginFrame();
-            foreach (MonoBehaviour b in list) if (Live(b) && b.mStarted) Lifecycle.CallByName(b, "OnGUI", null);
+            foreach (MonoBehaviour b in list) if (Lifecycle.Live(b) && b.mStarted) Lifecycle.CallByName(b, "OnGUI", null);
             GUI.EndFrame();
             FlushDestroys();
             Input.EndFrame();
             frameCount++;
         }
-
-        static bool Live(MonoBehaviour b) => !b.mDestroyed && b.enabled && b.gameObject.activeInHierarchy;
 
         internal static void FlushDestroys()
         {
@@ -180,7 +178,7 @@ namespace UnityEngine
     {
         static readonly List<Touch> sTouches = new List<Touch>();
         static readonly HashSet<KeyCode> sHeld = new HashSet<KeyCode>(), sDown = new HashSet<KeyCode>(), sUp = new HashSet<KeyCode>();
-        static bool sMouseDown, sMouseUp, sMouseHeld;
+        static bool sMouseDown, sMouseUp;
 
         public static Vector3 mousePosition { get; set; }
         public static Vector3 acceleration { get; set; } = new Vector3(0, -1, 0);
@@ -199,8 +197,8 @@ namespace UnityEngine
             sTouches.Add(t);
             if (t.fingerId != 0) return;
             mousePosition = t.position;
-            if (t.phase == TouchPhase.Began) { sMouseDown = true; sMouseHeld = true; }
-            else if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) { sMouseUp = true; sMouseHeld = false; }
+            if (t.phase == TouchPhase.Began) sMouseDown = true;
+            else if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) sMouseUp = true;
         }
         /// <summary>Host: a key pressed this frame; it is released (GetKeyUp) the next.</summary>
         public static void PressKey(KeyCode k) { sDown.Add(k); sHeld.Add(k); }
@@ -213,7 +211,7 @@ namespace UnityEngine
             sDown.Clear();
             sMouseDown = sMouseUp = false;
         }
-        internal static void Clear() { sTouches.Clear(); sHeld.Clear(); sDown.Clear(); sUp.Clear(); sMouseDown = sMouseUp = sMouseHeld = false; }
+        internal static void Clear() { sTouches.Clear(); sHeld.Clear(); sDown.Clear(); sUp.Clear(); sMouseDown = sMouseUp = false; }
     }
 
     /// <summary>Preferences kept in a file in the persistent data folder.</summary>

@@ -251,7 +251,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Live(MonoBehaviour b) => b.enabled && b.gameObject.activeInHierarchy && !b.mDestroyed;
+        internal static bool Live(MonoBehaviour b) => b.enabled && b.gameObject.activeInHierarchy && !b.mDestroyed;
 
         internal static void Added(Component c)
         {
@@ -279,15 +279,8 @@ namespace UnityEngine
         /// <summary>Behaviours under a GameObject, with their state before a change.</summary>
         internal static List<MonoBehaviour> Collect(GameObject go)
         {
-            var list = new List<MonoBehaviour>();
-            if (go == null || go.mIsAsset) return list;
-            void Walk(Transform t)
-            {
-                list.AddRange(t.gameObject.mComponents.OfType<MonoBehaviour>());
-                foreach (Transform c in t.mChildren) Walk(c);
-            }
-            Walk(go.transform);
-            return list;
+            if (go == null || go.mIsAsset) return new List<MonoBehaviour>();
+            return go.transform.GetComponentsInChildren<MonoBehaviour>(true).ToList();
         }
 
         internal static void Refresh(List<MonoBehaviour> behaviours)
