@@ -209,5 +209,6 @@ public class ChallengeController
 	{
 		activeChallenges[iIndex] = CreateRandomDistinctChallenge(activeChallenges);
 		SaveChallengesProgression();
+		ProfileManager.SaveActiveProfile();
 	}
 }

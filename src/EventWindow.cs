@@ -743,6 +743,7 @@ public class EventWindow : MenuWindow
 					mSharingInProgress = false;
 					ProfileManager.profile.eventShareToken = false;
 					ProfileManager.profile.accumulatedEventContribution *= 2;
+					ProfileManager.SaveActiveProfile();
 				}
 			}
 

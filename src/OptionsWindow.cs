@@ -116,7 +116,7 @@ public class OptionsWindow : MenuWindow
     }
 
     /// <summary>
-    /// This only flips the stored setting or the service connection. Each row's Update re-reads
+    /// This only flips the stored setting (saved with the profile) or the service connection. Each row's Update re-reads
     /// that state every frame, so the switch graphic changes on the next frame and not here.
     /// </summary>
     private void ProcessOptionClick(OptionItem iOption)
@@ -144,6 +144,7 @@ public class OptionsWindow : MenuWindow
         {
             ProfileManager.profile.controlOption = !ProfileManager.profile.controlOption;
         }
+        ProfileManager.SaveActiveProfile();
     }
 
     protected override void OnInputBegan(Ray iRay)

@@ -262,7 +262,6 @@ public class RunSuperState : BaseGameSuperState {
         // save includes this run.
         ProfileManager.profile.ApplySessionStats(sessionStats);
         ProfileManager.SaveResources(sessionStats.resources);
-        ProfileManager.SaveActiveProfile();
 
         CommonObjects.tutorialController.OnSessionEnd();
 
@@ -278,6 +277,8 @@ public class RunSuperState : BaseGameSuperState {
         } catch (Exception e) {
             Debug.LogError("Session Finalization Error: " + e.Message+" "+e.StackTrace);
         }
+        // Written after the analytics, whose first-time milestone flags are kept in the profile.
+        ProfileManager.SaveActiveProfile();
 
         // And start the menu
         mGameManager.GameStatesProcessors[2].SetParameters(sessionStats);

@@ -395,6 +395,7 @@ public class ShopWindow : MenuWindow
 			// Completing the chest moves the tutorial on to the state that follows Shop in enum
 			// order, then returns to the main menu.
 			ProfileManager.tutorialState=(TutorialController.TutorialState)((int)ProfileManager.tutorialState + 1);
+			ProfileManager.SaveActiveProfile();
 			mStateSwitch(MainMenuGui.State.Main);
 		};
 		//

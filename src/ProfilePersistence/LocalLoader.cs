@@ -6,12 +6,14 @@ namespace ProfilePersistence
 {
     /// <summary>
     /// Reads and writes the profile text in the persistent data folder. Every save first turns the
-    /// previous file into the backup, so one bad write can be recovered from the backup.
+    /// previous file into the backup, so one bad write can be recovered from the backup; after the
+    /// backup was read in place of a damaged file, the next save keeps that backup.
     /// </summary>
     public class LocalLoader
     {
         private const string ProfileFileName = "profile.xml";
         private const string BackupFileName = "profile_backup.xml";
+        private bool mBackupRead;
 
         public enum LoadingType
         {
@@ -25,6 +27,7 @@ namespace ProfilePersistence
         public string Load(LoadingType iLoadingType)
         {
             string lPath = GetFilePath(iLoadingType == LoadingType.Normal ? ProfileFileName : BackupFileName);
+            mBackupRead |= iLoadingType == LoadingType.Backup;
             if (!File.Exists(lPath))
             {
                 return null;
@@ -46,10 +49,11 @@ namespace ProfilePersistence
             string lPath = GetFilePath(ProfileFileName);
             Directory.CreateDirectory(Application.persistentDataPath);
 
-            if (File.Exists(lPath))
+            if (File.Exists(lPath) && !mBackupRead)
             {
                 File.Copy(lPath, GetFilePath(BackupFileName), true);
             }
+            mBackupRead = false;
 
             File.WriteAllText(lPath, iFileText);
         }

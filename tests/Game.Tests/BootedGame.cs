@@ -21,6 +21,15 @@ public class BootedGame
     public GameManager gameManager => (GameManager)typeof(RootGameScript).GetField("mGameManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(root);
 
     public GameManager.GameState state => gameManager.currentGameState;
+
+    /// <summary>The menu's windows, while the game is in the Menu state.</summary>
+    public MainMenuGui menu => (MainMenuGui)typeof(MenuSuperState).GetField("mMainMenuGui", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gameManager.gameState);
+
+    /// <summary>The profile as the next start would load it from the device.</summary>
+    public static PlayerProfile savedProfile
+    {
+        get { new ProfilePersistence.ProfilePersistenceController().LoadProfile(out ProfilePersistence.ProfileLoadRequest lRequest); return lRequest.profile; }
+    }
 }
 
 [CollectionDefinition("booted game")]

@@ -33,6 +33,12 @@ public class PersistenceTests
         Assert.True(lFromBackup.isBackup);
         Assert.Equal(120, lFromBackup.profile.coins);
         Assert.Equal(lProfile.guid, lFromBackup.profile.guid);
+
+        // The first save after the restore leaves the backup readable.
+        lController.SaveProfile(lFromBackup.profile, true);
+        File.WriteAllText(lMainFile, "<?xml version=\"1.0\"?><PlayerProfile><coins>");
+        lController.LoadProfile(out ProfileLoadRequest lAgain);
+        Assert.Equal(120, lAgain.profile.coins);
     }
 
     [Fact]

@@ -34,4 +34,14 @@ public class ProfileRulesTests
         Assert.Equal(lStats.totalScore, lProfile.scoreRecord);
         Assert.Equal(12, lProfile.accumulatedEventContribution);
     }
+
+    [Fact]
+    public void ASkippedChallengeIsReplacedInTheSavedProfile()
+    {
+        Challenge lOld = CommonObjects.challengeController.activeChallenges[0];
+        CommonObjects.challengeController.SkipChallenge(0);
+        Challenge lSaved = BootedGame.savedProfile.challenges[0];
+        Assert.NotEqual(lOld.category, lSaved.category);
+        Assert.Equal(CommonObjects.challengeController.activeChallenges[0].GetType(), lSaved.GetType());
+    }
 }

@@ -4,7 +4,32 @@ using Xunit;
 [Collection("booted game")]
 public class SoundTests
 {
-    public SoundTests(BootedGame iGame) { }
+    readonly BootedGame mGame;
+    public SoundTests(BootedGame iGame) { mGame = iGame; }
+
+    static void Tap(float iX, float iY)
+    {
+        Input.AddTouch(new Touch { phase = TouchPhase.Began, position = new Vector2(iX, iY) });
+        TestGame.Frames(1);
+        Input.AddTouch(new Touch { phase = TouchPhase.Ended, position = new Vector2(iX, iY) });
+        TestGame.Frames(30);
+    }
+
+    [Fact]
+    public void TheOptionsSwitchesAreSavedWithTheProfile()
+    {
+        PlayerProfile lProfile = ProfileManager.profile;
+        (bool, bool, bool) lBefore = (lProfile.controlOption, lProfile.audioOptions.musicEnabled, lProfile.audioOptions.sfxEnabled);
+        mGame.menu.state = MainMenuGui.State.Main;
+        Tap(75, 1205);
+        Tap(608, 720);
+        Tap(608, 573);
+        Tap(608, 445);
+        Tap(662, 1222);
+        PlayerProfile lSaved = BootedGame.savedProfile;
+        Assert.Equal((!lBefore.Item1, !lBefore.Item2, !lBefore.Item3), (lSaved.controlOption, lSaved.audioOptions.musicEnabled, lSaved.audioOptions.sfxEnabled));
+        (lProfile.controlOption, lProfile.audioOptions.musicEnabled, lProfile.audioOptions.sfxEnabled) = lBefore;
+    }
 
     [Fact]
     public void AMusicLoopPlaysWhileEnabledAndFollowsTheMusicOption()
