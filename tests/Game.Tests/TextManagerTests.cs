@@ -25,6 +25,15 @@ public class TextManagerTests
             TextManager.Initialize();
             Assert.Equal("Start", TextManager.GetText("Start"));
             Assert.Equal("Missing_Key", TextManager.GetText("Missing_Key"));
+
+            Resources.root = Path.Combine(System.AppContext.BaseDirectory, "Resources");
+            Application.systemLanguage = SystemLanguage.Russian;
+            TextManager.Initialize();
+            Assert.Equal("Проведи влево или вправо, чтобы сменить полосу", TextManager.GetText("Tutorial_ControlsIntro"));
+
+            Application.systemLanguage = SystemLanguage.ChineseSimplified;
+            TextManager.Initialize();
+            Assert.Equal("发现一份较早的已保存进度：\r\n", TextManager.GetText("Popup_CloudSaveOld"));
         }
         finally
         {
