@@ -1,6 +1,6 @@
 // Stand-in for the Appodeal ads SDK (AppodealAds.Unity.Api, AppodealAds.Unity.Common). The ad types
-// asked for at initialize are loaded at once; showing an ad calls the listeners at once in the
-// SDK's order: shown, (finished with its reward,) closed.
+// asked for at initialize are loaded at once; showing an ad logs it and calls the listeners at once
+// in the SDK's order: shown, (finished with its reward,) closed. Banner show and hide are logged.
 using UnityEngine;
 
 namespace AppodealAds.Unity.Common
@@ -79,6 +79,7 @@ namespace AppodealAds.Unity.Api
                 return false;
             }
 
+            Debug.Log("Appodeal: show " + (iAdTypes == INTERSTITIAL ? "interstitial" : "rewarded video") + " at " + iPlacement);
             if (iAdTypes == INTERSTITIAL && mInterstitialListener != null)
             {
                 mInterstitialListener.onInterstitialShown();
@@ -87,6 +88,7 @@ namespace AppodealAds.Unity.Api
             else if (iAdTypes == REWARDED_VIDEO && mRewardedVideoListener != null)
             {
                 mRewardedVideoListener.onRewardedVideoShown();
+                Debug.Log("Appodeal: rewarded video finished, reward " + RewardAmount + " " + RewardName);
                 mRewardedVideoListener.onRewardedVideoFinished(RewardAmount, RewardName);
                 mRewardedVideoListener.onRewardedVideoClosed(true);
             }
@@ -100,6 +102,7 @@ namespace AppodealAds.Unity.Api
                 return false;
             }
 
+            Debug.Log("Appodeal: banner shown at " + iPlacement);
             if (mBannerListener != null)
             {
                 mBannerListener.onBannerShown();
@@ -109,6 +112,7 @@ namespace AppodealAds.Unity.Api
 
         public static void hideBannerView()
         {
+            Debug.Log("Appodeal: banner hidden");
         }
 
         public static void showTestScreen()

@@ -1,10 +1,11 @@
 // Stand-in for the platform game service (Google Play Games on Android: sign-in, saved games and
 // leaderboard). It signs the local player in through Social, keeps the saved game in a file in the
-// persistent data folder, hands it to CloudSaveFileStringLoaded after each sign-in, and records the
-// scores reported to the leaderboard.
+// persistent data folder, hands it to CloudSaveFileStringLoaded after each sign-in, and records and
+// logs the scores reported to the leaderboard; the leaderboard UI logs them best first.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 public static class PlatformGameService
@@ -58,6 +59,7 @@ public static class PlatformGameService
 
     public static void ShowLeaderboard()
     {
+        Debug.Log("PlatformGameService: leaderboard " + string.Join(", ", reportedScores.OrderByDescending(iScore => iScore)));
         Social.ShowLeaderboardUI();
     }
 
@@ -68,6 +70,7 @@ public static class PlatformGameService
             return;
         }
         reportedScores.Add(iSessionStats.totalScore);
+        Debug.Log("PlatformGameService: reported score " + iSessionStats.totalScore);
     }
 
     public static void TrySaveGame(string iData)

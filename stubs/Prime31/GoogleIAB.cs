@@ -1,8 +1,8 @@
 // Stand-in for the Prime31 Google Play in-app billing plugin (Prime31): GoogleIAB calls, the
 // GoogleIABManager events, GooglePurchase and GoogleSkuInfo. Billing is supported and the store
 // lists the queried SKUs with their details. Every purchase fails as unpaid unless a test sets
-// GoogleIAB.purchasesPaid. As on the device, the events arrive on the game's thread in a later
-// frame, from GoogleIABManager's Update.
+// GoogleIAB.purchasesPaid; the store's answer to each purchase is logged. As on the device, the
+// events arrive on the game's thread in a later frame, from GoogleIABManager's Update.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -90,6 +90,7 @@ namespace Prime31
 
         public static void purchaseProduct(string iSku)
         {
+            Debug.Log("GoogleIAB: purchase of " + iSku + (purchasesPaid ? " paid" : " refused as unpaid"));
             if (!purchasesPaid)
             {
                 GoogleIABManager.Post(() => GoogleIABManager.RaisePurchaseFailed("Purchase of " + iSku + " was not paid", BillingResponseError));

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Social signs a local player in; the Android JNI
-// classes record the calls made on them (there is no Java side here).
+// classes record and log the calls made on them (there is no Java side here).
 using System;
 using System.Collections.Generic;
 
@@ -25,17 +25,18 @@ namespace UnityEngine
         public static void ShowLeaderboardUI() { }
     }
 
-    /// <summary>A Java object: it records the calls made on it.</summary>
+    /// <summary>A Java object: it records and logs the calls made on it.</summary>
     public class AndroidJavaObject : IDisposable
     {
         /// <summary>Every call made on any Java object or class, as "Class.method".</summary>
         public static readonly List<string> calls = new List<string>();
         public string className { get; }
-        public AndroidJavaObject(string iClassName, params object[] args) { className = iClassName; calls.Add(iClassName + ".<init>"); }
-        public void Call(string method, params object[] args) => calls.Add(className + "." + method);
-        public T Call<T>(string method, params object[] args) { calls.Add(className + "." + method); return Result<T>(method); }
-        public void CallStatic(string method, params object[] args) => calls.Add(className + "." + method);
-        public T CallStatic<T>(string method, params object[] args) { calls.Add(className + "." + method); return Result<T>(method); }
+        public AndroidJavaObject(string iClassName, params object[] args) { className = iClassName; Record(iClassName + ".<init>"); }
+        public void Call(string method, params object[] args) => Record(className + "." + method);
+        public T Call<T>(string method, params object[] args) { Record(className + "." + method); return Result<T>(method); }
+        public void CallStatic(string method, params object[] args) => Record(className + "." + method);
+        public T CallStatic<T>(string method, params object[] args) { Record(className + "." + method); return Result<T>(method); }
+        static void Record(string iCall) { calls.Add(iCall); Debug.Log("AndroidJNI: call " + iCall); }
         public T Get<T>(string field) => Result<T>(field);
         public T GetStatic<T>(string field) => Result<T>(field);
         T Result<T>(string member)
