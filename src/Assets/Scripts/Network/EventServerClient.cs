@@ -29,6 +29,21 @@ namespace Assets.Scripts.Network
 
             // Any profile change resends the event request once the first reply has arrived.
             ProfileManager.ProfileChanged += UpdateEventState;
+
+            // In a development build the first contribution the server accepts brings up the
+            // debug display, and each later one updates it.
+            if ( Debug.isDebugBuild )
+            {
+                Debug_EventServerContributionDisplay tDisplay = null;
+                this.mServerApprovedContributionCallback = ( iSucces, iContribution ) =>
+                {
+                    if ( tDisplay == null )
+                    {
+                        tDisplay = new GameObject( "Debug Event Server Contribution Display" ).AddComponent<Debug_EventServerContributionDisplay>();
+                    }
+                    tDisplay.Set( iSucces, iContribution );
+                };
+            }
         }
 
         #region Public
