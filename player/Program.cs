@@ -21,7 +21,10 @@ public static class Player
             {
                 case "--data": Application.persistentDataPath = Path.GetFullPath(iArgs[++i]); break;
                 case "--debug": UnityEngine.Debug.isDebugBuild = true; break;
-                case "--language": Application.systemLanguage = Enum.Parse<SystemLanguage>(iArgs[++i]); break;
+                case "--language":
+                    if (!Enum.TryParse(iArgs[++i], out SystemLanguage lLanguage)) goto default;
+                    Application.systemLanguage = lLanguage;
+                    break;
                 case "--size":
                     string[] lSize = iArgs[++i].Split('x');
                     Screen.width = int.Parse(lSize[0]);
