@@ -2,12 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using CastleManager;
 using CharacterWindowUI;
+using UnityEngine;
 using Xunit;
 
 [Collection("booted game")]
 public class ShopTests
 {
-    public ShopTests(BootedGame iGame) { }
+    readonly BootedGame mGame;
+    public ShopTests(BootedGame iGame) { mGame = iGame; }
 
     static PlayerProfile profile => ProfileManager.profile;
 
@@ -116,5 +118,39 @@ public class ShopTests
         }
         Assert.Equal(1, lCredited);
         Assert.Equal(lGems.inAppValue, profile.gems);
+    }
+
+    [Fact]
+    public void AMonsterChargeBoughtInTheStatsWindowTakesItsGemsAndTooFewGemsChangeNothing()
+    {
+        (profile.monsterCharges, profile.gems) = (4, 2);
+        mGame.menu.state = MainMenuGui.State.Stats;
+        TestGame.Frames(60);
+        TestGame.Tap(385, 527); // the charge's buy button
+        Assert.Equal((4, 2), (profile.monsterCharges, profile.gems));
+        Input.PressKey(KeyCode.Escape); // closes the suggestions offered instead
+        TestGame.Frames(60);
+        profile.gems = 5;
+        TestGame.Tap(385, 527);
+        Assert.Equal((5, 2), (profile.monsterCharges, profile.gems));
+        mGame.menu.state = MainMenuGui.State.Main;
+    }
+
+    [Fact]
+    public void AMonsterBoughtWithGemsIsOwnedActiveAndTheNextTransformUsesIt()
+    {
+        (string, TutorialController.TutorialState) lOld = (profile.activeMonsterAvatar, profile.tutorialState);
+        (profile.gems, profile.tutorialState) = (50, TutorialController.TutorialState.Completed);
+        mGame.menu.state = MainMenuGui.State.Monsters;
+        TestGame.Frames(60);
+        TestGame.Tap(656, 448); // the next monster
+        TestGame.Frames(60);
+        TestGame.Tap(558, 71); // its unlock button
+        Assert.Equal(0, profile.gems);
+        Assert.True(ShopManager.GetCharacterPurchased("Mutant_02"));
+        Assert.Equal("Mutant_02", profile.activeMonsterAvatar);
+        Assert.Equal("Mutant_02", CommonObjects.runnerController.monster.mData.characterName);
+        (CommonObjects.runnerController.monsterAvatar, profile.tutorialState) = lOld;
+        mGame.menu.state = MainMenuGui.State.Main;
     }
 }

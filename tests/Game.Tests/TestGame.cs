@@ -43,17 +43,28 @@ public static class TestGame
     /// <summary>The event server stand-in (stubs/EventServer), holding the event "Winter Run".</summary>
     static void StartEventServer()
     {
-        string lOutput = AppContext.BaseDirectory.TrimEnd('/');
-        string lServer = Path.GetFullPath(Path.Combine(lOutput, "../../../../../stubs/EventServer/bin", Path.GetFileName(Path.GetDirectoryName(lOutput)), Path.GetFileName(lOutput), "EventServer.dll"));
-        Process lProcess = Process.Start(new ProcessStartInfo("dotnet", $"\"{lServer}\" {EventServerPort} 7 \"Winter Run\" Coins 1000") { RedirectStandardOutput = true });
+        Process lProcess = Process.Start(new ProcessStartInfo("dotnet", $"\"{BuiltProgram("stubs/EventServer", "EventServer")}\" {EventServerPort} 7 \"Winter Run\" Coins 1000") { RedirectStandardOutput = true });
         AppDomain.CurrentDomain.ProcessExit += (_, _) => lProcess.Kill();
         while (!lProcess.StandardOutput.ReadLine().Contains("Application started")) { }
         Environment.SetEnvironmentVariable("GAME_EVENT_SERVER_URL", "http://127.0.0.1:" + EventServerPort + "/");
     }
 
+    /// <summary>A program of this repository as built with the tests (same configuration and framework).</summary>
+    public static string BuiltProgram(string iProjectFolder, string iName) =>
+        Path.Combine(AppContext.BaseDirectory.Replace("tests/Game.Tests", iProjectFolder), iName + ".dll");
+
     public static void Frames(int iCount)
     {
         for (int i = 0; i < iCount; i++) Engine.Frame(FrameTime);
+    }
+
+    /// <summary>A finger down and up at a screen point (pixels, origin bottom-left).</summary>
+    public static void Tap(float iX, float iY)
+    {
+        Input.AddTouch(new Touch { phase = TouchPhase.Began, position = new Vector2(iX, iY) });
+        Frames(1);
+        Input.AddTouch(new Touch { phase = TouchPhase.Ended, position = new Vector2(iX, iY) });
+        Frames(1);
     }
 
     /// <summary>Runs frames, 10 ms of real time apart, until an answer from outside makes the condition hold.</summary>
