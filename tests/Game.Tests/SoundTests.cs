@@ -9,9 +9,7 @@ public class SoundTests
 
     static void Tap(float iX, float iY)
     {
-        Input.AddTouch(new Touch { phase = TouchPhase.Began, position = new Vector2(iX, iY) });
-        TestGame.Frames(1);
-        Input.AddTouch(new Touch { phase = TouchPhase.Ended, position = new Vector2(iX, iY) });
+        TestGame.Tap(iX, iY);
         TestGame.Frames(30);
     }
 
