@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Assets.Scripts.Network;
 using UnityEngine;
 using Xunit;
@@ -16,14 +17,15 @@ public class RunTests
         TestGame.Frames(1);
     }
 
-    [Fact]
-    public void ARunFromTheMenuCollectsCoinsEndsOnAnObstacleAndIsBanked()
+    /// <summary>A run from the main menu: the device sweeps the lanes until an obstacle knocks the
+    /// runner out, and the resurrection screen's countdown ends the run.</summary>
+    SessionStats PlayARun()
     {
         // A player past the tutorial who has joined the event and seen its popup.
         Assert.True(TestGame.WaitFor(() => NetworkController.eventServerClient.eventAvailable, 10));
         ProfileManager.profile.eventNewNotified = true;
         ProfileManager.tutorialState = TutorialController.TutorialState.Completed;
-        int lCoins = ProfileManager.profile.coins;
+        mGame.menu.state = MainMenuGui.State.Main;
         TestGame.Frames(300);
         Random.InitState(3);
         Tap(new Vector2(578, 129));
@@ -39,10 +41,41 @@ public class RunTests
         }
         Input.acceleration = new Vector3(0f, -1f, 0f);
         Assert.True(CommonObjects.runnerController.knockedOut);
+        Assert.True(TestGame.RunUntil(() => mGame.state == GameManager.GameState.Menu, 60 * 30));
+        return lStats;
+    }
+
+    [Fact]
+    public void ARunFromTheMenuCollectsCoinsEndsOnAnObstacleAndIsBanked()
+    {
+        int lCoins = ProfileManager.profile.coins;
+        SessionStats lStats = PlayARun();
         Assert.True(lStats.distance > 10);
         Assert.True(lStats.coins > 0);
-        Assert.True(TestGame.RunUntil(() => mGame.state == GameManager.GameState.Menu, 60 * 30));
         Assert.Equal(lCoins + lStats.coins, ProfileManager.profile.coins);
         Assert.Equal(lStats.totalScore, ProfileManager.profile.scoreRecord);
+    }
+
+    [Fact]
+    public void ARunsEndReportsItsScoreToTheLeaderboard()
+    {
+        int lReported = PlatformGameService.reportedScores.Count;
+        SessionStats lStats = PlayARun();
+        Assert.Equal(lReported + 1, PlatformGameService.reportedScores.Count);
+        Assert.Equal(lStats.totalScore, PlatformGameService.reportedScores[lReported]);
+    }
+
+    [Fact]
+    public void ARunsEndRecordsItsCoinsAsASourceAndTheFirstRunMilestoneOnce()
+    {
+        var lLog = new List<string>();
+        System.Action<string, string, LogType> lListener = (_message, _, _) => lLog.Add(_message);
+        ProfileManager.profile.firstSessionStarted = false;
+        Application.logMessageReceived += lListener;
+        SessionStats lFirst = PlayARun(), lSecond = PlayARun();
+        Application.logMessageReceived -= lListener;
+        foreach (SessionStats lStats in new[] { lFirst, lSecond })
+            Assert.Contains("GameAnalytics: resource event Source Coins " + lStats.coins + " Run Session Session End", lLog);
+        Assert.Single(lLog, _message => _message.Contains("Progression:FirstRunSessionStarted"));
     }
 }
