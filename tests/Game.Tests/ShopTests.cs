@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Network;
 using CastleManager;
 using CharacterWindowUI;
 using Xunit;
@@ -116,5 +117,19 @@ public class ShopTests
         }
         Assert.Equal(1, lCredited);
         Assert.Equal(lGems.inAppValue, profile.gems);
+    }
+
+    [Fact]
+    public void AcceptingTheLikeSuggestionCreditsItsRewardOnceAndItIsNotOfferedAgain()
+    {
+        Assert.True(TestGame.WaitFor(() => NetworkController.isNetworkVerified, 10));
+        profile.userLikedFacebook = false;
+        profile.keys = 0;
+        var lPrice = new Price(new PriceConstructor(Resource.Keys, 100));
+        SuggestionLikeFacebook lLike = SuggestionStrategy.CreateStrategy(lPrice, SuggestionPopup.Context.Generic).suggestionActions.OfType<SuggestionLikeFacebook>().Single();
+        SuggestionLikeFacebook.ProcessAction(UnityEngine.Camera.main, lLike);
+        Assert.Equal(lLike.reward.value, profile.keys);
+        Assert.True(BootedGame.savedProfile.userLikedFacebook);
+        Assert.Empty(SuggestionStrategy.CreateStrategy(lPrice, SuggestionPopup.Context.Generic).suggestionActions.OfType<SuggestionLikeFacebook>());
     }
 }
