@@ -1,3 +1,7 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using Xunit;
 
 [Collection("booted game")]
@@ -13,5 +17,37 @@ public class BootTests
         Assert.Equal(TutorialController.TutorialState.Controls, mGame.startTutorialState);
         Assert.True(ProfileManager.GetCharacterPurchased(ProfileManager.profile.activeCharacterAvatar));
         Assert.True(ProfileManager.GetCharacterPurchased(ProfileManager.profile.activeMonsterAvatar));
+    }
+
+    [Fact]
+    public void AnExceptionLoggedByTheGameArrivesAsAFileAtTheErrorLogHost()
+    {
+        string lMark = Guid.NewGuid().ToString("N");
+        UnityEngine.Debug.LogException(new InvalidOperationException(lMark));
+        string lHost = Path.Combine(Path.GetTempPath(), "game-tests-ftp");
+        Assert.True(TestGame.WaitFor(() => Directory.EnumerateFiles(lHost, "*", SearchOption.AllDirectories).Any(_f => File.ReadAllText(_f).Contains(lMark)), 10));
+    }
+
+    /// <summary>The player program, a process of its own on a new device: the screen it shows after the commands.</summary>
+    static string PlayOnANewDevice(string iArguments, string iCommands)
+    {
+        string lOutput = AppContext.BaseDirectory.TrimEnd('/');
+        string lPlayer = Path.GetFullPath(Path.Combine(lOutput, "../../../../../player/bin", Path.GetFileName(Path.GetDirectoryName(lOutput)), Path.GetFileName(lOutput), "Player.dll"));
+        string lData = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Process lProcess = Process.Start(new ProcessStartInfo("dotnet", $"\"{lPlayer}\" --data \"{lData}\" {iArguments}") { RedirectStandardInput = true, RedirectStandardOutput = true });
+        lProcess.StandardInput.Write(iCommands + "screen\n");
+        lProcess.StandardInput.Close();
+        string lLog = lProcess.StandardOutput.ReadToEnd();
+        lProcess.WaitForExit();
+        return lLog.Substring(lLog.LastIndexOf("> screen"));
+    }
+
+    [Fact]
+    public void ADevelopmentBuildsProfileEditorAddsCoinsAndOtherBuildsOfferNoDebugWindow()
+    {
+        // The menu's third debug button opens the profile editor; its first + button adds coins.
+        const string Commands = "wait 5s\ntap 58 812\nwait 30\ntap 217 1243\nwait 2\n";
+        Assert.Contains("Coins: 10000", PlayOnANewDevice("--debug", Commands));
+        Assert.DoesNotContain("Coins:", PlayOnANewDevice("", Commands));
     }
 }
