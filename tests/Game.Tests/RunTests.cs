@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Assets.Scripts.Network;
 using UnityEngine;
 using Xunit;
@@ -24,10 +25,10 @@ public class RunTests
 
     bool RunEnds() => TestGame.RunUntil(() => mGame.state == GameManager.GameState.Menu, 60 * 60);
 
-    [Fact]
-    public void ARunFromTheMenuCollectsCoinsEndsOnAnObstacleAndIsBanked()
+    /// <summary>A run from the main menu: the device sweeps the lanes until an obstacle knocks the
+    /// runner out, and the resurrection screen's countdown ends the run.</summary>
+    SessionStats PlayARun()
     {
-        int lCoins = ProfileManager.profile.coins;
         SessionStats lStats = StartRun();
 
         // The device is tilted left, upright, right, upright, a second each, sweeping the lanes.
@@ -39,9 +40,17 @@ public class RunTests
         }
         Input.acceleration = new Vector3(0f, -1f, 0f);
         Assert.True(CommonObjects.runnerController.knockedOut);
+        Assert.True(RunEnds());
+        return lStats;
+    }
+
+    [Fact]
+    public void ARunFromTheMenuCollectsCoinsEndsOnAnObstacleAndIsBanked()
+    {
+        int lCoins = ProfileManager.profile.coins;
+        SessionStats lStats = PlayARun();
         Assert.True(lStats.distance > 10);
         Assert.True(lStats.coins > 0);
-        Assert.True(RunEnds());
         Assert.Equal(lCoins + lStats.coins, ProfileManager.profile.coins);
         Assert.Equal(lStats.totalScore, ProfileManager.profile.scoreRecord);
     }
@@ -76,5 +85,28 @@ public class RunTests
         Challenge[] lNow = CommonObjects.challengeController.activeChallenges;
         Assert.DoesNotContain(lNow[0].category, new[] { Challenge.ChallengeCategory.Distance, Challenge.ChallengeCategory.Gems, Challenge.ChallengeCategory.CatchIgor });
         Assert.Equal(lChallenges[1..], lNow[1..]);
+    }
+
+    [Fact]
+    public void ARunsEndReportsItsScoreToTheLeaderboard()
+    {
+        int lReported = PlatformGameService.reportedScores.Count;
+        SessionStats lStats = PlayARun();
+        Assert.Equal(lReported + 1, PlatformGameService.reportedScores.Count);
+        Assert.Equal(lStats.totalScore, PlatformGameService.reportedScores[lReported]);
+    }
+
+    [Fact]
+    public void ARunsEndRecordsItsCoinsAsASourceAndTheFirstRunMilestoneOnce()
+    {
+        var lLog = new List<string>();
+        System.Action<string, string, LogType> lListener = (_message, _, _) => lLog.Add(_message);
+        ProfileManager.profile.firstSessionStarted = false;
+        Application.logMessageReceived += lListener;
+        SessionStats lFirst = PlayARun(), lSecond = PlayARun();
+        Application.logMessageReceived -= lListener;
+        foreach (SessionStats lStats in new[] { lFirst, lSecond })
+            Assert.Contains("GameAnalytics: resource event Source Coins " + lStats.coins + " Run Session Session End", lLog);
+        Assert.Single(lLog, _message => _message.Contains("Progression:FirstRunSessionStarted"));
     }
 }

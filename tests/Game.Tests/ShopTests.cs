@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Network;
 using CastleManager;
 using CharacterWindowUI;
 using UnityEngine;
@@ -152,5 +153,19 @@ public class ShopTests
         Assert.Equal("Mutant_02", CommonObjects.runnerController.monster.mData.characterName);
         (CommonObjects.runnerController.monsterAvatar, profile.tutorialState) = lOld;
         mGame.menu.state = MainMenuGui.State.Main;
+    }
+
+    [Fact]
+    public void AcceptingTheLikeSuggestionCreditsItsRewardOnceAndItIsNotOfferedAgain()
+    {
+        Assert.True(TestGame.WaitFor(() => NetworkController.isNetworkVerified, 10));
+        profile.userLikedFacebook = false;
+        profile.keys = 0;
+        var lPrice = new Price(new PriceConstructor(Resource.Keys, 100));
+        SuggestionLikeFacebook lLike = SuggestionStrategy.CreateStrategy(lPrice, SuggestionPopup.Context.Generic).suggestionActions.OfType<SuggestionLikeFacebook>().Single();
+        SuggestionLikeFacebook.ProcessAction(UnityEngine.Camera.main, lLike);
+        Assert.Equal(lLike.reward.value, profile.keys);
+        Assert.True(BootedGame.savedProfile.userLikedFacebook);
+        Assert.Empty(SuggestionStrategy.CreateStrategy(lPrice, SuggestionPopup.Context.Generic).suggestionActions.OfType<SuggestionLikeFacebook>());
     }
 }
