@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.Scripts.Network;
 using UnityEngine;
 using Xunit;
@@ -44,5 +45,42 @@ public class RunTests
         Assert.True(TestGame.RunUntil(() => mGame.state == GameManager.GameState.Menu, 60 * 30));
         Assert.Equal(lCoins + lStats.coins, ProfileManager.profile.coins);
         Assert.Equal(lStats.totalScore, ProfileManager.profile.scoreRecord);
+    }
+
+    [Fact]
+    public void TheFreeResurrectionRunnerIsRevivedOnceForFreeAndPaysGemsForTheSecondRevival()
+    {
+        Assert.True(TestGame.WaitFor(() => NetworkController.eventServerClient.eventAvailable, 10));
+        ProfileManager.profile.eventNewNotified = true;
+        ProfileManager.tutorialState = TutorialController.TutorialState.Completed;
+        ServerModel.Profile.CharacterProgression[] lOwned = ProfileManager.profile.characterProgressions;
+        string lActive = CommonObjects.runnerController.characterAvatar;
+        CharacterData lData = Database.Characters.mCharacterDatas.Values.Single(_d => _d.defaultStats.ability == DefaultStats.Ability.FirstResurrectionIsFree);
+        ProfileManager.AddPurchasedCharacter(lData);
+        CommonObjects.runnerController.characterAvatar = lData.characterName;
+        ProfileManager.profile.gems = 10;
+        TestGame.Frames(300);
+        Tap(new Vector2(578, 129));
+        Assert.True(TestGame.RunUntil(() => mGame.state == GameManager.GameState.RunSession, 120));
+        var lRun = (RunSuperState)mGame.gameManager.gameState;
+        RunSubstate lResurrection = lRun.mGameStatesProcessors[(int)RunSuperState.SubState.Resurrection];
+
+        // The first knock-out offers FREE, the second SAVE ME for 4 gems, at the same button.
+        foreach (int lGemsAfter in new[] { 10, 6 })
+        {
+            Assert.True(TestGame.RunUntil(() => lResurrection.state == RunSubstate.State.Running, 60 * 60));
+            TestGame.Frames(60);
+            Tap(new Vector2(225, 142));
+            Assert.Equal(RunSubstate.State.Suspended, lResurrection.state);
+            Assert.Equal(lGemsAfter, ProfileManager.profile.gems);
+        }
+        Assert.Equal(2, lRun.sessionStats.resurrections);
+        // The run's end asks the event server for the event again: its answer is awaited, so the
+        // next test finds the event client idle.
+        var lEvent = ProfileManager.profile.prodEventData;
+        Assert.True(TestGame.RunUntil(() => mGame.state == GameManager.GameState.Menu, 60 * 90));
+        TestGame.WaitFor(() => ProfileManager.profile.prodEventData != lEvent, 10);
+        ProfileManager.profile.characterProgressions = lOwned;
+        CommonObjects.runnerController.characterAvatar = lActive;
     }
 }
