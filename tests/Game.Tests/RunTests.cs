@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Scripts.Network;
 using UnityEngine;
 using Xunit;
@@ -23,7 +24,15 @@ public class RunTests
         return ((RunSuperState)mGame.gameManager.gameState).sessionStats;
     }
 
-    bool RunEnds() => TestGame.RunUntil(() => mGame.state == GameManager.GameState.Menu, 60 * 60);
+    /// <summary>Runs until the menu is back. The run's end asks the event server for the event again:
+    /// its answer is awaited, so the next test finds the event client idle.</summary>
+    bool RunEnds()
+    {
+        Network.Api.Data.EventData lEvent = ProfileManager.profile.prodEventData;
+        bool lEnded = TestGame.RunUntil(() => mGame.state == GameManager.GameState.Menu, 60 * 90);
+        TestGame.WaitFor(() => ProfileManager.profile.prodEventData != lEvent, 10);
+        return lEnded;
+    }
 
     /// <summary>A run from the main menu: the device sweeps the lanes until an obstacle knocks the
     /// runner out, and the resurrection screen's countdown ends the run.</summary>
@@ -108,5 +117,32 @@ public class RunTests
         foreach (SessionStats lStats in new[] { lFirst, lSecond })
             Assert.Contains("GameAnalytics: resource event Source Coins " + lStats.coins + " Run Session Session End", lLog);
         Assert.Single(lLog, _message => _message.Contains("Progression:FirstRunSessionStarted"));
+    }
+
+    [Fact]
+    public void TheFreeResurrectionRunnerIsRevivedOnceForFreeAndPaysGemsForTheSecondRevival()
+    {
+        ServerModel.Profile.CharacterProgression[] lOwned = ProfileManager.profile.characterProgressions;
+        string lActive = CommonObjects.runnerController.characterAvatar;
+        CharacterData lData = Database.Characters.mCharacterDatas.Values.Single(_d => _d.defaultStats.ability == DefaultStats.Ability.FirstResurrectionIsFree);
+        ProfileManager.AddPurchasedCharacter(lData);
+        CommonObjects.runnerController.characterAvatar = lData.characterName;
+        ProfileManager.profile.gems = 10;
+        SessionStats lStats = StartRun();
+        RunSubstate lResurrection = ((RunSuperState)mGame.gameManager.gameState).mGameStatesProcessors[(int)RunSuperState.SubState.Resurrection];
+
+        // The first knock-out offers FREE, the second SAVE ME for 4 gems, at the same button.
+        foreach (int lGemsAfter in new[] { 10, 6 })
+        {
+            Assert.True(TestGame.RunUntil(() => lResurrection.state == RunSubstate.State.Running, 60 * 60));
+            TestGame.Frames(60);
+            TestGame.Tap(225, 142);
+            Assert.Equal(RunSubstate.State.Suspended, lResurrection.state);
+            Assert.Equal(lGemsAfter, ProfileManager.profile.gems);
+        }
+        Assert.Equal(2, lStats.resurrections);
+        Assert.True(RunEnds());
+        ProfileManager.profile.characterProgressions = lOwned;
+        CommonObjects.runnerController.characterAvatar = lActive;
     }
 }
