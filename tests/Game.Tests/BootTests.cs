@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -31,13 +30,7 @@ public class BootTests
     /// <summary>The player program, a process of its own on a new device: the screen it shows after the commands.</summary>
     static string PlayOnANewDevice(string iArguments, string iCommands)
     {
-        string lPlayer = TestGame.BuiltProgram("player", "Player");
-        string lData = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
-        Process lProcess = Process.Start(new ProcessStartInfo("dotnet", $"\"{lPlayer}\" --data \"{lData}\" {iArguments}") { RedirectStandardInput = true, RedirectStandardOutput = true });
-        lProcess.StandardInput.Write(iCommands + "screen\n");
-        lProcess.StandardInput.Close();
-        string lLog = lProcess.StandardOutput.ReadToEnd();
-        lProcess.WaitForExit();
+        string lLog = TestGame.Play(Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")), iArguments, iCommands + "screen\n");
         return lLog.Substring(lLog.LastIndexOf("> screen"));
     }
 

@@ -53,6 +53,17 @@ public static class TestGame
     public static string BuiltProgram(string iProjectFolder, string iName) =>
         Path.Combine(AppContext.BaseDirectory.Replace("tests/Game.Tests", iProjectFolder), iName + ".dll");
 
+    /// <summary>The player program, a process of its own on the device folder, fed the commands: its log.</summary>
+    public static string Play(string iData, string iArguments, string iCommands)
+    {
+        Process lProcess = Process.Start(new ProcessStartInfo("dotnet", $"\"{BuiltProgram("player", "Player")}\" --data \"{iData}\" {iArguments}") { RedirectStandardInput = true, RedirectStandardOutput = true });
+        lProcess.StandardInput.Write(iCommands);
+        lProcess.StandardInput.Close();
+        string lLog = lProcess.StandardOutput.ReadToEnd();
+        lProcess.WaitForExit();
+        return lLog;
+    }
+
     public static void Frames(int iCount)
     {
         for (int i = 0; i < iCount; i++) Engine.Frame(FrameTime);

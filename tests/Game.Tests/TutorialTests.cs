@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -12,10 +11,8 @@ public class TutorialTests
         // The player program plays the README's first session on a new device: the controls and
         // monster tutorials, then the menu steps. Each step reached is logged as a progression.
         string lData = TestGame.NewDevice();
-        Process lPlayer = Process.Start(new ProcessStartInfo("dotnet", $"\"{TestGame.BuiltProgram("player", "Player")}\" --data \"{lData}\"") { RedirectStandardInput = true, RedirectStandardOutput = true });
-        lPlayer.StandardInput.Write(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../player/first-session.txt")));
-        lPlayer.StandardInput.Close();
-        var lSteps = lPlayer.StandardOutput.ReadToEnd().Split('\n').Where(_l => _l.Contains("Progression:Tutorial "))
+        string lLog = TestGame.Play(lData, "", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../player/first-session.txt")));
+        var lSteps = lLog.Split('\n').Where(_l => _l.Contains("Progression:Tutorial "))
             .Select(_l => (int)Enum.Parse<TutorialController.TutorialState>(_l.Split(' ')[4]));
         Assert.Equal(Enumerable.Range(1, 7), lSteps);
         Assert.Equal(TutorialController.TutorialState.CharacterPurchase, BootedGame.savedProfile.tutorialState);
