@@ -18,6 +18,7 @@ namespace Assets.Scripts.Network
 
         private bool mInitialEventRequestRecived;
         private bool mPendingCallback;
+        private int mSentContribution;
 
         private ServerApprovedContributionHandler mServerApprovedContributionCallback;
 
@@ -200,6 +201,7 @@ namespace Assets.Scripts.Network
             };
 
             // Cleared in ProcessContributionCallback on every path, including failure.
+            this.mSentContribution = accumulatedEventContribution;
             this.mPendingCallback = true;
             EasyAPIsClient.Instance.CallAPISingle<EventDataPacket, EventContributionPacket>(
                 "api/ProdEvent",
@@ -237,9 +239,9 @@ namespace Assets.Scripts.Network
                     // Moves the reported amount from pending into the player's total, e.g.
                     // accumulated 30 and total 100 become 0 and 130, and saves before the event
                     // total is updated.
-                    int contributionValue = ProfileManager.profile.accumulatedEventContribution;
+                    int contributionValue = this.mSentContribution;
 
-                    ProfileManager.profile.accumulatedEventContribution = 0;
+                    ProfileManager.profile.accumulatedEventContribution -= contributionValue;
                     ProfileManager.profile.eventShareToken = true;
 
                     ProfileManager.profile.eventPlayerContribution += contributionValue;
