@@ -1544,7 +1544,7 @@ public class AvatarsWindow : MenuWindow
         {
             set
             {
-                if (mButtonMode == value)
+                if (mButtonMode == value && value != ButtonMode.InApp)
                     return;
 
                 mButtonMode = value;
