@@ -485,7 +485,7 @@ public class CarObstacle : Obstacle
 
     public override void ObsticleUpdate(float iDeltaTime)
     {
-        if (!enabled)
+        if (!mEnabled)
         {
             return;
         }
