@@ -200,9 +200,11 @@ namespace CharacterWindowUI
 
 			//scale character multiplier a bit to make it fit better
             float typeScaleMultipler = iAvatar.mData.type == CharacterData.CharacterType.Player ? CharacterScaleFactor : MonsterScaleFactor;
-            // Replaces the override scale set above, so shopSizeOverride affects only the
-            // measurement, not the final scale.
-            iAvatar.scale = multiplier * typeScaleMultipler;
+            // The measurement was taken at the override scale: one factor restores that
+            // measurement scale, the other applies shopSizeOverride to the fitted size.
+            float overrideScale = iAvatar.mData.shopSizeMode == CharacterData.ShopSize.Override
+                ? iAvatar.mData.shopSizeOverride : 1f;
+            iAvatar.scale = multiplier * overrideScale * overrideScale * typeScaleMultipler;
         }
 
 		//Loads Avatar from data base
