@@ -24,7 +24,17 @@ public class FTPReporter
 	/// </summary>
 	public static void UploadErrorLogAsync(string iText)
 	{
-		m_Thread = new Thread(() => UploadErrorLog(iText));
+		m_Thread = new Thread(() =>
+		{
+			try
+			{
+				UploadErrorLog(iText);
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine(e);
+			}
+		});
 		m_Thread.Start();
 	}
 	
@@ -86,7 +96,7 @@ public class FTPReporter
     }
 	
 	/// <summary>
-	/// Only "file unavailable" means absent. Success or any other status counts as existing.
+	/// Only "file unavailable" or no response at all means absent. Success or any other status counts as existing.
 	/// </summary>
 	private static bool FileExists(string iPath)
     {
@@ -99,7 +109,7 @@ public class FTPReporter
         catch (WebException ex)
         {
             var response = (FtpWebResponse)ex.Response;
-            if (response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+            if (response == null || response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
                 return false;
         }
         return true;
