@@ -240,6 +240,9 @@ public class GuiChallengeDisplay
         }
         mSkipButton.Destroy();
         mSkipButton = null;
+        // The progress text shares the skip button's spot and is shown again unless the pick-up
+        // button holds it.
+        mProgressionText.enable = !mPickUpButtonEnabled;
         // Layout is recomputed after the button is removed.
         UpdateGuiPosition();
     }
