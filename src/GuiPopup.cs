@@ -232,6 +232,7 @@ public abstract class GuiPopup
             Vector3 finalPosition = mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f));
             if((mInitialTouchPosition - new Vector2(finalPosition.x, finalPosition.y)).magnitude <= InputClickPositionTolerance)
                 OnInputClick(touchRay);
+            mTouchBegan = false;
             OnInputEnded(touchRay);
         } else if(iTouch.phase == TouchPhase.Moved) {
             OnInputDrag(touchRay);
