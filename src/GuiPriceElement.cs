@@ -211,6 +211,6 @@ public class GuiPriceElement
         // its MiddleLeft anchor makes that point its left edge.
         mTextMesh.transform.localPosition = new Vector3(mIconGo.transform.localPosition.x + _iconBounds.extents.x + 0.005f, mIconGo.transform.localPosition.y, mIconGo.transform.localPosition.z);
 
-        width = _width;
+        width = mScale != 0f ? _width / mScale : 0f;
     }
 }
