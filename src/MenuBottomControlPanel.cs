@@ -45,6 +45,7 @@ public class MenuBottomControlPanel {
 
     public MenuBottomControlPanel(Camera iCamera, PanelState iPanelState = PanelState.Displayed) {
         mCamera = iCamera;
+        mPanelState = iPanelState;
 
         float tButtonsScale = 0.32f;
         mStartSessionButton = LoadButton(iCamera, tButtonsScale*1.2f, "Gui/Prorotype/Buttons/Button_StartRun_Inactive");
