@@ -336,8 +336,8 @@ public class MenuEnvironment
                 UpdateTimeSuspendedState(deltaTime);
                 break;
             case AnimationState.StartRun:
-            // StartRun has its own update method, but nothing here calls it, so this state only
-            // waits for a new assignment.
+                UpdateStartRunState(deltaTime);
+                break;
             case AnimationState.None:
             default:
                 break;
