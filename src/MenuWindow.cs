@@ -80,6 +80,7 @@ public abstract class MenuWindow
         }
         else if (iTouch.phase == TouchPhase.Ended)
         {
+            mTouchBegan = false;
             // The end position comes from the mouse position, not from iTouch, in viewport units
             // (0..1), matching mInitialTouchPosition.
             Vector3 lViewport = mGuiCamera.ScreenToViewportPoint(new Vector3(UnityEngine.Input.mousePosition.x, UnityEngine.Input.mousePosition.y, 0f));
