@@ -164,5 +164,5 @@ public class MonsterChargesPopup : GuiPopup
 
 	private TextMesh mChargesTimeText;
 
-	private int mDisplayedCharges;
+	private int mDisplayedCharges = -1;
 }
