@@ -101,6 +101,8 @@ public class MonsterModeIndicator
 		var panelLength = Mathf.Abs(wLeftAnchore.x - wRightAnchore.x);
 
 		mBackplate.transform.position = wLeftAnchore + new Vector3(0, mPanelShift, 0);
+		if (mBackplateMeshFilter.sharedMesh != null)
+			UnityEngine.Object.Destroy(mBackplateMeshFilter.sharedMesh);
 		mBackplateMeshFilter.mesh = GenerateBackplateMesh(panelLength);
 
 		mFrontplate.transform.position = wLeftAnchore + new Vector3(0, mPanelShift, -0.1f);
@@ -165,7 +167,7 @@ public class MonsterModeIndicator
 		mFrontplate.transform.localScale = new Vector3(frontplateSize, mScale, 1);
 		enableSeparator = separatorState;
 		if (separatorState)
-			mFrontplateSeparator.transform.position = mLeftAnchore + new Vector3(frontplateSize, 0, -0.2f);
+			mFrontplateSeparator.transform.position = mLeftAnchore + new Vector3(frontplateSize, mPanelShift, -0.2f);
 
 		mMonsterBtn.potionChargeReady = mMonsterComponent.potionChargeReady;
 
