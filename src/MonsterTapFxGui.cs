@@ -34,8 +34,7 @@ public class MonsterTapFxGui
 		AssambleOverlayGameObjects(overlayMesh, overlayMeshTexture, mRoot, out mOverlayMaterial);
 
 		UpdateGuiPositions();
-		// mAlpha starts at 1 so that setting 0 here passes the change check and switches the
-		// overlays off.
+		// Setting 0 here switches the overlays off.
 		this.alpha = 0;
 
 		CommonObjects.runnerController.mMonsterComponent.OnMonsterTap += OnMonsterTap;
@@ -50,17 +49,18 @@ public class MonsterTapFxGui
 		}
 		set
 		{
-			// Changes below 0.01 are ignored, so the material is not updated every frame for tiny
-			// steps.
-			if (Math.Abs(mAlpha - value) < 0.01f)
-				return;
-
 			mAlpha = value;
 
-			mOverlayMaterial.SetFloat("_Alpha", value * MaxAlpha);
 			// Corner objects are switched off below 0.03 alpha so nothing is drawn while the
 			// effect is invisible.
 			enabled = value > 0.03f;
+
+			// Changes below 0.01 from the value last sent to the material are not sent, so the
+			// material is not updated every frame for tiny steps.
+			if (Math.Abs(mOverlayMaterial.GetFloat("_Alpha") / MaxAlpha - value) < 0.01f)
+				return;
+
+			mOverlayMaterial.SetFloat("_Alpha", value * MaxAlpha);
 		}
 	}
 
