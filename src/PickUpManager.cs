@@ -102,6 +102,16 @@ public class PickUpManager {
     mSessionConfig = iSessionConfig;
     totalCoinsSpawned = 0;
     Clean();
+    mCoinEnchanterEnabled = false;
+    mCoinEnchanterTimer = 0f;
+    mMagnetBoostEnabled = false;
+    mMagnetBoostTimer = 0f;
+    mScoreBoostEnabled = false;
+    mScoreBoostTimer = 0f;
+    if (mMagnetBoostFx != null) {
+      mMagnetBoostFx.EndAnimation();
+      mMagnetBoostFx = null;
+    }
   }
 
   public void Update(float iDeltaTime) {
