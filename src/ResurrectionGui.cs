@@ -456,7 +456,7 @@ public class ResurrectionGui {
 		if (mWatchButton != null && mResurrectionButton != null) {
 			// The two buttons sit side by side under the backplate. Each is shifted by its own
 			// half-width plus a 0.006 gap from the centre line.
-			mWatchButton.localPosition = new Vector3(mResurrectionButton.bounds.extents.x + buttonOffset, 
+			mWatchButton.localPosition = new Vector3(mWatchButton.bounds.extents.x + buttonOffset, 
 			 backplatePosition.y - backplateBounds.extents.y - mResurrectionButton.bounds.extents.y, -0.12f);
 		}
 		if (mResurrectionButton != null) {
