@@ -248,6 +248,12 @@ public class RoadBuilder
 			return;
 		}
 
+		// Reconstruct path if needed
+		if (iTurn != pathContinuedWithTurn)
+		{
+			ReconstructTurn(iTurn);
+		}
+
 		// Override build position and angle
 		float _angle;
 		Vector3 _position = iTurn == RailTurn.Left ?
