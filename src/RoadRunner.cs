@@ -1123,8 +1123,8 @@ public class RoadRunner
             mActiveTile         = lTile;
             mActiveRail         = lRail;
             // Stepping back starts the runner near the end of the earlier tile. The leftover here
-            // is negative, so the length ends up tile length minus a negative amount.
-            mActiveTileLength   = mActiveTile.length - iLeftowerStep;
+            // is negative, so adding it places the runner just before the tile end.
+            mActiveTileLength   = mActiveRail.mLength + iLeftowerStep;
             mActiveTileIndex--;
 
             if (lTileDidChange)
