@@ -196,7 +196,7 @@ public partial class SceneCamera
 		
 		mRunnerPointTransformer = LoadTransformPoint(mCameraRootGO);
 		
-		// With no presets loaded, the preset position, dive and blend fields stay at their
+		// With no presets loaded, the preset position, dive speeds and blend fields stay at their
 		// defaults and only the fixed default setup applies.
 		if (mCameraPresets == null || mCameraPresets.Length == 0)
 		{
@@ -575,7 +575,10 @@ public partial class SceneCamera
 	{
 		mCamera.transform.localPosition = new Vector3(-2.3555f, 2, 0);
 		mCamera.transform.localEulerAngles = new Vector3(22.00001f, 90, 0);
-		mCamera.fieldOfView = 46.0f;
+		mPresetFieldOfView = 46.0f;
+		mCamera.fieldOfView = mPresetFieldOfView;
+		mFieldOfView = mPresetFieldOfView;
+		mDiveAnimationCurve = new AnimationCurve();
 		
 		mPresetName = "Default";
 	}
