@@ -235,6 +235,8 @@ public class SuggestionStrategy
       if (iContext != SuggestionPopup.Context.Resurrection)
       {
         var priceConstructor = ShopManager.GetRVReward(Resource.Gems);
+        if (priceConstructor.value > 0)
+          actions.Add(new SuggestionWatchRV(priceConstructor));
       }
     }
 
