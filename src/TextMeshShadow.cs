@@ -215,7 +215,7 @@ public class TextMeshShadow
 
     public void Destroy()
     {
-        UnityEngine.Object.Destroy(mBaseTextMesh);
-        UnityEngine.Object.Destroy(mShadowTextMesh);
+        UnityEngine.Object.Destroy(mBaseTextMesh.gameObject);
+        UnityEngine.Object.Destroy(mShadowTextMesh.gameObject);
     }
 }
