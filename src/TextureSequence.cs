@@ -70,5 +70,10 @@ public class TextureSequence : MonoBehaviour {
 		// A random starting frame keeps several copies out of step. When no frames exist this
 		// gives 0.
 		mIndex = Random.Range(0, mFrames.Length);
+		if (mFrames.Length > 0) {
+			int start = mIndex;
+			mIndex = -1;
+			frameIndex = start;
+		}
 	}
 }
