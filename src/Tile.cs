@@ -418,7 +418,7 @@ public class Tile : MonoBehaviour
                 else if (lImpactType2 == Obstacle.ImpactType.None) lOutObstacleConfig = ObstacleConfiguration.Free;
                 else if (lImpactType2 == Obstacle.ImpactType.Wall) lOutObstacleConfig = ObstacleConfiguration.JumpBlocked;
                 else if (lImpactType2 == Obstacle.ImpactType.Fall) lOutObstacleConfig = ObstacleConfiguration.Fall;
-                else if (lImpactType2 == Obstacle.ImpactType.Harmless) return Mathf.Min(lRunTopIntersection, lRunBotIntersection);
+                else if (lImpactType2 == Obstacle.ImpactType.Harmless) lOutObstacleConfig = ObstacleConfiguration.Free;
                 else lOutObstacleConfig = ObstacleConfiguration.RunBlocked;
                 return Mathf.Min(lRunTopIntersection, lRunBotIntersection);
             }
