@@ -191,10 +191,10 @@ public class TriggeredObstacle : Obstacle
             mDebrisComponent = new DebrisComponent(this);
         }
 
-        if ( mAnimator == null )
+        if ( mAnimator == null && mObstacleGO != null )
         {
-            // mObstacleGO must already be assigned in the scene here, as LoadObstacle runs only
-            // later in Start.
+            // If mObstacleGO is not assigned in the scene yet, Start loads it and sets up the
+            // animation, as LoadObstacle runs only later in Start.
             mAnimator = mObstacleGO.GetComponent<Animation>();
             mAnimator.playAutomatically = false;
         }
