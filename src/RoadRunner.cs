@@ -549,6 +549,8 @@ public class RoadRunner
         }
 
         mActiveSessionStats     = iSessionStats;
+        mShieldBoostActive      = false;
+        mShieldActiveFx         = null;
 
         mMonsterComponent.Start(iSessionStats);
         mActiveSessionConfig    = iSessionConfig;
