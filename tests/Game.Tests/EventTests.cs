@@ -20,5 +20,15 @@ public class EventTests
         Assert.True(TestGame.WaitFor(() => ProfileManager.profile.accumulatedEventContribution == 0, 10));
         Assert.Equal(lPlayerTotal + 30, ProfileManager.profile.eventPlayerContribution);
         Assert.Equal(lServerTotal + 30, ProfileManager.profile.prodEventData.eventAccumulatedContribution);
+
+        // A run's end or a share that adds to the contribution while the server answers stays to be sent.
+        ProfileManager.profile.accumulatedEventContribution = 20;
+        NetworkController.eventServerClient.MakeContribution();
+        ProfileManager.profile.accumulatedEventContribution += 10;
+        Assert.True(TestGame.WaitFor(() => ProfileManager.profile.eventPlayerContribution != lPlayerTotal + 30, 10));
+        Assert.Equal(10, ProfileManager.profile.accumulatedEventContribution);
+        Assert.Equal(lPlayerTotal + 50, ProfileManager.profile.eventPlayerContribution);
+        Assert.Equal(lServerTotal + 50, ProfileManager.profile.prodEventData.eventAccumulatedContribution);
+        ProfileManager.profile.accumulatedEventContribution = 0;
     }
 }

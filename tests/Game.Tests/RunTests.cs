@@ -65,6 +65,31 @@ public class RunTests
     }
 
     [Fact]
+    public void BoostsTakenAsARunEndsAreNotCarriedIntoTheNextRun()
+    {
+        var lProgression = (ServerModel.Profile.CharacterProgression)ProfileManager.GetCharacterProgression(CommonObjects.runnerController.characterAvatar);
+        (int, int, int) lLevels = (lProgression.magnet, lProgression.shield, ProfileManager.profile.scoreRecord);
+        (lProgression.magnet, lProgression.shield) = (10, 10);
+        StartRun();
+        RoadRunner lRunner = CommonObjects.runnerController;
+        Assert.True(TestGame.RunUntil(() => lRunner.knockedOut, 60 * 60));
+        // A magnet and a shield are taken where the runner falls; the player gives up at once.
+        CommonObjects.pickupManager.Spawn(new PickupSpawn(PickUp.Type.Magnet, PickupSpawn.Lane.Middle, 0f, 0f, 0f), lRunner.avatarPosition);
+        CommonObjects.pickupManager.Spawn(new PickupSpawn(PickUp.Type.Shield, PickupSpawn.Lane.Middle, 0f, 0f, 0f), lRunner.avatarPosition);
+        Assert.True(TestGame.RunUntil(() => CommonObjects.pickupManager.magnetBoostEnabled && lRunner.isShieldBoostEnabled, 60));
+        RunSubstate lResurrection = ((RunSuperState)mGame.gameManager.gameState).mGameStatesProcessors[(int)RunSuperState.SubState.Resurrection];
+        Assert.True(TestGame.RunUntil(() => lResurrection.state == RunSubstate.State.Running, 60 * 10));
+        TestGame.Frames(60);
+        TestGame.Tap(458, 397);
+        Assert.True(RunEnds());
+        StartRun();
+        (bool, bool) lCarried = (CommonObjects.pickupManager.magnetBoostEnabled, lRunner.isShieldBoostEnabled);
+        Assert.True(RunEnds());
+        (lProgression.magnet, lProgression.shield, ProfileManager.profile.scoreRecord) = lLevels;
+        Assert.Equal((false, false), lCarried);
+    }
+
+    [Fact]
     public void TheMonsterButtonTransformsTheRunnerUntilTheMonsterTimeRunsOut()
     {
         ProfileManager.profile.monsterCharges = 1;

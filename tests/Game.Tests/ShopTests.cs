@@ -168,4 +168,12 @@ public class ShopTests
         Assert.True(BootedGame.savedProfile.userLikedFacebook);
         Assert.Empty(SuggestionStrategy.CreateStrategy(lPrice, SuggestionPopup.Context.Generic).suggestionActions.OfType<SuggestionLikeFacebook>());
     }
+
+    [Fact]
+    public void AGemShortfallOffersToWatchAVideoForGems()
+    {
+        var lPrice = new Price(new PriceConstructor(Resource.Gems, profile.gems + 100));
+        SuggestionWatchRV lVideo = SuggestionStrategy.CreateStrategy(lPrice, SuggestionPopup.Context.Generic).suggestionActions.OfType<SuggestionWatchRV>().Single();
+        Assert.Equal(Resource.Gems, lVideo.reward.resourceType);
+    }
 }

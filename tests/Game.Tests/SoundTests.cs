@@ -30,6 +30,20 @@ public class SoundTests
     }
 
     [Fact]
+    public void TwoQuickTapsOnTwoOptionsSwitchesToggleBoth()
+    {
+        PlayerProfile lProfile = ProfileManager.profile;
+        (bool, bool) lBefore = (lProfile.controlOption, lProfile.audioOptions.musicEnabled);
+        mGame.menu.state = MainMenuGui.State.Options;
+        TestGame.Frames(30);
+        TestGame.Tap(608, 720);
+        TestGame.Tap(608, 573); // the next finger comes down on the frame after the first lifts
+        Assert.Equal((!lBefore.Item1, !lBefore.Item2), (lProfile.controlOption, lProfile.audioOptions.musicEnabled));
+        (lProfile.controlOption, lProfile.audioOptions.musicEnabled) = lBefore;
+        mGame.menu.state = MainMenuGui.State.Main;
+    }
+
+    [Fact]
     public void AMusicLoopPlaysWhileEnabledAndFollowsTheMusicOption()
     {
         SoundLooperSource lLoop = SoundSystem.CreateSoundLoop("Music", SoundLooperSource.Type.Music);
