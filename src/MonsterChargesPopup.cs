@@ -66,25 +66,25 @@ public class MonsterChargesPopup : GuiPopup
 	public override void UpdateGuiPositions()
 	{
 		base.UpdateGuiPositions();
-		Vector3 vector = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
-		Vector3 vector2 = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
-		float num = Mathf.Abs(vector.x - vector2.x);
+		Vector3 lLowerLeft = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
+		Vector3 lUpperRight = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
+		float lWidth = Mathf.Abs(lLowerLeft.x - lUpperRight.x);
 		// Backplate spans the full camera width and 45% of its height; the camera is assumed
 		// centred at the origin, so half-size offsets give the edges.
-		Vector2 vector3 = new Vector2(num, Mathf.Abs(vector.y - vector2.y) * 0.45f);
-		this.mBackplate.transform.position = vector3 * 0.5f;
+		Vector2 lBackplateSize = new Vector2(lWidth, Mathf.Abs(lLowerLeft.y - lUpperRight.y) * 0.45f);
+		this.mBackplate.transform.position = lBackplateSize * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
-		Vector3 b = new Vector3(-0.02f, -0.03f, 0f) * this.mScale;
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(lBackplateSize);
+		Vector3 lCloseInset = new Vector3(-0.02f, -0.03f, 0f) * this.mScale;
 		// Puts the close button inside the top-right corner by subtracting its own extents, then
 		// nudging it in by a scale-dependent margin.
-		this.mCloseButton.position = new Vector3(vector3.x * 0.5f, vector3.y * 0.5f, -0.6f) - new Vector3(this.mCloseButton.bounds.extents.x, this.mCloseButton.bounds.extents.y, 0f) + b;
+		this.mCloseButton.position = new Vector3(lBackplateSize.x * 0.5f, lBackplateSize.y * 0.5f, -0.6f) - new Vector3(this.mCloseButton.bounds.extents.x, this.mCloseButton.bounds.extents.y, 0f) + lCloseInset;
 		Bounds bounds = this.mMonsterPicture.GetComponent<MeshRenderer>().bounds;
 		// Monster picture sits with its bottom-left corner on the backplate's bottom-left corner.
-		this.mMonsterPicture.transform.position = new Vector3(-vector3.x * 0.5f, -vector3.y * 0.5f, -0.55f) + new Vector3(bounds.extents.x, bounds.extents.y, 0f);
-		float num2 = -0.05f * this.mScale;
-		this.mHeaderText.transform.position = new Vector3(0f, vector3.y * 0.5f + num2, -0.6f);
-		this.mBuyBtn.position = new Vector3(0f, -vector3.y * 0.5f, -0.6f);
+		this.mMonsterPicture.transform.position = new Vector3(-lBackplateSize.x * 0.5f, -lBackplateSize.y * 0.5f, -0.55f) + new Vector3(bounds.extents.x, bounds.extents.y, 0f);
+		float lHeaderOffset = -0.05f * this.mScale;
+		this.mHeaderText.transform.position = new Vector3(0f, lBackplateSize.y * 0.5f + lHeaderOffset, -0.6f);
+		this.mBuyBtn.position = new Vector3(0f, -lBackplateSize.y * 0.5f, -0.6f);
 		// Gem icon and price sit left and right of the buy button's centre, slightly in front of
 		// it on z.
 		this.mGemIcon.transform.position = this.mBuyBtn.position + new Vector3(-0.0647f, 0f, -0.01f);

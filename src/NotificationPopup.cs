@@ -32,15 +32,15 @@ public class NotificationPopup : GuiPopup
 	public override void UpdateGuiPositions()
 	{
 		base.UpdateGuiPositions();
-		Vector3 vector = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
-		Vector3 vector2 = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
-		float num = Mathf.Abs(vector.x - vector2.x);
+		Vector3 lLowerLeft = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
+		Vector3 lUpperRight = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
+		float lWidth = Mathf.Abs(lLowerLeft.x - lUpperRight.x);
 		// Backplate is full camera width and 30% of its height.
-		Vector2 vector3 = new Vector2(num, Mathf.Abs(vector.y - vector2.y) * 0.3f);
-		this.mBackplate.transform.position = vector3 * 0.5f;
+		Vector2 lBackplateSize = new Vector2(lWidth, Mathf.Abs(lLowerLeft.y - lUpperRight.y) * 0.3f);
+		this.mBackplate.transform.position = lBackplateSize * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
-		this.mAcceptButton.position = new Vector3(0f, -vector3.y * 0.5f, -0.6f);
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(lBackplateSize);
+		this.mAcceptButton.position = new Vector3(0f, -lBackplateSize.y * 0.5f, -0.6f);
 		this.mMessageText.transform.position = new Vector3(0f, 0f, -0.6f);
 		Bounds bounds = this.mMessageText.GetComponent<MeshRenderer>().bounds;
 		// A zero-width bounds (empty text) is skipped so the scale factor never divides by zero.
@@ -49,10 +49,10 @@ public class NotificationPopup : GuiPopup
 			// Text wider than the backplate minus 0.1 is shrunk to fit, e.g. width 3 on a 2.1
 			// plate scales by 2/3. Shrinking is cumulative across repeated calls; it never grows
 			// back.
-			if (bounds.size.x > vector3.x - 0.1f)
+			if (bounds.size.x > lBackplateSize.x - 0.1f)
 			{
-				float d = (vector3.x - 0.1f) / bounds.size.x;
-				this.mMessageText.transform.localScale *= d;
+				float lShrink = (lBackplateSize.x - 0.1f) / bounds.size.x;
+				this.mMessageText.transform.localScale *= lShrink;
 			}
 		}
 	}

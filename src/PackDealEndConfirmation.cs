@@ -34,26 +34,26 @@ public class PackDealEndConfirmation : GuiPopup
 	public override void UpdateGuiPositions()
 	{
 		base.UpdateGuiPositions();
-		Vector3 vector = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
-		Vector3 vector2 = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
-		float num = Mathf.Abs(vector.x - vector2.x);
-		Vector2 vector3 = new Vector2(num, Mathf.Abs(vector.y - vector2.y) * 0.3f);
-		this.mBackplate.transform.position = vector3 * 0.5f;
+		Vector3 lLowerLeft = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
+		Vector3 lUpperRight = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
+		float lWidth = Mathf.Abs(lLowerLeft.x - lUpperRight.x);
+		Vector2 lBackplateSize = new Vector2(lWidth, Mathf.Abs(lLowerLeft.y - lUpperRight.y) * 0.3f);
+		this.mBackplate.transform.position = lBackplateSize * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
-		this.mAcceptButton.position = new Vector3(0f, -vector3.y * 0.5f, -0.6f);
-		Vector3 b = new Vector3(-0.02f, -0.03f, 0f) * this.mScale;
-		this.mCloseButton.position = new Vector3(vector3.x * 0.5f, vector3.y * 0.5f, -0.6f) - new Vector3(this.mCloseButton.bounds.extents.x, this.mCloseButton.bounds.extents.y, 0f) + b;
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(lBackplateSize);
+		this.mAcceptButton.position = new Vector3(0f, -lBackplateSize.y * 0.5f, -0.6f);
+		Vector3 lCloseInset = new Vector3(-0.02f, -0.03f, 0f) * this.mScale;
+		this.mCloseButton.position = new Vector3(lBackplateSize.x * 0.5f, lBackplateSize.y * 0.5f, -0.6f) - new Vector3(this.mCloseButton.bounds.extents.x, this.mCloseButton.bounds.extents.y, 0f) + lCloseInset;
 		this.mMessageText.transform.position = new Vector3(0f, 0f, -0.6f);
 		Bounds bounds = this.mMessageText.GetComponent<MeshRenderer>().bounds;
 		if (Mathf.Abs(bounds.size.x) > 0f)
 		{
 			// Long messages are scaled down to fit within the backplate width minus 0.1; repeated
 			// layout calls keep shrinking from the current scale.
-			if (bounds.size.x > vector3.x - 0.1f)
+			if (bounds.size.x > lBackplateSize.x - 0.1f)
 			{
-				float d = (vector3.x - 0.1f) / bounds.size.x;
-				this.mMessageText.transform.localScale *= d;
+				float lShrink = (lBackplateSize.x - 0.1f) / bounds.size.x;
+				this.mMessageText.transform.localScale *= lShrink;
 			}
 		}
 	}

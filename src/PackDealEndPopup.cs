@@ -64,10 +64,10 @@ public class PackDealEndPopup : GuiPopup
 		{
 			Debug.LogError("Pack Item: Unable to load Contents display prefab at Gui/Prorotype/Shop Gui/Starter Pack Prefab/Starter Pack Contents 2");
 		}
-		GameObject gameObject2 = Resources.Load("Gui/Prorotype/Shop Gui/Starter Pack Prefab/Chest Embers") as GameObject;
-		if (gameObject2 != null)
+		GameObject lParticlePrefab = Resources.Load("Gui/Prorotype/Shop Gui/Starter Pack Prefab/Chest Embers") as GameObject;
+		if (lParticlePrefab != null)
 		{
-			this.mChestParticles = UnityEngine.Object.Instantiate<GameObject>(gameObject2);
+			this.mChestParticles = UnityEngine.Object.Instantiate<GameObject>(lParticlePrefab);
 			this.mChestParticles.transform.parent = this.mRoot.transform;
 		}
 		else
@@ -93,10 +93,10 @@ public class PackDealEndPopup : GuiPopup
 	{
 		GameObject gameObject = new GameObject("Best Offer Element");
 		gameObject.transform.parent = iRoot.transform;
-		GameObject gameObject2 = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Buttons/Button_BestOffer_BackplateVariant2", ResourceUtils.MaterialType.Gui, "Best Offer Backplate");
-		gameObject2.layer = 5;
-		gameObject2.transform.parent = gameObject.transform;
-		gameObject2.transform.localPosition = Vector3.zero;
+		GameObject lBestOfferBackplate = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Buttons/Button_BestOffer_BackplateVariant2", ResourceUtils.MaterialType.Gui, "Best Offer Backplate");
+		lBestOfferBackplate.layer = 5;
+		lBestOfferBackplate.transform.parent = gameObject.transform;
+		lBestOfferBackplate.transform.localPosition = Vector3.zero;
 		TextMeshShadow textMeshShadow = new TextMeshShadow(null);
 		textMeshShadow.layer = 5;
 		textMeshShadow.parent = gameObject.transform;
@@ -132,9 +132,9 @@ public class PackDealEndPopup : GuiPopup
 		// Eases the timer scale back toward 1 at a rate of twice delta time per frame, so a bump
 		// to 1.1 settles over about a second.
 		this.timerScaleAnimation = Mathf.Lerp(this.timerScaleAnimation, 1f, iDeltaTime * 2f);
-		float num = Time.realtimeSinceStartup - this.mStartTimeStamp;
+		float lElapsed = Time.realtimeSinceStartup - this.mStartTimeStamp;
 		// Counts down from the 4-second TimerDurationInSeconds; after 2.5 s it shows 1.5 s.
-		TimeSpan timeSpan = TimeSpan.FromSeconds(4.0) - TimeSpan.FromSeconds((double)num);
+		TimeSpan timeSpan = TimeSpan.FromSeconds(4.0) - TimeSpan.FromSeconds((double)lElapsed);
 		// Fires once, as the remaining time drops under one second, and bumps the timer scale for
 		// a pulse.
 		if (!this.mTimeReachedZero && timeSpan < TimeSpan.FromSeconds(1.0))
@@ -150,12 +150,12 @@ public class PackDealEndPopup : GuiPopup
 	public override void UpdateGuiPositions()
 	{
 		base.UpdateGuiPositions();
-		Vector3 vector = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
-		Vector3 vector2 = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
-		float num = Mathf.Abs(vector.x - vector2.x);
+		Vector3 lLowerLeft = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
+		Vector3 lUpperRight = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
+		float lWidth = Mathf.Abs(lLowerLeft.x - lUpperRight.x);
 		this.mHeaderTM.localPosition = new Vector3(0f, -0.163f, -0.6f);
 		// Unlike the other popups, the backplate height here is a fixed 1 world unit.
-		Vector2 vector3 = new Vector2(num, 1f);
+		Vector2 lBackplateSize = new Vector2(lWidth, 1f);
 		if (this.mContentsDisplay != null)
 		{
 			this.mContentsDisplay.transform.localPosition = new Vector3(-0.436f, 0.198f, -0.65f);
@@ -165,18 +165,18 @@ public class PackDealEndPopup : GuiPopup
 		{
 			this.mChestParticles.transform.localPosition = this.mPackPicture.transform.localPosition + new Vector3(0f, 0f, -0.1f);
 		}
-		this.mBackplate.transform.position = vector3 * 0.5f;
+		this.mBackplate.transform.position = lBackplateSize * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
-		this.mRedBackplate.transform.position = this.mBackplate.transform.position + new Vector3(-vector3.x * 0.5f, -vector3.y * 0.5f, -0.01f);
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(lBackplateSize);
+		this.mRedBackplate.transform.position = this.mBackplate.transform.position + new Vector3(-lBackplateSize.x * 0.5f, -lBackplateSize.y * 0.5f, -0.01f);
 		// The red plate's scale uses x and z, with y at zero, so the plane is assumed to lie in
 		// its local x-z plane; it is inset 0.015 from the backplate.
-		this.mRedBackplate.transform.localScale = new Vector3(vector3.x - 0.015f, 0f, vector3.y - 0.015f);
-		float num2 = num * 0.27f;
+		this.mRedBackplate.transform.localScale = new Vector3(lBackplateSize.x - 0.015f, 0f, lBackplateSize.y - 0.015f);
+		float num2 = lWidth * 0.27f;
 		// The accept button hangs below the backplate's bottom edge, its top touching that edge.
-		this.mAcceptButton.position = new Vector3(0f, -vector3.y * 0.5f - this.mAcceptButton.bounds.extents.y, -0.6f);
-		Vector3 b = new Vector3(-0.02f, -0.03f, 0f) * this.mScale;
-		this.mCloseButton.position = new Vector3(vector3.x * 0.5f, vector3.y * 0.5f, -0.6f) - new Vector3(this.mCloseButton.bounds.extents.x, -0.03f, 0f) + b;
+		this.mAcceptButton.position = new Vector3(0f, -lBackplateSize.y * 0.5f - this.mAcceptButton.bounds.extents.y, -0.6f);
+		Vector3 lCloseInset = new Vector3(-0.02f, -0.03f, 0f) * this.mScale;
+		this.mCloseButton.position = new Vector3(lBackplateSize.x * 0.5f, lBackplateSize.y * 0.5f, -0.6f) - new Vector3(this.mCloseButton.bounds.extents.x, -0.03f, 0f) + lCloseInset;
 		this.mTimer.localPosition = new Vector3(0f, -0.372f, -0.6f);
 		this.mBestOfferGO.transform.localPosition = new Vector3(0.3186f, -0.2708f, -0.718f);
 	}

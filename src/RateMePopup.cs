@@ -86,41 +86,41 @@ public class RateMePopup : GuiPopup
 	public override void UpdateGuiPositions()
 	{
 		base.UpdateGuiPositions();
-		Vector3 vector = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
-		Vector3 vector2 = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
+		Vector3 lLowerLeft = this.mGuiCamera.ViewportToWorldPoint(new Vector3(0f, 0f, 0f));
+		Vector3 lUpperRight = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 1f, 0f));
 		// Popup width is 85% of the camera width.
-		float num = Mathf.Abs(vector.x - vector2.x) * 0.85f;
+		float lWidth = Mathf.Abs(lLowerLeft.x - lUpperRight.x) * 0.85f;
 		this.mMessageText.transform.position = new Vector3(0f, 0.11f, -0.55f);
 		Bounds bounds = this.mMessageText.GetComponent<MeshRenderer>().bounds;
 		if (Mathf.Abs(bounds.size.x) > 0f)
 		{
-			if (bounds.size.x > num - 0.1f)
+			if (bounds.size.x > lWidth - 0.1f)
 			{
-				float d = (num - 0.1f) / bounds.size.x;
-				this.mMessageText.transform.localScale *= d;
+				float lShrink = (lWidth - 0.1f) / bounds.size.x;
+				this.mMessageText.transform.localScale *= lShrink;
 			}
 		}
 		// Re-read after any shrink so the backplate height uses the scaled text size.
-		Bounds bounds2 = this.mMessageText.GetComponent<MeshRenderer>().bounds;
-		float num2 = 0.02f;
+		Bounds lTextBounds = this.mMessageText.GetComponent<MeshRenderer>().bounds;
+		float lStarGap = 0.02f;
 		// Total star row width: with stars 0.1 wide, 5 stars give 0.5 + 4 x 0.02 = 0.58, centred
 		// on x = 0. Assumes at least one star and equal sizes.
-		float num3 = num2 * (float)(this.mStars.Length - 1) + this.mStars[0].bounds.size.x * (float)this.mStars.Length;
-		float num4 = -num3 * 0.5f + this.mStars[0].bounds.extents.x;
-		float num5 = this.mStars[0].bounds.size.x + num2;
-		float num6 = -0.1f;
+		float lStarRowWidth = lStarGap * (float)(this.mStars.Length - 1) + this.mStars[0].bounds.size.x * (float)this.mStars.Length;
+		float lFirstStarX = -lStarRowWidth * 0.5f + this.mStars[0].bounds.extents.x;
+		float lStarStep = this.mStars[0].bounds.size.x + lStarGap;
+		float lStarY = -0.1f;
 		for (int i = 0; i < this.mStars.Length; i++)
 		{
-			this.mStars[i].transform.position = new Vector3(num4 + num5 * (float)i, num6, -0.6f);
+			this.mStars[i].transform.position = new Vector3(lFirstStarX + lStarStep * (float)i, lStarY, -0.6f);
 		}
 		// Backplate height is the text height plus the button height plus 0.13 of padding.
-		Vector2 vector3 = new Vector2(num, bounds2.size.y + this.mAcceptButton.bounds.size.y + 0.13f);
-		this.mBackplate.transform.position = vector3 * 0.5f;
+		Vector2 lBackplateSize = new Vector2(lWidth, lTextBounds.size.y + this.mAcceptButton.bounds.size.y + 0.13f);
+		this.mBackplate.transform.position = lBackplateSize * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
-		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(vector3);
-		float num7 = num * 0.27f;
-		this.mAcceptButton.position = new Vector3(0f, -vector3.y * 0.5f - this.mAcceptButton.bounds.extents.y - 0.01f, -0.6f);
-		this.mCloseButton.position = new Vector3(vector3.x * 0.5f - 0.03f, vector3.y * 0.5f - 0.03f, -0.6f);
+		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(lBackplateSize);
+		float num7 = lWidth * 0.27f;
+		this.mAcceptButton.position = new Vector3(0f, -lBackplateSize.y * 0.5f - this.mAcceptButton.bounds.extents.y - 0.01f, -0.6f);
+		this.mCloseButton.position = new Vector3(lBackplateSize.x * 0.5f - 0.03f, lBackplateSize.y * 0.5f - 0.03f, -0.6f);
 	}
 
 	protected override void OnInputClick(Ray iTouchRay)

@@ -123,20 +123,20 @@ namespace CharacterWindowUI
 		/// </summary>
 		private void UpdateGuiPosition()
 		{
-			Bounds bounds1 = mIcon.GetComponent<MeshRenderer>().bounds;
-			Bounds bounds2 = mText.bounds;
+			Bounds iconBounds = mIcon.GetComponent<MeshRenderer>().bounds;
+			Bounds textBounds = mText.bounds;
 			
 			const float spaceBetween = 0.03f;
 			
-			float totalWidth = bounds1.size.x + bounds2.size.x + spaceBetween;
+			float totalWidth = iconBounds.size.x + textBounds.size.x + spaceBetween;
 			float current = - totalWidth * 0.5f;
 
-			current += bounds1.extents.x;
+			current += iconBounds.extents.x;
 			mIcon.transform.localPosition = new Vector3(current, 0, 0);
 			
 			const float iconTextOffset = 0.059f;
 
-			current += bounds1.extents.x + spaceBetween + bounds2.extents.x;
+			current += iconBounds.extents.x + spaceBetween + textBounds.extents.x;
 			// The text uses a fixed X of 0.059 rather than the running value, and sits 0.3 toward
 			// the camera so it draws over the icon.
 			mText.localPosition = new Vector3(iconTextOffset, 0, -0.3f);
