@@ -120,7 +120,7 @@ public class AvatarsWindow : MenuWindow
     /// <summary>
     /// Layout runs top-down. The header sits under the resource indicator, the character row hangs
     /// under the header, the mutant row sits on the bottom edge with its header above it, and the
-    /// opaque plates fill those bands. viewportBounds holds the top-left corner of the GUI camera,
+    /// opaque plates fill those bands. topLeftCorner holds the top-left corner of the GUI camera,
     /// so x is negative and y is half the visible height.
     /// </summary>
     public override void UpdateGuiPositions()
@@ -129,23 +129,23 @@ public class AvatarsWindow : MenuWindow
 
         mResourceIndicator.UpdateGuiPositions(0.0f);
 
-        Vector3 viewportBounds = mGuiCamera.ViewportToWorldPoint(new Vector3(0.0f, 1.0f, 0.0f));
+        Vector3 topLeftCorner = mGuiCamera.ViewportToWorldPoint(new Vector3(0.0f, 1.0f, 0.0f));
         // Viewport top minus hightBound is just iconBoundY, so the header's placement depends only
         // on the indicator.
-        float hightBound = viewportBounds.y - mResourceIndicator.iconBoundY;
+        float hightBound = topLeftCorner.y - mResourceIndicator.iconBoundY;
         float upperSliderHight = 0.0f;
 
         float upperTextLoverBound = 0.0f;
 
         Bounds upperMenuBackplateBounds = mUpperMenuTextBackplate.GetComponent<MeshRenderer>().bounds;
 
-        mUpperMenuTextBackplate.transform.position = new Vector3(0.0f, viewportBounds.y - hightBound - upperMenuBackplateBounds.
+        mUpperMenuTextBackplate.transform.position = new Vector3(0.0f, topLeftCorner.y - hightBound - upperMenuBackplateBounds.
             extents.y - upperTextLoverBound, -0.01f);
 
         Vector3 localScale = mUpperMenuTextBackplate.transform.transform.localScale;
 
         // Header plates stretch across the full viewport width.
-        mUpperMenuTextBackplate.transform.localScale = new Vector3(Mathf.Abs(viewportBounds.x * 2.0f), localScale.y, localScale.z);
+        mUpperMenuTextBackplate.transform.localScale = new Vector3(Mathf.Abs(topLeftCorner.x * 2.0f), localScale.y, localScale.z);
 
         mUpperMenuTextTM.position = mUpperMenuTextBackplate.transform.position + new Vector3(0.0f, 0.0f, -0.02f);
 
@@ -154,11 +154,11 @@ public class AvatarsWindow : MenuWindow
         float sliderToTextOffset = -0.01f;
 
         float sliderCharacterHight;
-        mCharacterSlider.UpdateSliderWidth(upperSliderHight + sliderToTextOffset, Mathf.Abs(viewportBounds.x * 2.0f), out sliderCharacterHight, true);
+        mCharacterSlider.UpdateSliderWidth(upperSliderHight + sliderToTextOffset, Mathf.Abs(topLeftCorner.x * 2.0f), out sliderCharacterHight, true);
 
         float sliderFringe = 0.02f;
         float sliderMonsterHight;
-        mMonsterSlider.UpdateSliderWidth(-viewportBounds.y + buttonFringeOffset, Mathf.Abs(viewportBounds.x * 2.0f), out sliderMonsterHight, false);
+        mMonsterSlider.UpdateSliderWidth(-topLeftCorner.y + buttonFringeOffset, Mathf.Abs(topLeftCorner.x * 2.0f), out sliderMonsterHight, false);
 
         float lowerTextLoverOffset;
 
@@ -166,35 +166,35 @@ public class AvatarsWindow : MenuWindow
 
         Bounds lowerMenuBackplateBounds = mLowerMenuTextBackplate.GetComponent<MeshRenderer>().bounds;
 
-        mLowerMenuTextBackplate.transform.position = new Vector3(0.0f, -viewportBounds.y + sliderMonsterHight + buttonFringeOffset 
+        mLowerMenuTextBackplate.transform.position = new Vector3(0.0f, -topLeftCorner.y + sliderMonsterHight + buttonFringeOffset 
             + lowerMenuBackplateBounds.extents.y + sliderFringe, -0.01f);
 
         Vector3 localScale2 = mLowerMenuTextBackplate.transform.transform.localScale;
 
-        mLowerMenuTextBackplate.transform.localScale = new Vector3(Mathf.Abs(viewportBounds.x * 2.0f), localScale2.y, localScale2.z);
+        mLowerMenuTextBackplate.transform.localScale = new Vector3(Mathf.Abs(topLeftCorner.x * 2.0f), localScale2.y, localScale2.z);
 
         mLowerMenuTextTM.position = mLowerMenuTextBackplate.transform.position + new Vector3(0.0f, 0.0f, -0.02f);
         lowerTextLoverOffset = lowerMenuBackplateBounds.size.y;
 
         // The upper plate spans from the viewport top down to the bottom of the character row.
-        float vieportHight = viewportBounds.y - upperSliderHight + sliderCharacterHight - sliderToTextOffset;
+        float vieportHight = topLeftCorner.y - upperSliderHight + sliderCharacterHight - sliderToTextOffset;
 
-        mUpperMenuBackplate.transform.position = new Vector3(0.0f, viewportBounds.y - vieportHight * 0.5f, 0.0f);
+        mUpperMenuBackplate.transform.position = new Vector3(0.0f, topLeftCorner.y - vieportHight * 0.5f, 0.0f);
         // Plane meshes lie in XZ, so the z scale sets the on-screen height. The x scale uses the
         // negative corner coordinate, which mirrors the plate horizontally.
-        mUpperMenuBackplate.transform.localScale = new Vector3(viewportBounds.x * 2.0f, 0.0f, vieportHight);
+        mUpperMenuBackplate.transform.localScale = new Vector3(topLeftCorner.x * 2.0f, 0.0f, vieportHight);
 
         float lowerVieportHight = sliderMonsterHight + buttonFringeOffset + lowerTextLoverOffset + sliderFringe;
 
-        mLowerMenuBackplate.transform.position = new Vector3(0.0f, -viewportBounds.y + lowerVieportHight * 0.5f, 0.0f);
-        mLowerMenuBackplate.transform.localScale = new Vector3(viewportBounds.x * 2.0f, 0.0f, lowerVieportHight);
+        mLowerMenuBackplate.transform.position = new Vector3(0.0f, -topLeftCorner.y + lowerVieportHight * 0.5f, 0.0f);
+        mLowerMenuBackplate.transform.localScale = new Vector3(topLeftCorner.x * 2.0f, 0.0f, lowerVieportHight);
 
         // This is not used in the middle plate's scale, which recomputes the remaining height from
         // both bands.
         float middleVieportHight = vieportHight - lowerVieportHight;
 
         mMiddleMenuBackplate.transform.position = new Vector3(0.0f, -middleVieportHight * 0.5f, 0.99f);
-        mMiddleMenuBackplate.transform.localScale = new Vector3(viewportBounds.x, 0.5f, viewportBounds.y * 2.0f - vieportHight - lowerVieportHight);
+        mMiddleMenuBackplate.transform.localScale = new Vector3(topLeftCorner.x, 0.5f, topLeftCorner.y * 2.0f - vieportHight - lowerVieportHight);
 
         mMiddleMenuBackplate.transform.localEulerAngles = new Vector3(0.0f, 180.0004f, 0.0f);
 

@@ -18,17 +18,17 @@ public class PauseMonsterIndicator
 
 	public void UpdateGuiPositions()
 	{
-		// Despite the name, viewport (1, 0) is the bottom-right corner; the button is offset up
+		// Viewport (1, 0) is the bottom-right corner; the button is offset up
 		// and left from it by its extents plus the pad.
-		Vector3 vTopRightPos = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1, 0, 0));
+		Vector3 vBottomRightPos = this.mGuiCamera.ViewportToWorldPoint(new Vector3(1, 0, 0));
 		Vector2 vPad = new Vector2(0.01f, 0.028f) * this.mScale;
-		Bounds iPotionStatsBounds = this.mMonsterBtn.bounds;
-		this.mMonsterBtn.position = vTopRightPos - new Vector3(iPotionStatsBounds.extents.x + vPad.x,
-			-iPotionStatsBounds.extents.y - vPad.y, -0.1f);
-		Bounds iPlaceholderBounds = this.mBuyChargesPlaceholder.GetComponent<MeshRenderer>().bounds;
+		Bounds vMonsterButtonBounds = this.mMonsterBtn.bounds;
+		this.mMonsterBtn.position = vBottomRightPos - new Vector3(vMonsterButtonBounds.extents.x + vPad.x,
+			-vMonsterButtonBounds.extents.y - vPad.y, -0.1f);
+		Bounds vPlaceholderBounds = this.mBuyChargesPlaceholder.GetComponent<MeshRenderer>().bounds;
 		// The placeholder is centred on x = 0 and stacked directly above the monster button.
 		this.mBuyChargesPlaceholder.transform.position = new Vector3(0,
-			mMonsterBtn.position.y + mMonsterBtn.bounds.extents.y + iPlaceholderBounds.extents.y, -0.1f);
+			mMonsterBtn.position.y + mMonsterBtn.bounds.extents.y + vPlaceholderBounds.extents.y, -0.1f);
 		// Read after repositioning, so GetMaxYBound returns the top edge for the current layout;
 		// it stays 0 until this method has run.
 		mUpperY = mBuyChargesPlaceholder.GetComponent<MeshRenderer>().bounds.max.y;

@@ -38,8 +38,8 @@ public class StatsIndicator
 
     private const int Layer = 5; // the layer number of stats indicator group of elements
 
-    const float K = 1f;
-    private readonly float mScale = K;
+    const float DefaultScale = 1f;
+    private readonly float mScale = DefaultScale;
 
     private BoostDisplay mMagnetDisplay;
     private BoostDisplay mEnchantDisplay;

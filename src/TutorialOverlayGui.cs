@@ -207,7 +207,7 @@ public class TutorialOverlayGui
 		}
 
 		public bool isReadyForDestruction { get; protected set; }
-		protected float aec = 0;
+		protected float mAge = 0;
 
 		public abstract void Update(float iDeltaTime);
 		public virtual void OnInputRelease(Ray iRay) { }
@@ -239,21 +239,21 @@ public class TutorialOverlayGui
 		
 		public override void Update(float iDeltaTime)
 		{
-			// aec is the seconds since creation. The button fades in over the first 0.3 s, stays
-			// fully opaque, then fades out over the last 0.3 s before 6 s. For example, at aec
+			// mAge is the seconds since creation. The button fades in over the first 0.3 s, stays
+			// fully opaque, then fades out over the last 0.3 s before 6 s. For example, at mAge
 			// 5.85, t is 0.5 and the transparency is 0.5.
-			aec += iDeltaTime;
+			mAge += iDeltaTime;
 			
-			if (InOutAnimation > aec)
+			if (InOutAnimation > mAge)
 			{
 				// our in animation
-				float t = aec / InOutAnimation;
+				float t = mAge / InOutAnimation;
 				mButton.transparency = t;
 			}
-			else if(MaxLifetime - InOutAnimation < aec)
+			else if(MaxLifetime - InOutAnimation < mAge)
 			{
 				// our out animation
-				float t = (aec - (MaxLifetime-InOutAnimation)) / InOutAnimation;
+				float t = (mAge - (MaxLifetime-InOutAnimation)) / InOutAnimation;
 				mButton.transparency = 1 - t;
 			}
 			else
@@ -262,7 +262,7 @@ public class TutorialOverlayGui
 			}
 			
 			// If the button is never pressed, it is removed at twice its lifetime, 12 s.
-			if (aec > (MaxLifetime * 2))
+			if (mAge > (MaxLifetime * 2))
 			{
 				// force to be ready for death if we were lazy at destroying the messages ourselves
 				isReadyForDestruction = true;
@@ -355,18 +355,18 @@ public class TutorialOverlayGui
 
 		public override void Update(float iDeltaTime)
 		{
-			aec += iDeltaTime;
+			mAge += iDeltaTime;
 			
-			if (InOutAnimation > aec)
+			if (InOutAnimation > mAge)
 			{
 				// our in animation
-				float t = aec / InOutAnimation;
+				float t = mAge / InOutAnimation;
 				alpha = t;
 			}
-			else if(MaxLifetime - InOutAnimation < aec)
+			else if(MaxLifetime - InOutAnimation < mAge)
 			{
 				// our out animation
-				float t = (aec - (MaxLifetime-InOutAnimation)) / InOutAnimation;
+				float t = (mAge - (MaxLifetime-InOutAnimation)) / InOutAnimation;
 				alpha = 1 - t;
 			}
 			else
@@ -376,7 +376,7 @@ public class TutorialOverlayGui
 			
 			// With the default 4 s, the fade-out starts at 3.7 s and the message is removed after
 			// 4 s.
-			if (aec > MaxLifetime)
+			if (mAge > MaxLifetime)
 			{
 				isReadyForDestruction = true;
 			}
