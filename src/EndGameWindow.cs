@@ -359,14 +359,14 @@ public class EndGameWindow : MenuWindow
         
         set
         {
-            float iValue = Mathf.Clamp01(value);
-            if (iValue == mGlowSparkProgression)
+            float lValue = Mathf.Clamp01(value);
+            if (lValue == mGlowSparkProgression)
                 return;
 
-            mGlowSparkProgression = iValue;
+            mGlowSparkProgression = lValue;
             
 
-            float alpha = mGlowSparkAnimation.Evaluate(iValue);
+            float alpha = mGlowSparkAnimation.Evaluate(lValue);
             // A small ping-pong flicker (0 to 0.2) scaled by the curve alpha, so the flicker fades
             // along with the sparkle.
             float randomModifier = Mathf.PingPong(Time.time * 3.5f, 0.2f) * alpha;
@@ -374,7 +374,7 @@ public class EndGameWindow : MenuWindow
             mGlowSparkleRenderer.material.SetFloat("_Alpha", (alpha + randomModifier) * 0.5f);
             // The sparkle moves right to left, from +bounds/2 at progress 0 to -bounds/2 at
             // progress 1.
-            float x = mGlowSparkleXBounds * 0.5f - mGlowSparkleXBounds * iValue;
+            float x = mGlowSparkleXBounds * 0.5f - mGlowSparkleXBounds * lValue;
             mGlowSparkleSprite.transform.position = new Vector3(x, mGlowSparkleSprite.transform.position.y, mGlowSparkleSprite.transform.position.z);
         }
     }
@@ -388,12 +388,12 @@ public class EndGameWindow : MenuWindow
 
         set
         {
-            float iValue = Mathf.Clamp01(value);
-            if (iValue == mGlowRaysAlpha)
+            float lValue = Mathf.Clamp01(value);
+            if (lValue == mGlowRaysAlpha)
                 return;
 
-            mGlowRaysAlpha = iValue;
-            mGlowRaysRenderer.material.SetFloat("_Alpha", iValue);
+            mGlowRaysAlpha = lValue;
+            mGlowRaysRenderer.material.SetFloat("_Alpha", lValue);
         }
     }
 
@@ -643,11 +643,11 @@ public class EndGameWindow : MenuWindow
                 );
                 return;
             };
-            string iTextureLocation = "Gui/Prorotype/Shop Gui/Chest_Wood";
-            string iPopUpString = TextManager.GetText("PopUp_FreeChest");
-            Color iFieldColor = new Color(0f, 0.5f, 0.8f, 1);
+            string lTextureLocation = "Gui/Prorotype/Shop Gui/Chest_Wood";
+            string lPopUpString = TextManager.GetText("PopUp_FreeChest");
+            Color lFieldColor = new Color(0f, 0.5f, 0.8f, 1);
 
-            new GetChestPopup(mGuiCamera, CloseSilverPopup, iTextureLocation, iPopUpString, iFieldColor);
+            new GetChestPopup(mGuiCamera, CloseSilverPopup, lTextureLocation, lPopUpString, lFieldColor);
         }
         else if(ProfileManager.tutorialState == TutorialController.TutorialState.Shop)
         {
@@ -656,11 +656,11 @@ public class EndGameWindow : MenuWindow
                 mStateSwitch(MainMenuGui.State.Main);
                 return;
             };
-            string iTextureLocation = "Gui/Prorotype/Shop Gui/Chest_Iron";
-            string iPopUpString = TextManager.GetText("PopUp_SilverChest");
-            Color iFieldColor = new Color(0f, 0.5f, 0.8f, 1);
+            string lTextureLocation = "Gui/Prorotype/Shop Gui/Chest_Iron";
+            string lPopUpString = TextManager.GetText("PopUp_SilverChest");
+            Color lFieldColor = new Color(0f, 0.5f, 0.8f, 1);
 
-            new GetChestPopup(mGuiCamera, CloseSilverPopup, iTextureLocation, iPopUpString, iFieldColor);
+            new GetChestPopup(mGuiCamera, CloseSilverPopup, lTextureLocation, lPopUpString, lFieldColor);
         }
     }
 

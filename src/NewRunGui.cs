@@ -152,8 +152,8 @@ public class NewRunGui
 			mTouchBegan = false;
 
 			// The end position comes from Input.mousePosition, not from iTouch.position.
-			var iEndTouchPosition = mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
-			var delta = mInitialTouchPosition - new Vector2(iEndTouchPosition.x, iEndTouchPosition.y);
+			var lEndTouchPosition = mGuiCamera.ScreenToViewportPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
+			var delta = mInitialTouchPosition - new Vector2(lEndTouchPosition.x, lEndTouchPosition.y);
 
 			if (delta.magnitude > InputMapClickPositionTolerance)
 				return;

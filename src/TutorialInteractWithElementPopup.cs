@@ -137,8 +137,8 @@ public class TutorialInteractWithElementPopup
                 break;
         }
 
-        GameObject iPrefab = Resources.Load(path) as GameObject;
-        mGlowRaysGO = MonoBehaviour.Instantiate(iPrefab) as GameObject;
+        GameObject lPrefab = Resources.Load(path) as GameObject;
+        mGlowRaysGO = MonoBehaviour.Instantiate(lPrefab) as GameObject;
         mGlowRaysGO.layer = 5;
         mGlowRaysGO.transform.parent = mGuiCamera.transform;
         // Multiplies the prefab's own scale, so an iSize of 2 gives 3 times the prefab scale.
