@@ -1599,7 +1599,7 @@ public class AvatarsWindow : MenuWindow
             camera.backgroundColor = new Color(0f, 0f, 0f, 0f);
             camera.orthographic = true;
             camera.orthographicSize = 1f;
-            camera.cullingMask = 1 << 5;
+            camera.cullingMask = 1 << Layer;
             camera.eventMask = 0;
             camera.farClipPlane = 10f;
             camera.nearClipPlane = -10.01f;

@@ -34,13 +34,13 @@ public class EventContributionPopup : GuiPopup
         mMessageText.anchor = TextAnchor.UpperCenter;
 
         mHeaderTM = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-        mHeaderTM.layer = 5;
+        mHeaderTM.layer = Layer;
         mHeaderTM.parent = mRoot.transform;
         mHeaderTM.localScale *= 0.012f;
         mHeaderTM.text = TextManager.GetText("EventWindow_Header");
 
         mContributionPrefixTM = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-        mContributionPrefixTM.layer = 5;
+        mContributionPrefixTM.layer = Layer;
         mContributionPrefixTM.parent = mRoot.transform;
         mContributionPrefixTM.localScale *= 0.007332f;
         mContributionPrefixTM.color = new Color32(0xDD, 0xD5, 0x2C, 0xFF);
@@ -49,12 +49,12 @@ public class EventContributionPopup : GuiPopup
         mContributionCounterBackplate = ResourceUtils.AssemblePlaneGOFromTexture(
             @"Gui/Prorotype/Event Gui/DestroyIndicatorBackplate",
             ResourceUtils.MaterialType.Gui, "Indicator Backplate");
-        mContributionCounterBackplate.layer = 5;
+        mContributionCounterBackplate.layer = Layer;
         mContributionCounterBackplate.transform.parent = mRoot.transform;
         mContributionCounterBackplate.transform.localScale *= 0.22f;
 
         mContributionTM = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-        mContributionTM.layer = 5;
+        mContributionTM.layer = Layer;
         mContributionTM.parent = mRoot.transform;
         mContributionTM.localScale *= 0.015f;
         // The counter is read once at construction and is not refreshed while the popup stays
@@ -63,7 +63,7 @@ public class EventContributionPopup : GuiPopup
 
         mPicture = ResourceUtils.AssemblePlaneGOFromTexture(@"Gui/Prorotype/Event Gui/Winter/CookeReward", ResourceUtils.MaterialType.Gui, "Event Picture");
         mPicture.transform.parent = mRoot.transform;
-        mPicture.layer = 5;
+        mPicture.layer = Layer;
         mPicture.transform.localScale *= 0.5311313f;
         mPicture.transform.localEulerAngles = new Vector3(73.78204f, 90.00007f, 270.0001f);
 

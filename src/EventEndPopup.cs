@@ -23,13 +23,13 @@ public class EventEndPopup : GuiPopup
         mMessageText.anchor = TextAnchor.UpperCenter;
 
         mHeaderTM = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-        mHeaderTM.layer = 5;
+        mHeaderTM.layer = Layer;
         mHeaderTM.parent = mRoot.transform;
         mHeaderTM.localScale *= 0.011f;
         mHeaderTM.text = TextManager.GetText("EventWindow_Header");
 
         mHeaderSubTM = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-        mHeaderSubTM.layer = 5;
+        mHeaderSubTM.layer = Layer;
         mHeaderSubTM.parent = mRoot.transform;
         mHeaderSubTM.localScale *= 0.01344796f;
         mHeaderSubTM.text = TextManager.GetText("PopUp_Event_End_Congratulations");
@@ -41,19 +41,19 @@ public class EventEndPopup : GuiPopup
         
         mPictures[0] = ResourceUtils.AssemblePlaneGOFromTexture(@"Gui/Prorotype/Event Gui/Winter/CookeReward", ResourceUtils.MaterialType.Gui, "Event Picture");
         mPictures[0].transform.parent = mRoot.transform;
-        mPictures[0].layer = 5;
+        mPictures[0].layer = Layer;
         mPictures[0].transform.localScale *= 0.5630373f;
         mPictures[0].transform.localEulerAngles = new Vector3(89.68597f, 269.9856f, 89.98576f);
         
         mPictures[1] = ResourceUtils.AssemblePlaneGOFromTexture(@"Gui/Prorotype/Event Gui/Winter/ZantaReward", ResourceUtils.MaterialType.Gui, "Event Picture");
         mPictures[1].transform.parent = mRoot.transform;
-        mPictures[1].layer = 5;
+        mPictures[1].layer = Layer;
         mPictures[1].transform.localScale *= 0.6593602f;
         mPictures[1].transform.localEulerAngles = new Vector3(82.28505f, 270, 90.00000f);
         
         mPictures[2] = ResourceUtils.AssemblePlaneGOFromTexture(@"Gui/Prorotype/Event Gui/Winter/MonsterZantaReward", ResourceUtils.MaterialType.Gui, "Event Picture");
         mPictures[2].transform.parent = mRoot.transform;
-        mPictures[2].layer = 5;
+        mPictures[2].layer = Layer;
         mPictures[2].transform.localScale *= 0.6908135f;
         mPictures[2].transform.localEulerAngles = new Vector3(81.46245f, 90.00031f, 270.0003f);
 

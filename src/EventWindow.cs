@@ -577,7 +577,7 @@ public class EventWindow : MenuWindow
 
 			_chestPictureGO.transform.parent = iRoot.transform;
 			// Layer 5 is Unity's built-in UI layer.
-			_chestPictureGO.layer = 5;
+			_chestPictureGO.layer = Layer;
 
 			_chestPictureGO.transform.localScale *= BasePictureSize * iScale;
 
@@ -592,7 +592,7 @@ public class EventWindow : MenuWindow
 				"Check Indicator");
 
 			_checkIndicatorGo.transform.parent = iRoot.transform;
-			_checkIndicatorGo.layer = 5;
+			_checkIndicatorGo.layer = Layer;
 
 			_checkIndicatorGo.transform.localScale *= 0.15f;
 
@@ -691,7 +691,7 @@ public class EventWindow : MenuWindow
 				"Gui/Prorotype/Event Gui/DestroyIndicatorBackplate",
 				ResourceUtils.MaterialType.Gui,
 				"Indicator Backplate");
-			mContributionCounterBackplate.layer = 5;
+			mContributionCounterBackplate.layer = Layer;
 			mContributionCounterBackplate.transform.parent = mRoot.transform;
 			mContributionCounterBackplate.transform.localScale *= 0.22f;
 
@@ -879,7 +879,7 @@ public class EventWindow : MenuWindow
 		private TextMeshShadow BuildTextMeshShadow(float iSize)
 		{
 			TextMeshShadow _textMeshShadow = new TextMeshShadow ("Gui/Font/GOTHICB HiRes");
-			_textMeshShadow.layer = 5;
+			_textMeshShadow.layer = Layer;
 			_textMeshShadow.parent = mRoot.transform;
 			_textMeshShadow.localScale *= iSize;
 

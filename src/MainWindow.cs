@@ -43,7 +43,7 @@ public class MainWindow : MenuWindow {
         {
             mEventButtonGlow = UnityEngine.Object.Instantiate<GameObject>(eventButtonPrefab);
             mEventButtonGlow.transform.parent = mGuiCamera.transform;
-            mEventButtonGlow.layer = 5;
+            mEventButtonGlow.layer = Layer;
             mEventButtonGlow.GetComponent<MeshRenderer>().material.SetFloat("_Alpha", 0.4f);
         }
 

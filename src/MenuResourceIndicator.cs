@@ -335,7 +335,7 @@ public class MenuResourceIndicator
 	GameObject CreatePotionIcon(GameObject iRoot)
 	{
 		GameObject lRoot = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Icons/Icon_Potion", ResourceUtils.MaterialType.Gui, "Stats Indicator PotionIcon");
-		lRoot.layer = 5;
+		lRoot.layer = Layer;
 		lRoot.transform.parent = iRoot.transform;
 		lRoot.transform.localScale *= 0.075f * mScale;
 		return lRoot;
@@ -344,7 +344,7 @@ public class MenuResourceIndicator
 	GameObject CreateGemIcon(GameObject iRoot)
 	{
 		GameObject lRoot = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Icons/Icon_Gem", ResourceUtils.MaterialType.Gui, "Stats Indicator GemIcon");
-		lRoot.layer = 5;
+		lRoot.layer = Layer;
 		lRoot.transform.parent = iRoot.transform;
 		lRoot.transform.localScale *= 0.075f * mScale;
 		return lRoot;
@@ -353,7 +353,7 @@ public class MenuResourceIndicator
 	GameObject CreateKeyIcon(GameObject iRoot)
 	{
 		GameObject lRoot = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Icons/Icon_Key", ResourceUtils.MaterialType.Gui, "Stats Indicator GemIcon");
-		lRoot.layer = 5;
+		lRoot.layer = Layer;
 		lRoot.transform.parent = iRoot.transform;
 		lRoot.transform.localScale *= 0.075f * mScale;
 		return lRoot;
@@ -372,7 +372,7 @@ public class MenuResourceIndicator
 	TextMesh CreateTextMesh(GameObject iRoot)
 	{
 		TextMesh lTM = ResourceUtils.CreateTextMesh("Gui/Font/GOTHICB");
-		lTM.gameObject.layer = 5;
+		lTM.gameObject.layer = Layer;
 		lTM.transform.parent = iRoot.transform;
 		lTM.transform.localScale = Vector3.one * .0155f * mScale;
 		lTM.text = "0";
@@ -392,7 +392,7 @@ public class MenuResourceIndicator
 		{
 			texture = lTexture,
 			size = iSize,
-			layer = 5
+			layer = Layer
 		};
 		lButton.ApplyTextureProportionalSize();
 		return lButton;

@@ -122,7 +122,7 @@ public abstract class MenuWindow
         lGuiCamera.orthographic = true;
         // Renders only layer 5, the same value as Layer, so GUI objects must be put on Layer to
         // show up.
-        lGuiCamera.cullingMask = (1 << 5); // Layer "Gui"
+        lGuiCamera.cullingMask = (1 << Layer); // Layer "Gui"
         // eventMask 0 keeps Unity's own mouse events off this camera; input is routed through
         // ProcessInput.
         lGuiCamera.eventMask = 0;

@@ -111,7 +111,7 @@ public class MonsterChargesPopup : GuiPopup
 	{
 		GameObject gameObject = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Run Gui/Gui_Gem", ResourceUtils.MaterialType.Gui, "Stats Indicator GemIcon");
 		// Layer 5 is Unity's built-in UI layer, used here so the GUI camera renders the icon.
-		gameObject.layer = 5;
+		gameObject.layer = Layer;
 		gameObject.transform.parent = this.mRoot.transform;
 		// Multiplies the existing scale so the texture's own plane size is kept and then shrunk to
 		// a tenth of the popup scale.

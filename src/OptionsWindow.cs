@@ -400,7 +400,7 @@ public class OptionsWindow : MenuWindow
                 {
                     parent = iRoot.transform
                 },
-                layer = 5
+                layer = Layer
             };
         }
     }
@@ -498,7 +498,7 @@ public class OptionsWindow : MenuWindow
             }
 
             // Layer 5 is Unity's built-in UI layer, so the GUI camera renders these objects.
-            textMesh.gameObject.layer = 5;
+            textMesh.gameObject.layer = Layer;
             textMesh.transform.parent = mRoot.transform;
             // This is only a default. Most callers overwrite the scale afterwards.
             textMesh.transform.localScale = Vector3.one*0.0155f * mScale;
@@ -516,7 +516,7 @@ public class OptionsWindow : MenuWindow
                 {
                     parent = iRoot.transform
                 },
-                layer = 5
+                layer = Layer
             };
         }
 
@@ -542,7 +542,7 @@ public class OptionsWindow : MenuWindow
         {
             GameObject plane = new GameObject("Item Backplate");
             plane.transform.parent = iRoot.transform;
-            plane.layer = 5;
+            plane.layer = Layer;
 
             Texture2D itemBackImg = ResourceUtils.LoadTexture(iTextureLocation);
             Material planeMaterial = ResourceUtils.LoadMaterial(ResourceUtils.MaterialType.Gui);
@@ -1042,7 +1042,7 @@ public class OptionsWindow : MenuWindow
         {
             GameObject backplate = ResourceUtils.AssemblePlaneGOFromTexture(BackplateTextureLocation, ResourceUtils.MaterialType.Gui,
                 "Item Backplate");
-            backplate.layer = 5;
+            backplate.layer = Layer;
 
             backplate.transform.parent = iRoot.transform;
             backplate.transform.localPosition = Vector3.zero;

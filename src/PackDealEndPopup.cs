@@ -41,7 +41,7 @@ public class PackDealEndPopup : GuiPopup
 		base.CreateCloseButton();
 		this.mRedBackplate = this.CreateRedBackplate(this.mRoot);
 		this.mHeaderTM = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
-		this.mHeaderTM.layer = 5;
+		this.mHeaderTM.layer = Layer;
 		this.mHeaderTM.parent = this.mRoot.transform;
 		this.mHeaderTM.localScale *= 0.01344796f;
 		this.mHeaderTM.text = TextManager.GetText("PopUp_PackDealEnd");
@@ -77,7 +77,7 @@ public class PackDealEndPopup : GuiPopup
 		Texture2D iTexture = ResourceUtils.LoadTexture("Gui/Prorotype/Shop Gui/Starter Pack Chest Picture");
 		this.mPackPicture = ResourceUtils.AssemblePlaneGOFromTexture(iTexture, ResourceUtils.MaterialType.Gui, "Pack Chest Picture");
 		this.mPackPicture.transform.parent = this.mRoot.transform;
-		this.mPackPicture.layer = 5;
+		this.mPackPicture.layer = Layer;
 		this.mPackPicture.transform.localScale *= 0.65f;
 		this.mTimer = new GuiTimer(this.mRoot);
 		this.mBestOfferGO = this.CreateBestOfferElement(this.mRoot);
@@ -94,11 +94,11 @@ public class PackDealEndPopup : GuiPopup
 		GameObject gameObject = new GameObject("Best Offer Element");
 		gameObject.transform.parent = iRoot.transform;
 		GameObject lBestOfferBackplate = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Buttons/Button_BestOffer_BackplateVariant2", ResourceUtils.MaterialType.Gui, "Best Offer Backplate");
-		lBestOfferBackplate.layer = 5;
+		lBestOfferBackplate.layer = Layer;
 		lBestOfferBackplate.transform.parent = gameObject.transform;
 		lBestOfferBackplate.transform.localPosition = Vector3.zero;
 		TextMeshShadow textMeshShadow = new TextMeshShadow(null);
-		textMeshShadow.layer = 5;
+		textMeshShadow.layer = Layer;
 		textMeshShadow.parent = gameObject.transform;
 		textMeshShadow.text = "SAVE 1.99$";
 		textMeshShadow.color = new Color32(232, 224, 2, byte.MaxValue);
@@ -206,7 +206,7 @@ public class PackDealEndPopup : GuiPopup
 	private GameObject CreateRedBackplate(GameObject iRoot)
 	{
 		GameObject gameObject = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Shop Gui/ShopItem Pack Backplate", ResourceUtils.MaterialType.Gui, "Pack Backplate");
-		gameObject.layer = 5;
+		gameObject.layer = Layer;
 		gameObject.transform.parent = iRoot.transform;
 		return gameObject;
 	}

@@ -141,7 +141,7 @@ public class PauseGui
 	private GameObject CreateDistanceIcon(GameObject iRoot)
 	{
 		GameObject vGO = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Icons/Icon_Distance", ResourceUtils.MaterialType.Gui, "Pause Distance Icon");
-		vGO.layer = 5;
+		vGO.layer = Layer;
 		vGO.transform.parent = iRoot.transform;
 		vGO.transform.localScale *= 0.11f;
 		return vGO;
@@ -492,7 +492,7 @@ public class PauseGui
 		cameraComponent.backgroundColor = new Color(0f, 0f, 0f, 0f);
 		cameraComponent.orthographic = true;
 		// Bit 5 of the mask, matching Layer = 5, so this camera draws only the pause objects.
-		cameraComponent.cullingMask = 32;
+		cameraComponent.cullingMask = 1 << Layer;
 		cameraComponent.eventMask = 0;
 		cameraComponent.orthographicSize = 1f;
 		cameraComponent.farClipPlane = 1.1f;
@@ -522,7 +522,7 @@ public class PauseGui
 		{
 			texture = t,
 			size = iSize,
-			layer = 5
+			layer = Layer
 		};
 		guiButton.ApplyTextureProportionalSize();
 		return guiButton;

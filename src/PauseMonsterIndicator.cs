@@ -13,7 +13,7 @@ public class PauseMonsterIndicator
 		this.mGuiCamera = iGuiCamera;
 		this.mRoot = this.CreateRoot(iGuiCamera);
 		this.mBuyChargesPlaceholder = this.LoadChargesPlaceholder(this.mGuiCamera.gameObject);
-		this.mMonsterBtn = new MonsterButton(this.mRoot, 5, this.mScale);
+		this.mMonsterBtn = new MonsterButton(this.mRoot, Layer, this.mScale);
 	}
 
 	public void UpdateGuiPositions()
@@ -61,7 +61,7 @@ public class PauseMonsterIndicator
 		GameObject vGO = ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Pause Gui/BuyGemsPlaceholder",
 			ResourceUtils.MaterialType.Gui,
 			"Pause BuyGemsPlaceholder");
-		vGO.layer = 5;
+		vGO.layer = Layer;
 		vGO.transform.parent = iRoot.transform;
 		vGO.transform.localScale = new Vector3(1.245529f, 0.2333089f, 0.2333089f) * 0.8f;
 		return vGO;

@@ -60,7 +60,7 @@ public class RateMePopup : GuiPopup
 			GameObject gameObject = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, ResourceUtils.MaterialType.Gui, "RateMe Star");
 			gameObject.transform.localScale = Vector3.one * 0.13f;
 			gameObject.transform.parent = this.mRoot.transform;
-			gameObject.layer = 5;
+			gameObject.layer = Layer;
 			array[i] = gameObject.GetComponent<MeshRenderer>();
 		}
 		return array;

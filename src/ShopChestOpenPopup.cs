@@ -176,7 +176,7 @@ public class ShopChestOpenPopup : GuiPopup
 
         mRewardText = new TextMeshShadow("Gui/Font/GOTHICB HiRes");
         // Layer 5 is used for every object this popup creates.
-        mRewardText.layer = 5;
+        mRewardText.layer = Layer;
         mRewardText.parent = mRoot.transform;
         mRewardText.localScale = Vector3.one * 0.0165f;
         mRewardText.anchor = TextAnchor.MiddleCenter;
@@ -200,7 +200,7 @@ public class ShopChestOpenPopup : GuiPopup
 
         var shadowGameObject = new GameObject("Chest Shadow");
         shadowGameObject.gameObject.transform.parent = mRoot.transform;
-        shadowGameObject.gameObject.layer = 5;
+        shadowGameObject.gameObject.layer = Layer;
         mChestShadow = shadowGameObject.AddComponent<AvatarShadow>();
 
         // mChestRoot receives the floating and shake offsets each frame. mChest carries the
@@ -1215,12 +1215,12 @@ public class ShopChestOpenPopup : GuiPopup
         GameObject chestRoot = new GameObject("Chest Root");
         chestRoot.transform.parent = mRoot.transform;
         chestRoot.transform.localEulerAngles = new Vector3(0, 90, 0);
-        chestRoot.layer = 5;
+        chestRoot.layer = Layer;
 
         instantiatedChest.transform.parent = chestRoot.transform;
         instantiatedChest.transform.localPosition = Vector3.zero;
         instantiatedChest.transform.localEulerAngles = Vector3.zero;
-        instantiatedChest.layer = 5;
+        instantiatedChest.layer = Layer;
 
         // The root is rotated 90° about Y, so its X scale of 0.1 acts along the chest's depth.
         chestRoot.transform.localScale = new Vector3(0.1f, 1f, 1);
@@ -1233,7 +1233,7 @@ public class ShopChestOpenPopup : GuiPopup
     {
 		GameObject background = Resources.Load("Gui/Prorotype/Shop Gui/MenuChest_Background") as GameObject;
 		background = Object.Instantiate(background) as GameObject;
-        background.layer = 5;
+        background.layer = Layer;
         background.transform.parent = iRoot.transform;
         return background;
     }
@@ -1247,7 +1247,7 @@ public class ShopChestOpenPopup : GuiPopup
     {
         GameObject planeObject = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, iMaterialType, iName);
         planeObject.transform.parent = iRoot.transform;
-        planeObject.layer = 5;
+        planeObject.layer = Layer;
         // The scale is multiplied, so the caller's size combines with the plane's assembled scale.
         planeObject.transform.localScale *= iSize;
         return planeObject;

@@ -658,7 +658,7 @@ public class ShopWindow : MenuWindow
 		{
 			GameObject		backpanelGO			= new GameObject("Item Backplate");
 			backpanelGO.transform.parent		= iRoot.transform;
-			backpanelGO.layer					= 5;
+			backpanelGO.layer					= Layer;
 			//
 			Texture2D		texture				= ResourceUtils.LoadTexture(iTextureLocation);
 			Material		material			= ResourceUtils.LoadMaterial(ResourceUtils.MaterialType.Gui);
@@ -678,7 +678,7 @@ public class ShopWindow : MenuWindow
 			GameObject		pictureGO		= ResourceUtils.AssemblePlaneGOFromTexture("Gui/Prorotype/Shop Gui/NoInternetConnection", ResourceUtils.MaterialType.Gui);
 			pictureGO.name					= "Chest Picture";
 			pictureGO.transform.parent		= iRoot.transform;
-			pictureGO.layer					= 5;
+			pictureGO.layer					= Layer;
 			pictureGO.transform.localScale	*= 0.3f;
 			return pictureGO;
 		}
@@ -736,7 +736,7 @@ public class ShopWindow : MenuWindow
 			mChestPicture			= ResourceUtils.AssemblePlaneGOFromTexture(texture, ResourceUtils.MaterialType.Gui);
 			mChestPicture.name		= "Pack Chest Picture";
 			mChestPicture.transform.parent	= mRoot.transform;
-			mChestPicture.layer		= 5;
+			mChestPicture.layer		= Layer;
 			mChestPicture.transform.localScale *= 0.55f;
 			//
 			string currency = "";
@@ -838,7 +838,7 @@ public class ShopWindow : MenuWindow
 			mChestPicture			= ResourceUtils.AssemblePlaneGOFromTexture(texture, ResourceUtils.MaterialType.Gui);
 			mChestPicture.name		= "Pack Chest Picture";
 			mChestPicture.transform.parent	= mRoot.transform;
-			mChestPicture.layer		= 5;
+			mChestPicture.layer		= Layer;
 			mChestPicture.transform.localScale *= 0.28f;
 			//
 			mButton					= new GuiComplexButton(mRoot, ButtonTexture.GreenExtraSuperWide, new ButtonConstructionElement[]{new TextElement(TextManager.GetText("Challenge_RestorePurchases"))});
@@ -939,7 +939,7 @@ public class ShopWindow : MenuWindow
 			GameObject		pictureGO		= ResourceUtils.AssemblePlaneGOFromTexture(chestTextureLocation, ResourceUtils.MaterialType.Gui);
 			pictureGO.name					= "Chest Picture";
 			pictureGO.transform.parent		= iRoot.transform;
-			pictureGO.layer					= 5;
+			pictureGO.layer					= Layer;
 			pictureGO.transform.localScale	*= ChestPictureSize;
 			return pictureGO;
 		}
@@ -951,7 +951,7 @@ public class ShopWindow : MenuWindow
 			UnityEngine.Object	prefab			= Resources.Load(contentPrefabLocation);
 			GameObject			pictureGO		= (GameObject)GameObject.Instantiate(prefab);
 			pictureGO.transform.parent 			= iRoot.transform;
-			pictureGO.layer 					= 5;
+			pictureGO.layer 					= Layer;
 			return pictureGO;
 		}
 		#endregion
@@ -1298,7 +1298,7 @@ public class ShopWindow : MenuWindow
 			GameObject		pictureGO		= ResourceUtils.AssemblePlaneGOFromTexture(iTexturePath, ResourceUtils.MaterialType.Gui);
 			pictureGO.name					= "Chest Picture";
 			pictureGO.transform.parent		= iRoot.transform;
-			pictureGO.layer					= 5;
+			pictureGO.layer					= Layer;
 			// The texture plane is scaled to 0.43 of its base size to fit the item's height.
 			pictureGO.transform.localScale	*= 0.43f;
 			

@@ -69,7 +69,7 @@ public class TutorialInteractWithElementPopup
 
         mMessageText = new TextMeshShadow();
         mMessageText.parent = iGuiCamera.transform;
-        mMessageText.layer = 5;
+        mMessageText.layer = Layer;
         mMessageText.anchor = TextAnchor.MiddleCenter;
         mMessageText.localScale = Vector3.one * 0.023f;
         mMessageText.text = iMessageText;
@@ -139,7 +139,7 @@ public class TutorialInteractWithElementPopup
 
         GameObject lPrefab = Resources.Load(path) as GameObject;
         mGlowRaysGO = MonoBehaviour.Instantiate(lPrefab) as GameObject;
-        mGlowRaysGO.layer = 5;
+        mGlowRaysGO.layer = Layer;
         mGlowRaysGO.transform.parent = mGuiCamera.transform;
         // Multiplies the prefab's own scale, so an iSize of 2 gives 3 times the prefab scale.
         mGlowRaysGO.transform.localScale *= 1.5f * iSize;

@@ -458,7 +458,7 @@ namespace CharacterWindowUI
     		{
     			parent = iRoot.transform,
     			anchor = TextAnchor.LowerCenter,
-    			layer = 5,
+    			layer = Layer,
     			localScale = new Vector3(0.02f, 0.02f, 0.02f)
     		};
     		return textMesh;
@@ -471,7 +471,7 @@ namespace CharacterWindowUI
     		{
     			parent = iRoot.transform,
     			anchor = TextAnchor.MiddleCenter,
-    			layer = 5,
+    			layer = Layer,
     			localScale = new Vector3(0.017f, 0.017f, 0.017f)
     		};
     		return textMesh;
@@ -482,7 +482,7 @@ namespace CharacterWindowUI
     	{
     		GameObject originalPrefab = (GameObject)Resources.Load(BackplatePrefab);
     		GameObject backplate = (GameObject)GameObject.Instantiate(originalPrefab);
-    		backplate.layer = 5;
+    		backplate.layer = Layer;
     		backplate.transform.parent = iRoot.transform;
     		MeshRenderer meshRenderer = backplate.GetComponent<MeshRenderer>();
     		// Renderer bounds are world-space size at spawn, before reparenting.
