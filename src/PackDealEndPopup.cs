@@ -51,7 +51,7 @@ public class PackDealEndPopup : GuiPopup
 		{
 			new TextElement(TextManager.GetText("Button_BUY"))
 		}, 0.012f);
-		GameObject gameObject = Resources.Load("Gui/Prorotype/Shop Gui/Starter Pack Prefab/Starter Pack Contents 2") as GameObject;
+		GameObject gameObject = Resources.Load(ContextDisplay) as GameObject;
 		// Missing prefabs are logged and skipped; layout code null-checks these two objects for
 		// that reason.
 		if (gameObject != null)
@@ -64,7 +64,7 @@ public class PackDealEndPopup : GuiPopup
 		{
 			Debug.LogError("Pack Item: Unable to load Contents display prefab at Gui/Prorotype/Shop Gui/Starter Pack Prefab/Starter Pack Contents 2");
 		}
-		GameObject lParticlePrefab = Resources.Load("Gui/Prorotype/Shop Gui/Starter Pack Prefab/Chest Embers") as GameObject;
+		GameObject lParticlePrefab = Resources.Load(ParticlePrefab) as GameObject;
 		if (lParticlePrefab != null)
 		{
 			this.mChestParticles = UnityEngine.Object.Instantiate<GameObject>(lParticlePrefab);
@@ -74,7 +74,7 @@ public class PackDealEndPopup : GuiPopup
 		{
 			Debug.LogError("Pack Item: Unable to load Chest Particles prefab at Gui/Prorotype/Shop Gui/Starter Pack Prefab/Chest Embers");
 		}
-		Texture2D iTexture = ResourceUtils.LoadTexture("Gui/Prorotype/Shop Gui/Starter Pack Chest Picture");
+		Texture2D iTexture = ResourceUtils.LoadTexture(PackPicture);
 		this.mPackPicture = ResourceUtils.AssemblePlaneGOFromTexture(iTexture, ResourceUtils.MaterialType.Gui, "Pack Chest Picture");
 		this.mPackPicture.transform.parent = this.mRoot.transform;
 		this.mPackPicture.layer = Layer;
@@ -134,7 +134,7 @@ public class PackDealEndPopup : GuiPopup
 		this.timerScaleAnimation = Mathf.Lerp(this.timerScaleAnimation, 1f, iDeltaTime * 2f);
 		float lElapsed = Time.realtimeSinceStartup - this.mStartTimeStamp;
 		// Counts down from the 4-second TimerDurationInSeconds; after 2.5 s it shows 1.5 s.
-		TimeSpan timeSpan = TimeSpan.FromSeconds(4.0) - TimeSpan.FromSeconds((double)lElapsed);
+		TimeSpan timeSpan = TimeSpan.FromSeconds(TimerDurationInSeconds) - TimeSpan.FromSeconds((double)lElapsed);
 		// Fires once, as the remaining time drops under one second, and bumps the timer scale for
 		// a pulse.
 		if (!this.mTimeReachedZero && timeSpan < TimeSpan.FromSeconds(1.0))

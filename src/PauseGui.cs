@@ -441,9 +441,9 @@ public class PauseGui
 			ProfileManager.SaveResources(ignoredResources);
 			Update(0f);
 		}
-		// 5 is treated as the charge cap here; with no charges left to buy, the tutorial does not
+		// At the charge cap there are no charges left to buy, so the tutorial does not
 		// start.
-		if (CommonObjects.runnerController.mMonsterComponent.charges == 5) {
+		if (CommonObjects.runnerController.mMonsterComponent.charges == MonsterComponent.MaxCharges) {
 			Debug.LogError("Pause Gui: Max Monster charges while trying to start monster charge tutorial in pause. This should not happen.");
 			return;
 		}
@@ -461,7 +461,7 @@ public class PauseGui
 			Update(0f);
 			// Once the cap is reached the guided step ends and the continue glow is turned on to
 			// point to the next action.
-			if (CommonObjects.runnerController.mMonsterComponent.charges == 5) {
+			if (CommonObjects.runnerController.mMonsterComponent.charges == MonsterComponent.MaxCharges) {
 				_tutorialInteraction.Shutdown();
 				mContinueGlowRaysGO.SetActive(true);
 			}

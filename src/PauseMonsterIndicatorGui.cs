@@ -161,7 +161,7 @@ public class PauseMonsterIndicatorGui : IPositionable, IScalable
 
         // Assignment inside the condition: fullyCharged is set on every rebuild, so the max text
         // shows at exactly 5 charges and no buttons are made.
-        if (fullyCharged = (charges == 5))
+        if (fullyCharged = (charges == MonsterComponent.MaxCharges))
         {
             return;
         }

@@ -17,7 +17,7 @@ public class RateMePopup : GuiPopup
 	public static bool ShouldSpawnRateMe()
 	{
 		// Never shown after the player has rated, or before 15 minutes of total play.
-		bool flag = ProfileManager.profile.userRated || ProfileManager.profile.totalPlayTimeMinutes < 15.0;
+		bool flag = ProfileManager.profile.userRated || ProfileManager.profile.totalPlayTimeMinutes < DisplayRateMeAfterMinutesInGame;
 		if (flag)
 		{
 			return false;
@@ -25,7 +25,7 @@ public class RateMePopup : GuiPopup
 		// After a decline, waits at least 18 hours from the stored timestamp; an unset timestamp
 		// counts as long ago.
 		float totalHours = (float)(DateTimeOffset.UtcNow - ProfileManager.profile.mRateMeRequestTimestamp).TotalHours;
-		if (totalHours < 18f)
+		if (totalHours < DisplayRateMeAfterDeclineInHours)
 		{
 			return false;
 		}
@@ -58,7 +58,7 @@ public class RateMePopup : GuiPopup
 		for (int i = 0; i < array.Length; i++)
 		{
 			GameObject gameObject = ResourceUtils.AssemblePlaneGOFromTexture(iTextureLocation, ResourceUtils.MaterialType.Gui, "RateMe Star");
-			gameObject.transform.localScale = Vector3.one * 0.13f;
+			gameObject.transform.localScale = Vector3.one * StarScale;
 			gameObject.transform.parent = this.mRoot.transform;
 			gameObject.layer = Layer;
 			array[i] = gameObject.GetComponent<MeshRenderer>();
@@ -78,7 +78,7 @@ public class RateMePopup : GuiPopup
 				// Each star lags the previous by 0.2 curve-time units, producing a wave from left
 				// to right.
 				float time = this.mAnimationTime - (float)i * 0.2f;
-				this.mStars[i].transform.localScale = Vector3.one * 0.13f * this.mStarScaleAnimation.Evaluate(time);
+				this.mStars[i].transform.localScale = Vector3.one * StarScale * this.mStarScaleAnimation.Evaluate(time);
 			}
 		}
 	}
@@ -132,7 +132,7 @@ public class RateMePopup : GuiPopup
 			// shown again even if the store fails to open.
 			ProfileManager.profile.userRated = true;
 			ProfileManager.SaveActiveProfile();
-			Application.OpenURL("https://play.google.com/store/apps/details?id=com.examplestudio.runnergame");
+			Application.OpenURL(RateMeLink);
 		}
 		if (this.mCloseButton.Raycast(iTouchRay))
 		{
