@@ -77,7 +77,7 @@ public class RateMePopup : GuiPopup
 			{
 				// Each star lags the previous by 0.2 curve-time units, producing a wave from left
 				// to right.
-				float time = this.mAnimationTime - (float)i * 0.2f;
+				float time = this.mAnimationTime - i * 0.2f;
 				this.mStars[i].transform.localScale = Vector3.one * StarScale * this.mStarScaleAnimation.Evaluate(time);
 			}
 		}
@@ -105,13 +105,13 @@ public class RateMePopup : GuiPopup
 		float lStarGap = 0.02f;
 		// Total star row width: with stars 0.1 wide, 5 stars give 0.5 + 4 x 0.02 = 0.58, centred
 		// on x = 0. Assumes at least one star and equal sizes.
-		float lStarRowWidth = lStarGap * (float)(this.mStars.Length - 1) + this.mStars[0].bounds.size.x * (float)this.mStars.Length;
+		float lStarRowWidth = lStarGap * (this.mStars.Length - 1) + this.mStars[0].bounds.size.x * this.mStars.Length;
 		float lFirstStarX = -lStarRowWidth * 0.5f + this.mStars[0].bounds.extents.x;
 		float lStarStep = this.mStars[0].bounds.size.x + lStarGap;
 		float lStarY = -0.1f;
 		for (int i = 0; i < this.mStars.Length; i++)
 		{
-			this.mStars[i].transform.position = new Vector3(lFirstStarX + lStarStep * (float)i, lStarY, -0.6f);
+			this.mStars[i].transform.position = new Vector3(lFirstStarX + lStarStep * i, lStarY, -0.6f);
 		}
 		// Backplate height is the text height plus the button height plus 0.13 of padding.
 		Vector2 lBackplateSize = new Vector2(lWidth, lTextBounds.size.y + this.mAcceptButton.bounds.size.y + 0.13f);

@@ -157,7 +157,7 @@ public class ShopChestOpenPopup : GuiPopup
         chestImpactWaveTransparency = 0;
 
         var chestParticles = Resources.Load("Gui/Prorotype/Popup Gui/ChestParticles/ChestParticleSpawner") as GameObject;
-        mChestParticles = Object.Instantiate(chestParticles) as GameObject;
+        mChestParticles = Object.Instantiate(chestParticles);
         mChestParticles.transform.parent = mRoot.transform;
         mChestParticles.transform.localScale = Vector3.one * 0.05f;
         // The chest particles stay inactive until particlesEnabled changes. mParticlesEnabled
@@ -165,7 +165,7 @@ public class ShopChestOpenPopup : GuiPopup
         mChestParticles.SetActive(false);
 
         var rewardParticles = Resources.Load("Gui/Prorotype/Popup Gui/ChestParticles/RewardParticleSpawner") as GameObject;
-        mRewardParticles = (Object.Instantiate(rewardParticles) as GameObject).GetComponent<ParticleSystem>();
+        mRewardParticles = Object.Instantiate(rewardParticles).GetComponent<ParticleSystem>();
         mRewardParticles.transform.parent = mRoot.transform;
         mRewardParticles.transform.localScale = Vector3.one * 0.05f;
         // The reward particles only play once a reward finishes animating in, and they stop on the
@@ -1209,7 +1209,7 @@ public class ShopChestOpenPopup : GuiPopup
         }
 
         GameObject chestPrefab = Resources.Load(filePath) as GameObject;
-        GameObject instantiatedChest = Object.Instantiate(chestPrefab) as GameObject;
+        GameObject instantiatedChest = Object.Instantiate(chestPrefab);
         outAnimation = instantiatedChest.GetComponent<Animation>();
 
         GameObject chestRoot = new GameObject("Chest Root");
@@ -1232,7 +1232,7 @@ public class ShopChestOpenPopup : GuiPopup
     private GameObject CreateChestBackground(GameObject iRoot)
     {
 		GameObject background = Resources.Load("Gui/Prorotype/Shop Gui/MenuChest_Background") as GameObject;
-		background = Object.Instantiate(background) as GameObject;
+		background = Object.Instantiate(background);
         background.layer = Layer;
         background.transform.parent = iRoot.transform;
         return background;

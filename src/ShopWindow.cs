@@ -663,12 +663,12 @@ public class ShopWindow : MenuWindow
 			Texture2D		texture				= ResourceUtils.LoadTexture(iTextureLocation);
 			Material		material			= ResourceUtils.LoadMaterial(ResourceUtils.MaterialType.Gui);
 			//
-			MeshRenderer	meshRenderer		= backpanelGO.AddComponent<MeshRenderer>() as MeshRenderer;
+			MeshRenderer	meshRenderer		= backpanelGO.AddComponent<MeshRenderer>();
 			meshRenderer.material				= material;
 			//
 			meshRenderer.material.SetTexture("_MainTex", texture);
 			//
-			MeshFilter		meshFilter			= backpanelGO.AddComponent<MeshFilter>() as MeshFilter;
+			MeshFilter		meshFilter			= backpanelGO.AddComponent<MeshFilter>();
 			outMeshFilter						= meshFilter;
 			//
 			return backpanelGO;

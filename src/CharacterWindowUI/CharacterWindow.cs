@@ -40,7 +40,7 @@ namespace CharacterWindowUI
     		
     		// The camera must exist before every widget below, since each one is parented to or
     		// positioned from it.
-    		mGuiCamera = (Camera)CreateCamera(iRoot, "Avatars Window");
+    		mGuiCamera = CreateCamera(iRoot, "Avatars Window");
     	    mResourceIndicator = new MenuResourceIndicator(mGuiCamera, () => { iStateSwitch(MainMenuGui.State.Main); } );
     		mMenuHeader = new MenuHeaderBar(mGuiCamera.gameObject, 1f, TextManager.GetText("CHOOSE_ZOMBIE"), Layer);
     		mBackpalteGO = CreateBackplate(mGuiCamera.gameObject, out mBackpalteOriginalSize);
@@ -481,7 +481,7 @@ namespace CharacterWindowUI
     	CreateBackplate(GameObject iRoot, out Vector3 outOriginalSize)
     	{
     		GameObject originalPrefab = (GameObject)Resources.Load(BackplatePrefab);
-    		GameObject backplate = (GameObject)GameObject.Instantiate(originalPrefab);
+    		GameObject backplate = GameObject.Instantiate(originalPrefab);
     		backplate.layer = Layer;
     		backplate.transform.parent = iRoot.transform;
     		MeshRenderer meshRenderer = backplate.GetComponent<MeshRenderer>();

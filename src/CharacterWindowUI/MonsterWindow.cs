@@ -176,7 +176,7 @@ namespace CharacterWindowUI
         private static GameObject CreateBackplate(GameObject iRoot, out Vector3 outOriginalSize)
         {
             GameObject lPrefab = Resources.Load(BackplatePrefab) as GameObject;
-            GameObject lMenuBackPlateGO = (GameObject)UnityEngine.Object.Instantiate(lPrefab);
+            GameObject lMenuBackPlateGO = UnityEngine.Object.Instantiate(lPrefab);
             lMenuBackPlateGO.layer = Layer;
             lMenuBackPlateGO.transform.parent = iRoot.transform;
             MeshRenderer lPlateRenderer = lMenuBackPlateGO.GetComponent<MeshRenderer>();
