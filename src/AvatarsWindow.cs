@@ -133,7 +133,7 @@ public class AvatarsWindow : MenuWindow
         // Viewport top minus hightBound is just iconBoundY, so the header's placement depends only
         // on the indicator.
         float hightBound = topLeftCorner.y - mResourceIndicator.iconBoundY;
-        float upperSliderHight = 0.0f;
+        float upperSliderHight;
 
         float upperTextLoverBound = 0.0f;
 
@@ -161,8 +161,6 @@ public class AvatarsWindow : MenuWindow
         mMonsterSlider.UpdateSliderWidth(-topLeftCorner.y + buttonFringeOffset, Mathf.Abs(topLeftCorner.x * 2.0f), out sliderMonsterHight, false);
 
         float lowerTextLoverOffset;
-
-        float lowerSliderToTextOffset = 0.0f;
 
         Bounds lowerMenuBackplateBounds = mLowerMenuTextBackplate.GetComponent<MeshRenderer>().bounds;
 

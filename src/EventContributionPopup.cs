@@ -136,7 +136,6 @@ public class EventContributionPopup : GuiPopup
 
         mHeaderTM.localPosition = new Vector3(0, 0.294f, -0.6f);
 
-        Bounds bounds = mMessageText.GetComponent<MeshRenderer>().bounds;
         mPicture.transform.localPosition = new Vector3(horizontalSize * 0.5f - 0.07f, -0.097f, -0.55f);
 
         mContributionPrefixTM.localPosition = new Vector3(0.082f, -0.038f, -0.623f);

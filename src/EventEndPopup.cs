@@ -100,7 +100,6 @@ public class EventEndPopup : GuiPopup
         mHeaderTM.localPosition = new Vector3(0, 0.547f, -0.6f);
         mHeaderSubTM.localPosition = new Vector3(0, 0.435f, -0.6f);
 
-        Bounds bounds = mMessageText.GetComponent<MeshRenderer>().bounds;
         mPictures[0].transform.localPosition = new Vector3(0.087f, -0.3f, -0.55f);
         mPictures[1].transform.localPosition = new Vector3(0.271f, -0.119f, -0.54f);
         mPictures[2].transform.localPosition = new Vector3(-0.228f, -0.165f, -0.54f);
@@ -111,8 +110,6 @@ public class EventEndPopup : GuiPopup
         mBackplate.transform.position += new Vector3(0.0f, 0.0f, -0.5f);
         mBackplateMeshFilter.mesh = GenerateBackplateMesh(size);
         
-        float inset = horizontalSize * 0.27f;
-		
 		// The single button is centred horizontally on the backplate's lower edge.
 		mAcceptButton.position = new Vector3(0, -size.y * 0.5f, -0.6f);
     }

@@ -534,7 +534,6 @@ public class EventWindow : MenuWindow
 
 		protected virtual void UpdateGuiPosition ()
 		{
-			Bounds _chestBounds = mChestPictureGO.GetComponent<MeshRenderer> ().bounds;
 			Vector2 _chestPictureOffset = new Vector2 (0.22f, -0.015f);
 			mChestPictureGO.transform.localPosition = new Vector3 (_chestPictureOffset.x, -height * 0.5f + _chestPictureOffset.y, -0.1f);
 

@@ -165,10 +165,6 @@ public class MenuBottomControlPanel {
 
         // Monster
         mMonsterButton.position = new Vector3(tMatchBarBottomLeftCornerPoint.x + tOffsetMarginBetweenCharacterAndMonsterButtons + mAvatarButton.bounds.size.x + tMarginBetweenCharacterContainerAndMonsterContainer + mMonsterButton.bounds.extents.x, tMatchBarBottomEndWithOffset, 0);
-
-
-        // Indicator
-        Vector3 indicatorPosition = new Vector3(-0.12f, +0.13f, -0.02f)*mScale;
     }
 
     /// <summary>

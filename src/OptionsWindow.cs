@@ -983,9 +983,7 @@ public class OptionsWindow : MenuWindow
             Vector2 upperDescriptionTextPosition = new Vector2(0.07f, -0.07f);
             mUpperDescriptionTextMesh.transform.localPosition = new Vector3(upperDescriptionTextPosition.x,
                 upperDescriptionTextPosition.y, -0.1f);
-            // Reads the upper text's bounds. The lower text still uses a fixed y of -0.16.
-            var cTR = mUpperDescriptionTextMesh.GetComponent<MeshRenderer>();
-            Bounds b =  cTR.bounds;
+            // The lower text uses a fixed y of -0.16.
             mLowerDescriptionTextMesh.transform.localPosition = new Vector3(upperDescriptionTextPosition.x,
                 -0.16f,  -0.1f);
 

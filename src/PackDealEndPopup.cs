@@ -172,7 +172,6 @@ public class PackDealEndPopup : GuiPopup
 		// The red plate's scale uses x and z, with y at zero, so the plane is assumed to lie in
 		// its local x-z plane; it is inset 0.015 from the backplate.
 		this.mRedBackplate.transform.localScale = new Vector3(lBackplateSize.x - 0.015f, 0f, lBackplateSize.y - 0.015f);
-		float num2 = lWidth * 0.27f;
 		// The accept button hangs below the backplate's bottom edge, its top touching that edge.
 		this.mAcceptButton.position = new Vector3(0f, -lBackplateSize.y * 0.5f - this.mAcceptButton.bounds.extents.y, -0.6f);
 		Vector3 lCloseInset = new Vector3(-0.02f, -0.03f, 0f) * this.mScale;

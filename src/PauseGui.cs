@@ -513,8 +513,7 @@ public class PauseGui
 	private GuiButton LoadButton(GameObject iRoot, float iSize, string iTextureLocation)
 	{
 		Texture2D t = Resources.Load(iTextureLocation, typeof(Texture2D)) as Texture2D;
-		bool flag = t == null;
-		if (flag)
+		if (t == null)
 		{
 			Debug.LogError("RunGui: Unable to load Button texture at " + iTextureLocation);
 		}

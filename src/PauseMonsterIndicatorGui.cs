@@ -76,8 +76,6 @@ public class PauseMonsterIndicatorGui : IPositionable, IScalable
     {
         mRoot = CreateRoot(iRoot);
 
-        int gemCost = GameConfig.MonsterChargeGemPrice;
-
         // Components
         mCircleIndicator = new MonsterCircleIndicator(mRoot);
         mCircleIndicator.potionChargeReady = true;

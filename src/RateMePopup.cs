@@ -17,8 +17,7 @@ public class RateMePopup : GuiPopup
 	public static bool ShouldSpawnRateMe()
 	{
 		// Never shown after the player has rated, or before 15 minutes of total play.
-		bool flag = ProfileManager.profile.userRated || ProfileManager.profile.totalPlayTimeMinutes < DisplayRateMeAfterMinutesInGame;
-		if (flag)
+		if (ProfileManager.profile.userRated || ProfileManager.profile.totalPlayTimeMinutes < DisplayRateMeAfterMinutesInGame)
 		{
 			return false;
 		}
@@ -118,7 +117,6 @@ public class RateMePopup : GuiPopup
 		this.mBackplate.transform.position = lBackplateSize * 0.5f;
 		this.mBackplate.transform.position += new Vector3(0f, 0f, -0.5f);
 		this.mBackplateMeshFilter.mesh = GenerateBackplateMesh(lBackplateSize);
-		float num7 = lWidth * 0.27f;
 		this.mAcceptButton.position = new Vector3(0f, -lBackplateSize.y * 0.5f - this.mAcceptButton.bounds.extents.y - 0.01f, -0.6f);
 		this.mCloseButton.position = new Vector3(lBackplateSize.x * 0.5f - 0.03f, lBackplateSize.y * 0.5f - 0.03f, -0.6f);
 	}

@@ -426,9 +426,7 @@ public class SuggestionPopup : GuiPopup
 
             if(mInAppPicture != null)
             {
-                // The bounds read here go unused. The picture is placed at a fixed offset of 0.1
-                // from the left edge of the row.
-                Bounds chestPictureBounds = mInAppPicture.GetComponent<MeshRenderer>().bounds;
+                // The picture is placed at a fixed offset of 0.1 from the left edge of the row.
                 Vector2 inAppPictureOffset = new Vector2(0.1f, 0.0f);
                 mInAppPicture.transform.localPosition = new Vector3(-iWidth * 0.5f + inAppPictureOffset.x, inAppPictureOffset.y, -0.1f);
             }

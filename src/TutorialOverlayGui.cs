@@ -655,7 +655,6 @@ public class TutorialOverlayGui
 		protected override void UpdateAnimation()
 		{
 			Vector3 offset = new Vector3(0.01f, 0.005f, -0.1f);
-			Vector3 iconPosition = mGuiCamera.ViewportToWorldPoint(new Vector3(1f, 0f, 0f));
 			mGestureObject.transform.eulerAngles = new Vector3(11.11256f, 1.078772f, 204.8338f);
 			// A fixed world position just below screen centre is used here. This is a world
 			// position, not one relative to the root.
