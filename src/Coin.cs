@@ -43,10 +43,10 @@ public class Coin : PickUp
             if ((Object)this.mMeshFilter == (Object)null || System.Math.Abs(value - this.mVaporizedBland) < 0.001f)
                 return;
             this.mVaporizedBland = value;
-            int num = Mathf.FloorToInt((float)Coin.mBaseVaporMeshes.Length * Mathf.Clamp01(value));
-            if (this.mVaporMeshIndex == num)
+            int meshIndex = Mathf.FloorToInt((float)Coin.mBaseVaporMeshes.Length * Mathf.Clamp01(value));
+            if (this.mVaporMeshIndex == meshIndex)
                 return;
-            this.mVaporMeshIndex = num;
+            this.mVaporMeshIndex = meshIndex;
             if (this.mVaporMeshIndex == 0)
                 this.mMeshFilter.mesh = this.mBaseMesh;
             else
@@ -189,17 +189,17 @@ public class Coin : PickUp
             mesh.triangles = m_SourceMesh.triangles;
             mesh.normals = m_SourceMesh.normals;
             Vector3[] vertices = m_SourceMesh.vertices;
-            Vector2[] vector2Array1 = new Vector2[vertices.Length];
-            Vector2[] vector2Array2 = new Vector2[vertices.Length];
-            float num1 = 0.2f * i;
+            Vector2[] uvs = new Vector2[vertices.Length];
+            Vector2[] uvs2 = new Vector2[vertices.Length];
+            float variation = 0.2f * i;
             for (int index = 0; index < vertices.Length; ++index)
             {
-                vector2Array1[index] = new Vector2(vertices[index].x, vertices[index].y);
-                vector2Array2[index] = new Vector2(vertices[index].z, num1);
+                uvs[index] = new Vector2(vertices[index].x, vertices[index].y);
+                uvs2[index] = new Vector2(vertices[index].z, variation);
                 colors[index] = new Color(colors[index].r, 0.0f, 0.0f, 0.0f);
             }
-            mesh.uv = vector2Array1;
-            mesh.uv2 = vector2Array2;
+            mesh.uv = uvs;
+            mesh.uv2 = uvs2;
             mesh.colors = colors;
             mesh.name = "Generated Base Coin Mesh Var " + i;
             outMeshes[i] = mesh;
@@ -216,33 +216,33 @@ public class Coin : PickUp
     {
         if (CarObstacle.liveCars.Count <= 0)
             return;
-        bool flag1 = false;
+        bool insideCar = false;
         foreach (CarObstacle car in CarObstacle.liveCars)
         {
-            Vector3 vector3 = car.carTransform.InverseTransformPoint(this.position);
-            float num = 0.0f;
+            Vector3 localPosition = car.carTransform.InverseTransformPoint(this.position);
+            float halfLength = 0.0f;
             switch (car.mType)
             {
                 case CarObstacle.CarType.Small:
-                    num = 0.4f;
+                    halfLength = 0.4f;
                     break;
                 case CarObstacle.CarType.Truck:
-                    num = 0.4f;
+                    halfLength = 0.4f;
                     break;
                 case CarObstacle.CarType.Combine:
-                    num = 1f;
+                    halfLength = 1f;
                     break;
             }
-            if ((double)Mathf.Abs(vector3.z) > (double)num)
+            if ((double)Mathf.Abs(localPosition.z) > (double)halfLength)
                 continue;
-            bool flag2 = (double)vector3.x > -2.29999995231628;
-            if (flag2 && (double)vector3.x < 1.0)
+            bool flag2 = (double)localPosition.x > -2.29999995231628;
+            if (flag2 && (double)localPosition.x < 1.0)
             {
-                flag1 = true;
+                insideCar = true;
                 break;
             }
         }
-        this.mVaporized = flag1;
+        this.mVaporized = insideCar;
     }
 
     protected override void OnConsumed()

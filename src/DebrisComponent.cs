@@ -76,9 +76,9 @@ public class DebrisComponent
     /// </summary>
     public void LoadDebris(GameObject iObstacle)
     {
-        List<GameObject> list = new List<GameObject>();
-        List<OriginalPosition> list2 = new List<OriginalPosition>();
-        List<Rigidbody> list3 = new List<Rigidbody>();
+        List<GameObject> parts = new List<GameObject>();
+        List<OriginalPosition> originalPositions = new List<OriginalPosition>();
+        List<Rigidbody> rigidbodies = new List<Rigidbody>();
         if (iObstacle == null)
         {
             return;
@@ -87,16 +87,16 @@ public class DebrisComponent
         {
             if (item.name.Contains("DynamicDebris"))
             {
-                list.Add(item.gameObject);
-                list2.Add(new OriginalPosition(item));
+                parts.Add(item.gameObject);
+                originalPositions.Add(new OriginalPosition(item));
                 // A piece without a Rigidbody stores null here; ProcessObstacleBreaking would then
                 // fail on it, while Reset skips it.
-                list3.Add(item.GetComponent<Rigidbody>());
+                rigidbodies.Add(item.GetComponent<Rigidbody>());
             }
         }
-        mDynamicDebrisParts = list.ToArray();
-        mDynamicDebrisOriginalPositions = list2.ToArray();
-        mDynamicDebrisRigidbody = list3.ToArray();
+        mDynamicDebrisParts = parts.ToArray();
+        mDynamicDebrisOriginalPositions = originalPositions.ToArray();
+        mDynamicDebrisRigidbody = rigidbodies.ToArray();
     }
 
     public void Update()
@@ -146,17 +146,17 @@ public class DebrisComponent
             return;
         }
         mUpdateRigidbodyBounce = true;
-        Vector3 iPoint = mParentObstacle.transform.InverseTransformPoint(CommonObjects.runnerController.avatarPosition);
+        Vector3 runnerLocalPoint = mParentObstacle.transform.InverseTransformPoint(CommonObjects.runnerController.avatarPosition);
         float zOffset = UnityEngine.Random.Range(-0.3f, 0.3f);
-        Vector3 position = mParentObstacle.transform.TransformPoint(new Vector3(Mathf.Clamp(iPoint.x, -4f, -1.5f), iPoint.y, iPoint.z + zOffset));
+        Vector3 position = mParentObstacle.transform.TransformPoint(new Vector3(Mathf.Clamp(runnerLocalPoint.x, -4f, -1.5f), runnerLocalPoint.y, runnerLocalPoint.z + zOffset));
         // Impulse strength is 60 plus 0 to 29, so each break differs slightly.
-        int num = UnityEngine.Random.Range(0, 30);
+        int forceBonus = UnityEngine.Random.Range(0, 30);
         if (mDynamicDebrisParts != null)
         {
             for (int i = 0; i < mDynamicDebrisParts.Length; i++)
             {
                 mDynamicDebrisParts[i].SetActive(true);
-                mDynamicDebrisRigidbody[i].AddExplosionForce((float)(60 + num), position, 12f, iExplosionUpwardsModifier, ForceMode.Impulse);
+                mDynamicDebrisRigidbody[i].AddExplosionForce((float)(60 + forceBonus), position, 12f, iExplosionUpwardsModifier, ForceMode.Impulse);
             }
         }
     }

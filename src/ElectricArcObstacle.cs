@@ -153,28 +153,28 @@ public class ElectricArcObstacle : Obstacle
 	private static Mesh[] LoadMeshSequence()
 	{
 		// If nothing loads, the loop below reads Length on the result after the error is logged.
-		Object[] array = Resources.LoadAll("Environment/FX/ElectricArc/Source/");
-		if (array == null)
+		Object[] assets = Resources.LoadAll("Environment/FX/ElectricArc/Source/");
+		if (assets == null)
 		{
 			Debug.LogError("ElectricArcObstacle: Unable to load mesh sequence at Environment/FX/ElectricArc/Source/");
 		}
-		List<Mesh> list = new List<Mesh>();
-		for (int i = 0; i < array.Length; i++)
+		List<Mesh> meshes = new List<Mesh>();
+		for (int i = 0; i < assets.Length; i++)
 		{
-			Object @object = array[i];
+			Object asset = assets[i];
 			// Only GameObject assets with a MeshFilter give a frame; other assets in the folder
 			// are skipped.
-			if (!(@object is GameObject))
+			if (!(asset is GameObject))
 			{
 				continue;
 			}
-			GameObject gameObject = (GameObject)@object;
-			MeshFilter component = gameObject.GetComponent<MeshFilter>();
-			if (!(component == null))
+			GameObject gameObject = (GameObject)asset;
+			MeshFilter meshFilter = gameObject.GetComponent<MeshFilter>();
+			if (!(meshFilter == null))
 			{
-				list.Add(component.sharedMesh);
+				meshes.Add(meshFilter.sharedMesh);
 			}
 		}
-		return list.ToArray();
+		return meshes.ToArray();
 	}
 }

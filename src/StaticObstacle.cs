@@ -272,22 +272,22 @@ public class StaticObstacle : Obstacle
             {
                 return null;
             }
-            MeshFilter component = iPartGO.GetComponent<MeshFilter>();
-            if (component == null)
+            MeshFilter meshFilter = iPartGO.GetComponent<MeshFilter>();
+            if (meshFilter == null)
             {
                 return null;
             }
-            Mesh sharedMesh = component.sharedMesh;
+            Mesh sharedMesh = meshFilter.sharedMesh;
             if (sharedMesh == null)
             {
                 return null;
             }
-            Renderer component2 = iPartGO.GetComponent<Renderer>();
-            if (component2 == null)
+            Renderer renderer = iPartGO.GetComponent<Renderer>();
+            if (renderer == null)
             {
                 return null;
             }
-            return iTransformUvFunc(sharedMesh.uv2, component2.lightmapScaleOffset);
+            return iTransformUvFunc(sharedMesh.uv2, renderer.lightmapScaleOffset);
         };
         mMainPartLightmapUv = func(mMainPart);
         mDebrisPartLightmapUv = func(mDebrisPart);
@@ -452,11 +452,11 @@ public class StaticObstacle : Obstacle
                 throw new ArgumentOutOfRangeException("iType", iType, null);
         }
         // A path that loads nothing makes Instantiate fail; unknown types throw before that.
-        GameObject original = Resources.Load(path) as GameObject;
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(original);
-        gameObject.transform.parent = base.transform;
-        gameObject.transform.localPosition = Vector3.zero;
-        foreach (Transform item in gameObject.transform)
+        GameObject prefab = Resources.Load(path) as GameObject;
+        GameObject obstacle = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        obstacle.transform.parent = base.transform;
+        obstacle.transform.localPosition = Vector3.zero;
+        foreach (Transform item in obstacle.transform)
         {
             // Children are matched by name: "Main" is the intact part and "StaticDebris" is the
             // pre-broken part; if several match, the last one wins.
@@ -472,8 +472,8 @@ public class StaticObstacle : Obstacle
         // A serialized component may hold a stale parent, so it is set again before loading
         // debris.
         mDebrisComponent.mParentObstacle = this;
-        mDebrisComponent.LoadDebris(gameObject);
-        return gameObject;
+        mDebrisComponent.LoadDebris(obstacle);
+        return obstacle;
     }
 
     private void Reset()
