@@ -987,16 +987,16 @@ public class CatchRunner
 	private void SetMovementForObstacleTile(Tile iTile)
 	{
 		{
-			// The name reads inverted: unexpectedTile is true when at least one lane is not
+			// hasUnblockedLane is true when at least one lane is not
 			// JumpBlocked. The early return is taken only when all three lanes are JumpBlocked,
 			// since no lane could then be picked and the do/while loop below would never end.
-			bool unexpectedTile = !(
+			bool hasUnblockedLane = !(
 				iTile.obstacleConfiguration[0] == Tile.ObstacleConfiguration.JumpBlocked &&
 					iTile.obstacleConfiguration[1] == Tile.ObstacleConfiguration.JumpBlocked &&
 					iTile.obstacleConfiguration[2] == Tile.ObstacleConfiguration.JumpBlocked
 				);
 
-			if (!unexpectedTile)
+			if (!hasUnblockedLane)
 			{
 				Debug.LogError("Catch Runner: Unable to solve tile (" + iTile.name + " " + iTile.pathIndex + ") movement.");
 

@@ -350,11 +350,11 @@ public class MenuEnvironment
     private void UpdateObjectsAnimations(float iDeltaTime)
     {
         moonGlowAlpha = Mathf.Sin(Time.unscaledTime) * 0.2f + 0.6f;
-        const int IgorballHoldingStateName = 1432961145;
+        const int IgorballHoldingStateHash = 1432961145;
         CatchAvatar catchAvatar = CommonObjects.catchRunner.avatar;
         // Compares against the catcher's current state hash to tell whether the holding animation
         // is playing.
-        bool igorBallHeldByCatcher = catchAvatar.stateNameHush == IgorballHoldingStateName;
+        bool igorBallHeldByCatcher = catchAvatar.stateNameHush == IgorballHoldingStateHash;
 
         Vector3 igorBallHandPosition = catchAvatar.rightHandBone.TransformPoint(new Vector3(-0.0178f, 0.065f, 0));
 

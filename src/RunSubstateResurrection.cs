@@ -114,8 +114,8 @@ public class RunSubstateResurrection : RunSubstate {
 
             SuggestionPopup.ProcessActionHandler actionHandler = iAction => {
                 if (iAction is SuggestionBuyInApp) {
-                    var sa = (SuggestionBuyInApp)iAction;
-                    ShopManager.TryPurchaseInApp(sa.product, mResurrectionGui.mGuiCamera, RepeatResurrection);
+                    var buyInApp = (SuggestionBuyInApp)iAction;
+                    ShopManager.TryPurchaseInApp(buyInApp.product, mResurrectionGui.mGuiCamera, RepeatResurrection);
                 }
                 else if (iAction is SuggestionWatchRV) {
                     SuggestionWatchRV.ProcessAction(mResurrectionGui.mGuiCamera, (SuggestionWatchRV)iAction, RepeatResurrection);

@@ -58,9 +58,9 @@ public class RunSuperState : BaseGameSuperState {
         mGameStatesProcessors[(int)SubState.Pause] = new RunSubstatePause(this);
         mGameStatesProcessors[(int)SubState.Resurrection] = new RunSubstateResurrection(this);
         // Clean up and initialize all substates
-        foreach (var irp in mGameStatesProcessors) {
-            if (irp != null && irp.state == RunSubstate.State.None) {
-                irp.Initialize();
+        foreach (var substate in mGameStatesProcessors) {
+            if (substate != null && substate.state == RunSubstate.State.None) {
+                substate.Initialize();
             }
         }
     }
@@ -345,15 +345,15 @@ public class RunSuperState : BaseGameSuperState {
         // Each flag is on only when the stored int is exactly 1; a missing key reads as 0.
         bool debugAutoturn = PlayerPrefs.GetInt("Debug Gui Autoturn") == 1;
         bool debugMonsterAutoturn = PlayerPrefs.GetInt("Debug Gui MonsterAutoturn") == 1;
-        bool debugkk = PlayerPrefs.GetInt("Debug Gui UnKillable") == 1;
-        bool debugmonsterfree = PlayerPrefs.GetInt("Debug Gui TempMonsterTransforFree") == 1;
+        bool debugUnkillable = PlayerPrefs.GetInt("Debug Gui UnKillable") == 1;
+        bool debugMonsterFree = PlayerPrefs.GetInt("Debug Gui TempMonsterTransforFree") == 1;
         // debugMonsterAutoturn and debugmonsteractivationMode are read but not applied to
         // anything.
         bool debugmonsteractivationMode = PlayerPrefs.GetInt("Debug Gui TempMonsterActivationMode") == 1;
 
         CommonObjects.runnerController.mDebugAutoTurn = debugAutoturn;
-        CommonObjects.runnerController.mDebugUnkillable = debugkk;
-        CommonObjects.runnerController.mMonsterComponent.mDebugFreeTransform = debugmonsterfree;
+        CommonObjects.runnerController.mDebugUnkillable = debugUnkillable;
+        CommonObjects.runnerController.mMonsterComponent.mDebugFreeTransform = debugMonsterFree;
         
     }
     #endregion

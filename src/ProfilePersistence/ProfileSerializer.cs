@@ -16,7 +16,7 @@ namespace ProfilePersistence {
             try {
                 Type[] _extraProfileTypes = GetProfileExtraTypes();
 
-                XmlSerializer creatrueFileLoader = new XmlSerializer(typeof(PlayerProfile), _extraProfileTypes);
+                XmlSerializer _xmlSerializer = new XmlSerializer(typeof(PlayerProfile), _extraProfileTypes);
 
                 // DTD processing is prohibited and no resolver is set, so the profile text cannot
                 // pull in external entities or declarations.
@@ -24,7 +24,7 @@ namespace ProfilePersistence {
 
                 using (TextReader reader = new StringReader(iFileString))
                 using (XmlReader xmlReader = XmlReader.Create(reader, _readerSettings)) {
-                    outSerializedProfile = creatrueFileLoader.Deserialize(xmlReader) as PlayerProfile;
+                    outSerializedProfile = _xmlSerializer.Deserialize(xmlReader) as PlayerProfile;
                 }
                 return true;
             }
