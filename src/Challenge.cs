@@ -24,8 +24,7 @@ public abstract class Challenge
 	}
 
 	/// <summary>
-	/// Run count after which an unfinished challenge may be skipped; isCanBeSkipped uses the
-	/// literal 3.
+	/// Run count after which an unfinished challenge may be skipped (see isCanBeSkipped).
 	/// </summary>
 	public const int SkipableInRunSessions = 3;
 
@@ -61,7 +60,7 @@ public abstract class Challenge
 	{
 		get
 		{
-			return !completed && runSessions >= 3;
+			return !completed && runSessions >= SkipableInRunSessions;
 		}
 	}
 

@@ -66,8 +66,8 @@ public class ChallengeController
 		bool result = false;
 		if (activeChallenges == null)
 		{
-			Challenge[] array = new Challenge[3];
-			for (int i = 0; i < 3; i++)
+			Challenge[] array = new Challenge[NumberOfChallenges];
+			for (int i = 0; i < NumberOfChallenges; i++)
 			{
 				// Distinctness cannot be checked here because the list is still null, so the first
 				// fill may repeat categories.
@@ -76,13 +76,13 @@ public class ChallengeController
 			activeChallenges = array;
 			result = true;
 		}
-		if (activeChallenges.Length != 3)
+		if (activeChallenges.Length != NumberOfChallenges)
 		{
 			// Resizing pads with nulls or drops extras; the loop below fills the nulls.
-			Array.Resize(ref ProfileManager.profile.challenges, 3);
+			Array.Resize(ref ProfileManager.profile.challenges, NumberOfChallenges);
 			result = true;
 		}
-		for (int j = 0; j < 3; j++)
+		for (int j = 0; j < NumberOfChallenges; j++)
 		{
 			if (activeChallenges[j] == null)
 			{

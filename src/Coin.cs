@@ -92,7 +92,7 @@ public class Coin : PickUp
         // near the end.
         if (this.mVaporized && (double)this.vaporizedBland < 0.999000012874603)
         {
-            this.vaporizedBland += iDeltaTime * 3f;
+            this.vaporizedBland += iDeltaTime * VaporizationSpeed;
             if (mAnimateConsumption)
                 mVaporized = false;
             if ((double)this.vaporizedBland > 0.994999992847443)
@@ -101,7 +101,7 @@ public class Coin : PickUp
         if (!this.mVaporized && this.vaporizedBland > 0.001f)
         {
             // Blends back four times faster while the coin is being consumed.
-            this.vaporizedBland -= iDeltaTime * 3f * (this.mAnimateConsumption ? 4 : 1);
+            this.vaporizedBland -= iDeltaTime * VaporizationSpeed * (this.mAnimateConsumption ? 4 : 1);
             if ((double)this.vaporizedBland < 0.00499999988824129)
                 this.vaporizedBland = 0;
         }

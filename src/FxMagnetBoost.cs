@@ -138,9 +138,7 @@ internal class FxMagnetBoost : FxBase
         mRoot = new GameObject("Magnet Fx Root");
         mRoot.transform.parent = iFxRoot.transform;
 
-        // The array length is a literal 5 and must match BrainWaves, or the loop below goes out of
-        // range.
-        mWaves = new WaveWrap[5];
+        mWaves = new WaveWrap[BrainWaves];
         for (int i = 0; i < BrainWaves; i++)
         {
             mWaves[i] = new WaveWrap(mRoot, false);

@@ -59,8 +59,8 @@ public class MonsterComponent
     {
         this.mRoadRunner = iRoadRunner;
         this.SetMonsterAvatar = iSetMonsterAvatar;
-        this.mSpeedIncreaseCurve = CurveConfig.LoadCurveConfig("Configs/MonsterSpeedMultiplyerCurve");
-        this.mShaderAnimationCurve = CurveConfig.LoadCurveConfig("Configs/MonsterShaderAnimation");
+        this.mSpeedIncreaseCurve = CurveConfig.LoadCurveConfig(SpeedIncreaseConfigLocation);
+        this.mShaderAnimationCurve = CurveConfig.LoadCurveConfig(ShaderAnimationConfigLocation);
     }
 
     /// <summary>
@@ -115,7 +115,7 @@ public class MonsterComponent
         }
         private set
         {
-            ProfileManager.profile.monsterCharges = Mathf.Clamp(value, 0, 5);
+            ProfileManager.profile.monsterCharges = Mathf.Clamp(value, 0, MaxCharges);
         }
     }
 
