@@ -22,7 +22,7 @@ public static class AnalyticsManager
 
         if (fabAsset != null)
         {
-            var instantiatedGameObject = UnityEngine.Object.Instantiate(fabAsset) as GameObject;
+            var instantiatedGameObject = UnityEngine.Object.Instantiate(fabAsset);
             instantiatedGameObject.name = fabAsset.name;
             mGameAnalytics = instantiatedGameObject.GetComponent<GameAnalyticsSDK.GameAnalytics>();
         }

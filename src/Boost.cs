@@ -25,7 +25,7 @@ public abstract class Boost : PickUp
             float f = Mathf.Clamp01(value);
             if ((double)this.mRewardGlowTransparency == (double)f)
                 return;
-            if ((Object)this.mRewardGlowRenderer == (Object)null)
+            if (this.mRewardGlowRenderer == null)
                 return;
             this.mRewardGlowTransparency = f;
             this.mRewardGlowRenderer.material.SetFloat("_Alpha", f * this.glowMaxAlpha);
@@ -63,7 +63,7 @@ public abstract class Boost : PickUp
     {
         base.OnSpawn(iInitialPosition, iSpawnPosition, iSpinAngle, iAnimateToTargetPosition, iTryAnimateAsVapor);
         this.rewardGlow = 0f;
-        if ((Object)this.mRewardGlowRenderer != (Object)null)
+        if (this.mRewardGlowRenderer != null)
             this.mRewardGlowRenderer.enabled = true;
     }
 
@@ -71,7 +71,7 @@ public abstract class Boost : PickUp
     {
         base.OnRelease();
         this.rewardGlow = 0f;
-        if (!((Object)this.mRewardGlowRenderer != (Object)null))
+        if (!(this.mRewardGlowRenderer != null))
             return;
         this.mRewardGlowRenderer.enabled = false;
     }

@@ -40,10 +40,10 @@ public class Coin : PickUp
         {
             // Changes below 0.001 are ignored, so a value near the target does not swap meshes
             // every frame.
-            if ((Object)this.mMeshFilter == (Object)null || System.Math.Abs(value - this.mVaporizedBland) < 0.001f)
+            if (this.mMeshFilter == null || System.Math.Abs(value - this.mVaporizedBland) < 0.001f)
                 return;
             this.mVaporizedBland = value;
-            int meshIndex = Mathf.FloorToInt((float)Coin.mBaseVaporMeshes.Length * Mathf.Clamp01(value));
+            int meshIndex = Mathf.FloorToInt(Coin.mBaseVaporMeshes.Length * Mathf.Clamp01(value));
             if (this.mVaporMeshIndex == meshIndex)
                 return;
             this.mVaporMeshIndex = meshIndex;

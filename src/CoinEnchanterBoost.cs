@@ -28,7 +28,7 @@ public class CoinEnchanterBoost : Boost
             Debug.Log("CoinEnchanterBoost: Unable to load prefab at " + PrefabLocation);
             return null;
         }
-        GameObject go = (GameObject)UnityEngine.Object.Instantiate(lPrefab);
+        GameObject go = UnityEngine.Object.Instantiate(lPrefab);
         go.transform.parent = iRoot.transform;
         CoinEnchanterBoost boost = go.AddComponent<CoinEnchanterBoost>();
         boost.mRenderer = go.GetComponent<MeshRenderer>();

@@ -156,7 +156,7 @@ public class DebrisComponent
             for (int i = 0; i < mDynamicDebrisParts.Length; i++)
             {
                 mDynamicDebrisParts[i].SetActive(true);
-                mDynamicDebrisRigidbody[i].AddExplosionForce((float)(60 + forceBonus), position, 12f, iExplosionUpwardsModifier, ForceMode.Impulse);
+                mDynamicDebrisRigidbody[i].AddExplosionForce(60 + forceBonus, position, 12f, iExplosionUpwardsModifier, ForceMode.Impulse);
             }
         }
     }

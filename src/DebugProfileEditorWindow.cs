@@ -25,9 +25,9 @@ public class DebugProfileEditorWindow : MenuWindow
     {
       // Unity's overloaded != treats a destroyed object as null, so closing twice or closing
       // before any open skips Destroy.
-      if (!((UnityEngine.Object) this.mProfileEditorDisplayGO != (UnityEngine.Object) null))
+      if (!(this.mProfileEditorDisplayGO != null))
         return;
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.mProfileEditorDisplayGO);
+      UnityEngine.Object.Destroy(this.mProfileEditorDisplayGO);
     }
 
     protected override void OnEnable()

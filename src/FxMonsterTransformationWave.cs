@@ -101,7 +101,7 @@ public class FxMonsterTransformationWave : FxBase
 	private GameObject LoadSphere(GameObject iRoot, string iPrefabLocation, out MeshRenderer outMeshRenderer)
 	{
 		var lPrefabShield   = Resources.Load(iPrefabLocation) as GameObject;
-		var lShieldInstance = (GameObject) GameObject.Instantiate(lPrefabShield);
+		var lShieldInstance = GameObject.Instantiate(lPrefabShield);
 		lShieldInstance.transform.parent = iRoot.transform;
 		outMeshRenderer                  = lShieldInstance.GetComponent<MeshRenderer>();
 

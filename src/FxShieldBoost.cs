@@ -255,7 +255,7 @@ public class FxShieldBoost : FxBase
 	private GameObject LoadShield(GameObject iFxRoot, out MeshRenderer outLeftPart, out MeshRenderer outRightPart, out Animation outAnimation)
 	{
 		var lPrefabShield   = Resources.Load(PrefabLocation) as GameObject;
-		var lShieldInstance = (GameObject) GameObject.Instantiate(lPrefabShield);
+		var lShieldInstance = GameObject.Instantiate(lPrefabShield);
 		lShieldInstance.transform.parent = iFxRoot.transform;
 
 		var lMeshRenderers  = lShieldInstance.GetComponentsInChildren<MeshRenderer>();
@@ -271,7 +271,7 @@ public class FxShieldBoost : FxBase
 	private GameObject LoadShieldGlow(GameObject iFxRoot, out MeshRenderer outGlowRenderer)
 	{
 		var lGlowPrefab   = Resources.Load(GlowPrefabLocation) as GameObject;
-		var lGlowInstance = (GameObject) GameObject.Instantiate(lGlowPrefab);
+		var lGlowInstance = GameObject.Instantiate(lGlowPrefab);
 		lGlowInstance.transform.parent = iFxRoot.transform;
 		
 		outGlowRenderer = lGlowInstance.GetComponent<MeshRenderer>();
@@ -282,7 +282,7 @@ public class FxShieldBoost : FxBase
 	private GameObject LoadHit(GameObject iFxRoot, out MeshRenderer outMeshRenderer)
 	{
 		var lPrefabShield   = Resources.Load(HitPrefabLocation) as GameObject;
-		var lShieldInstance = (GameObject) GameObject.Instantiate(lPrefabShield);
+		var lShieldInstance = GameObject.Instantiate(lPrefabShield);
 		lShieldInstance.transform.parent = iFxRoot.transform;
 
 		outMeshRenderer = lShieldInstance.GetComponent<MeshRenderer>();

@@ -29,7 +29,7 @@ public class Gem : PickUp
             Debug.Log("Gem: Unable to load prefab at " + PrefabLocation);
             return null;
         }
-        GameObject go = (GameObject)UnityEngine.Object.Instantiate(lPrefab);
+        GameObject go = UnityEngine.Object.Instantiate(lPrefab);
         go.transform.parent = iRoot.transform;
         Gem gem = go.AddComponent<Gem>();
         gem.mRenderer = go.GetComponent<MeshRenderer>();

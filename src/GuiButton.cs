@@ -265,7 +265,7 @@ public class GuiButton : IPositionable
         }
 
         // Example: a 256×128 texture with size 0.125 gives scale (0.25, 0.125, 0.125).
-        float lTexAspectRatio = ((float)iTexture.width / (float)iTexture.height);
+        float lTexAspectRatio = ((float)iTexture.width / iTexture.height);
         localScale = new Vector3(lTexAspectRatio * mSize, mSize, mSize);
     }
 

@@ -218,7 +218,7 @@ public class IgorBag : FxBase
 			return null;
 		}
 		
-		var lBagInstance  = (GameObject) GameObject.Instantiate(lPrefabIgorBog);
+		var lBagInstance  = GameObject.Instantiate(lPrefabIgorBog);
 		lBagInstance.transform.parent   = iRoot.transform;
 		
 		outMeshRenderer = lBagInstance.transform.GetComponentInChildren<MeshRenderer>();

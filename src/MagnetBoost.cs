@@ -29,7 +29,7 @@ public class MagnetBoost : Boost
             Debug.Log("MagnetBoost: Unable to load prefab at " + PrefabLocation);
             return null;
         }
-        GameObject go = (GameObject)UnityEngine.Object.Instantiate(lPrefab);
+        GameObject go = UnityEngine.Object.Instantiate(lPrefab);
         go.transform.parent = iRoot.transform;
         MagnetBoost boost = go.AddComponent<MagnetBoost>();
         boost.mRenderer = go.GetComponent<MeshRenderer>();

@@ -27,7 +27,7 @@ public class MileStoneBag : Boost
             Debug.Log("ShieldBoost: Unable to load prefab at " + PrefabLocation);
             return null;
         }
-        GameObject go = (GameObject)UnityEngine.Object.Instantiate(lPrefab);
+        GameObject go = UnityEngine.Object.Instantiate(lPrefab);
         go.transform.parent = iRoot.transform;
         MileStoneBag boost = go.AddComponent<MileStoneBag>();
         boost.mRenderer = go.GetComponent<MeshRenderer>();

@@ -237,7 +237,7 @@ public class MonsterComponent
             }
             else
             {
-                curCharge = (float)GameConfig.monsterPotionCharge;
+                curCharge = GameConfig.monsterPotionCharge;
             }
 
             return this.mPotionCharge / curCharge;

@@ -613,7 +613,7 @@ public partial class SceneCamera
 
 	private void LoadTranstionBone(GameObject iRoot, out Animation outAnimation, out float outAnimationLength)
 	{
-		GameObject bone = UnityEngine.Object.Instantiate(Resources.Load("Various/CameraMenuRunBlendBone/CameraMenuRunBlendBone") as GameObject) as GameObject;
+		GameObject bone = UnityEngine.Object.Instantiate(Resources.Load("Various/CameraMenuRunBlendBone/CameraMenuRunBlendBone") as GameObject);
 		bone.transform.parent = iRoot.transform;
 		outAnimation = bone.GetComponent<Animation>();
 		// The bone prefab must carry an Animation with a clip named Take 001; its length defines

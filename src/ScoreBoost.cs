@@ -16,7 +16,7 @@ public class ScoreBoost : Boost {
       return null;
     }
 
-    GameObject root = GameObject.Instantiate(prefab) as GameObject;
+    GameObject root = GameObject.Instantiate(prefab);
     root.transform.parent = iRoot.transform;
 
     ScoreBoost scoreBoost = root.AddComponent<ScoreBoost>();

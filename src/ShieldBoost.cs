@@ -16,7 +16,7 @@ public class ShieldBoost : Boost {
       return null;
     }
 
-    GameObject root = GameObject.Instantiate(prefab) as GameObject;
+    GameObject root = GameObject.Instantiate(prefab);
     root.transform.parent = iRoot.transform;
 
     ShieldBoost shieldBoost = root.AddComponent<ShieldBoost>();

@@ -453,7 +453,7 @@ public class StaticObstacle : Obstacle
         }
         // A path that loads nothing makes Instantiate fail; unknown types throw before that.
         GameObject prefab = Resources.Load(path) as GameObject;
-        GameObject obstacle = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        GameObject obstacle = UnityEngine.Object.Instantiate(prefab);
         obstacle.transform.parent = base.transform;
         obstacle.transform.localPosition = Vector3.zero;
         foreach (Transform item in obstacle.transform)

@@ -260,7 +260,7 @@ public class SynchronizedObstacle : Obstacle
         }
 
         var prefab = Resources.Load(prefabPath) as GameObject;
-        var obstacleGO = (GameObject)Instantiate(prefab);
+        var obstacleGO = Instantiate(prefab);
 
         obstacleGO.transform.parent = transform;
         obstacleGO.transform.localPosition = Vector3.zero;
