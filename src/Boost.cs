@@ -23,7 +23,7 @@ public abstract class Boost : PickUp
         set
         {
             float f = Mathf.Clamp01(value);
-            if ((double)this.mRewardGlowTransparency == (double)f)
+            if (this.mRewardGlowTransparency == f)
                 return;
             if (this.mRewardGlowRenderer == null)
                 return;

@@ -90,7 +90,7 @@ public class Coin : PickUp
         base.UpdatePickUp(iDeltaTime);
         // Blends toward vapour at 3 per second, about a third of a second in all, and snaps to 1
         // near the end.
-        if (this.mVaporized && (double)this.vaporizedBland < 0.999000012874603)
+        if (this.mVaporized && this.vaporizedBland < 0.999f)
         {
             this.vaporizedBland += iDeltaTime * VaporizationSpeed;
             if (mAnimateConsumption)
@@ -102,7 +102,7 @@ public class Coin : PickUp
         {
             // Blends back four times faster while the coin is being consumed.
             this.vaporizedBland -= iDeltaTime * VaporizationSpeed * (this.mAnimateConsumption ? 4 : 1);
-            if ((double)this.vaporizedBland < 0.00499999988824129)
+            if (this.vaporizedBland < 0.005f)
                 this.vaporizedBland = 0;
         }
         if (!this.mVaporized)
@@ -235,8 +235,8 @@ public class Coin : PickUp
             }
             if ((double)Mathf.Abs(localPosition.z) > (double)halfLength)
                 continue;
-            bool flag2 = (double)localPosition.x > -2.29999995231628;
-            if (flag2 && (double)localPosition.x < 1.0)
+            bool flag2 = localPosition.x > -2.3f;
+            if (flag2 && localPosition.x < 1f)
             {
                 insideCar = true;
                 break;

@@ -470,7 +470,7 @@ public class MonsterComponent
         // or above.
         if (Time.realtimeSinceStartup - mLastTapGrawlTime >= MinTapGrawlTime)
         {
-            if ((double)this.mSpeedIncrease < 0.949999988079071)
+            if (this.mSpeedIncrease < 0.95f)
                 SoundSystem.PlayAudioClipGroup("MonsterTapGrawl", 0.5f);
             else
                 SoundSystem.PlayAudioClipGroup("MonsterTapSuperGrawl", 0.5f);
