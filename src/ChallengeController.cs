@@ -29,13 +29,11 @@ public class ChallengeController
 	public void CheckCompletionDurringSession(SessionStats iSessionStats)
 	{
 		// Already completed challenges are skipped so the event fires once per challenge.
-		Challenge[] array = activeChallenges;
-		foreach (Challenge challenge in array)
+		foreach (Challenge challenge in activeChallenges)
 		{
 			if (!challenge.completed)
 			{
-				bool flag = challenge.CheckCompletion(iSessionStats, Challenge.ComplitionCheckType.DuringSession);
-				if (flag && this.ChallengeCompletedDuringSession != null)
+				if (challenge.CheckCompletion(iSessionStats, Challenge.ComplitionCheckType.DuringSession) && this.ChallengeCompletedDuringSession != null)
 				{
 					this.ChallengeCompletedDuringSession(challenge);
 				}
@@ -45,8 +43,7 @@ public class ChallengeController
 
 	public void CheckCompletionOnSessionEnd(SessionStats iSessionStats)
 	{
-		Challenge[] array = activeChallenges;
-		foreach (Challenge challenge in array)
+		foreach (Challenge challenge in activeChallenges)
 		{
 			// Every run counts toward skipping, completed or not.
 			challenge.runSessions++;
@@ -121,8 +118,7 @@ public class ChallengeController
 	public void SaveChallengesProgression()
 	{
 		// Per-run challenges are not saved, so they restart from zero each run.
-		Challenge[] array = activeChallenges;
-		foreach (Challenge challenge in array)
+		foreach (Challenge challenge in activeChallenges)
 		{
 			if (challenge.isShouldSaveAccumulatedValue)
 			{

@@ -143,8 +143,7 @@ public class CharacterData : ScriptableObject
 			// Cached after the first build, so later changes to type or name are not picked up.
 			if (string.IsNullOrEmpty(mCharacterLocation))
 			{
-				string[] array = new string[4] { "Characters/", typeFolder, "/", characterName };
-				mCharacterLocation = string.Concat(array);
+				mCharacterLocation = string.Concat("Characters/", typeFolder, "/", characterName);
 			}
 			return mCharacterLocation;
 		}

@@ -118,8 +118,7 @@ public class DebrisComponent
         {
             return;
         }
-        Rigidbody[] array = mDynamicDebrisRigidbody;
-        foreach (Rigidbody rigidbody in array)
+        foreach (Rigidbody rigidbody in mDynamicDebrisRigidbody)
         {
             if (rigidbody.transform.position.y < mParentObstacle.mTile.position.y + 0.2f)
             {

@@ -786,7 +786,7 @@ public class MenuEnvironment
 
         // The extra root lets the loop move and rotate the whole clip while the bone inside keeps
         // animating.
-        GameObject parentGameObject = parentGameObject = new GameObject("IgorBall Root");
+        GameObject parentGameObject = new GameObject("IgorBall Root");
         parentGameObject.transform.parent = iRoot.transform;
 
         GameObject igorBall = GameObject.Instantiate(prefab);

@@ -403,7 +403,7 @@ public class PickUpDesigner {
 	private void SpawnClean( SpawnConfiguration iLastSpawnConfiguration, ref SpawnConfiguration outConfiguration ) {
 		float lNewStartStep = iLastSpawnConfiguration.leftowerStep;
 
-		int lNewSpawnsCount = Mathf.CeilToInt( ( outConfiguration.rail.mLength ) / PickupStep );
+		int lNewSpawnsCount;
 
 		float lNewEndStep = outConfiguration.rail.mLength;
 

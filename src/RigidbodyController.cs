@@ -92,8 +92,7 @@ public class RigidbodyController : MonoBehaviour
 
 	private void OnCollisionEnter(Collision iCollision)
 	{
-		ContactPoint[] contacts = iCollision.contacts;
-		foreach (ContactPoint contactPoint in contacts)
+		foreach (ContactPoint contactPoint in iCollision.contacts)
 		{
 			// Draws each contact normal in magenta for ten seconds, visible only in the scene
 			// view.

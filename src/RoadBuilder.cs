@@ -133,8 +133,7 @@ public class RoadBuilder
 
 	public TileRequestResult GetTile(int iTileIndex, out BezierCurve outRail, out Tile outTile)
 	{
-		PickupSpawn[] _dummy;
-		return GetTile(iTileIndex, out outRail, out outTile, out _dummy);
+		return GetTile(iTileIndex, out outRail, out outTile, out _);
 	}
 
 	public TileRequestResult GetTilePair(int iTileIndex, out QueueTilePath.TileRailPair outPair)

@@ -409,7 +409,6 @@ public partial class SceneCamera
         mCameraShakePower = Mathf.Lerp(mCameraShakePower, 0f, iDeltaTime * 6f);
 
         var shakeVector = new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-0.5f, 0.5f), 0f);
-        var shakeVectorRotated = camera.transform.TransformPoint(shakeVector);
 
         // The horizontal range is twice the vertical range, and the result is scaled so the
         // largest offset is CameraShakeFxMax units.
