@@ -15,6 +15,7 @@ public static class ProfileManager {
         FresherProfileReadyToApply,
         OlderMoreProgressProfileConflict,
         DifferentProfileConflict,
+        AwaitingPlayerChoice,
     }
 
     private static PlayerProfile mActiveProfile;
@@ -135,19 +136,26 @@ public static class ProfileManager {
 
     public static bool hasProfileConflict {
         get {
-            // Both a state and a profile are needed; the state is cleared after one resolution
-            // pass, but the profile reference is kept.
+            // Both a state and a profile are needed; the state is cleared once it is resolved (for
+            // the confirmation popups, once the player has answered), but the profile reference is
+            // kept.
             return mConflictedProfileState != ProfileConflictState.None && mConflictedProfile != null;
         }
     }
 
     /// <summary>
     /// Each pending state is handled once per call, and the state is reset at the end, so popups
-    /// are not shown again on later calls.
+    /// are not shown again on later calls. A confirmation popup keeps the conflict pending, and the
+    /// saves local only, until the player has answered it.
     /// </summary>
     public static void UpdateResolveProfileConflict(Camera iPopupCamera, Action OnProfileChanged) {
         if (mConflictedProfileState == ProfileConflictState.None ||
             mConflictedProfile == null) {
+            return;
+        }
+
+        if (mConflictedProfileState == ProfileConflictState.AwaitingPlayerChoice) {
+            if (!PopupManager.isEnabled) mConflictedProfileState = ProfileConflictState.None;
             return;
         }
         
@@ -211,7 +219,7 @@ public static class ProfileManager {
             new ConfirmationPopup(iPopupCamera, differentProfilesDescription, Confirmation);
         }
         
-        mConflictedProfileState = ProfileConflictState.None;
+        mConflictedProfileState = mConflictedProfileState == ProfileConflictState.FresherProfileReadyToApply ? ProfileConflictState.None : ProfileConflictState.AwaitingPlayerChoice;
     }
     
     /// <summary>

@@ -77,8 +77,9 @@ public class TutorialOverlayGui
 		if (mScheduledOverlays.Count == 0) return;
 
 		// Walk backwards so RemoveAt does not shift entries that have not been checked yet. Any
-		// number of due overlays can fire in one frame.
-		for (int i = mScheduledOverlays.Count - 1; i >= 0; i--)
+		// number of due overlays can fire in one frame; a due cleaner empties the schedule, which
+		// ends the walk.
+		for (int i = mScheduledOverlays.Count - 1; i >= 0 && i < mScheduledOverlays.Count; i--)
 		{
 			Overlay overlay = mScheduledOverlays[i];
 			if (overlay.mReceivedTime + overlay.triggerTimeOffset <= Time.time)
@@ -272,9 +273,10 @@ public class TutorialOverlayGui
 
 		public override void OnInputRelease(Ray iRay)
 		{
+			// Only a hit while the button is shown (before it has faded out at MaxLifetime) counts.
 			// A hit marks the button for removal before the callback runs. The callback may be
 			// null.
-			if (mButton.Raycast(iRay))
+			if (mAge < MaxLifetime && mButton.Raycast(iRay))
 			{
 				isReadyForDestruction = true;
 				if (mOnButtonPress != null) { mOnButtonPress(); }

@@ -184,12 +184,13 @@ namespace CharacterWindowUI
 				
 				mDisplayedCharacterAbility = value;
 				
+				// Shown before the text is laid out, since an inactive renderer has empty bounds.
+				enabled = (value != DefaultStats.Ability.None);
+
 				if(value != DefaultStats.Ability.None)
 					text = TextManager.GetText("Ability_" + mDisplayedCharacterAbility);
 				else
 					text = string.Empty;
-
-				enabled = (value != DefaultStats.Ability.None);
 			}
 		}
 

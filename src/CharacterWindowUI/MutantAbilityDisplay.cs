@@ -83,10 +83,11 @@ namespace CharacterWindowUI
 				if (mDisplayedCharacterAbility == value) return;
 				mDisplayedCharacterAbility = value;
 
-				// The text key is "Ability_" plus the enum name, e.g. "Ability_None" is never
-				// looked up because None yields empty text and hides the display.
-				text = value == DefaultStats.Ability.None ? string.Empty : TextManager.GetText("Ability_" + mDisplayedCharacterAbility);
+				// The root is shown before the text is laid out, since an inactive renderer has
+				// empty bounds. The text key is "Ability_" plus the enum name, e.g. "Ability_None"
+				// is never looked up because None yields empty text and hides the display.
 				enabled = value != DefaultStats.Ability.None;
+				text = value == DefaultStats.Ability.None ? string.Empty : TextManager.GetText("Ability_" + mDisplayedCharacterAbility);
 			}
 		}
 

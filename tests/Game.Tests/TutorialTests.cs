@@ -17,4 +17,15 @@ public class TutorialTests
         Assert.Equal(Enumerable.Range(1, 7), lSteps);
         Assert.Equal(TutorialController.TutorialState.CharacterPurchase, BootedGame.savedProfile.tutorialState);
     }
+
+    [Fact]
+    public void TheSkipButtonSkipsTheControlsTutorialOnlyUntilItHasFadedOut()
+    {
+        // The button shows about 4 s after the start and fades out 6 s later.
+        foreach ((int lSeconds, bool lSkips) in new[] { (6, true), (13, false) })
+        {
+            string lLog = TestGame.Play(TestGame.NewDevice(), "", $"wait 5s\ntap 578 129\nwait {lSeconds}s\ntap 360 1065\nwait 2s\n");
+            Assert.Equal(lSkips, lLog.Contains("Progression:ControlsTutorialSkipped"));
+        }
+    }
 }

@@ -89,9 +89,17 @@ namespace Assets.Scripts.Network
         /// </summary>
         private void ReciveTimeRequestResult( IAsyncResult iAsyncResult )
         {
-            // Unguarded: a failed response throws here before mPendingRequest is cleared, leaving
-            // the 5 s timeout in Update to reset it.
-            HttpWebResponse response = ( iAsyncResult.AsyncState as HttpWebRequest ).EndGetResponse( iAsyncResult ) as HttpWebResponse;
+            HttpWebResponse response;
+            try
+            {
+                response = ( iAsyncResult.AsyncState as HttpWebRequest ).EndGetResponse( iAsyncResult ) as HttpWebResponse;
+            }
+            catch ( WebException )
+            {
+                // A failed, timed-out or aborted request is left pending, so the 5 s timeout in
+                // Update resets it.
+                return;
+            }
             string todaysDates = response.Headers[ "date" ];
 
             try
